@@ -1,0 +1,9 @@
+namespace PrideNix.DesktopApp.Core.Managers
+{
+    /// <summary>
+    /// Has no members yet.
+    /// </summary>
+    internal class ApplicationUpdateManager
+    {
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using System.Windows.Media;
+using PrideNix.DesktopApp.Plugins.Reviews.Models;
+
+namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Converters
+{
+	public class PublishStatusToTextColorConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			// Dark grey is the fallback for null, for other types and for statuses without a case
+			// below.
+			Color color = Color.FromRgb(20, 20, 20);
+
+			if (value is PublishStatus status)
+			{
+				switch (status)
+				{
+					case PublishStatus.flagged:
+						color = Colors.Gray;
+						break;
+
+					case PublishStatus.accepted:
+						color = Colors.DarkGreen;
+						break;
+
+					case PublishStatus.onHold:
+						color = Color.FromRgb(20, 20, 20);
+						break;
+
+					case PublishStatus.submitted:
+						color = Color.FromRgb(20, 20, 20);
+						break;
+				}
+			}
+
+			return new SolidColorBrush(color);
+		}
+
+		/// <summary>
+		/// ConvertBack throws, so bindings using this converter must be one-way.
+		/// </summary>
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotImplementedException();
+		}
+	}
+}
