@@ -587,10 +587,10 @@ namespace PrideNix.DesktopApp
                 if (ApplicationController.Instance.ConnectionData != null)
                     return true;
 
-                Views.LoginStackWindow.LoginResultEnum loginOk = Views.LoginStackWindow.LoginResultEnum.Retry;
-                // Keeps showing a fresh login window for as long as it reports Retry. Only OK or
-                // Cancel leaves the loop.
-                while (loginOk == Views.LoginStackWindow.LoginResultEnum.Retry)
+                Views.LoginStackWindow.LoginResultEnum loginOk = Views.LoginStackWindow.LoginResultEnum.NotOk;
+                // Keeps showing a fresh login window for as long as it reports NotOk. Only Ok or
+                // Canceled leaves the loop.
+                while (loginOk == Views.LoginStackWindow.LoginResultEnum.NotOk)
                 {
                     ApplicationController.Instance.CheckAndInvoke(() =>
                     {
@@ -600,14 +600,14 @@ namespace PrideNix.DesktopApp
                 }
                 // Cancelling the login shuts down the whole application rather than leaving the
                 // window open without a session.
-                if (loginOk == Views.LoginStackWindow.LoginResultEnum.Cancel)
+                if (loginOk == Views.LoginStackWindow.LoginResultEnum.Canceled)
                 {
                     ApplicationController.Instance.CheckAndInvoke(() =>
                     {
                         Application.Current.Shutdown();
                     });
                 }
-                return loginOk == Views.LoginStackWindow.LoginResultEnum.OK;
+                return loginOk == Views.LoginStackWindow.LoginResultEnum.Ok;
             }
             finally
             {

@@ -1,5 +1,4 @@
 using PrideNix.DesktopApp.Core.Api;
-using PrideNix.DesktopApp.Core.Localization;
 using PrideNix.DesktopApp.Core.Controllers;
 using MahApps.Metro.Controls;
 using System;

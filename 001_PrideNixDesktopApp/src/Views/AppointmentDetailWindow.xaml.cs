@@ -1,6 +1,5 @@
 using PrideNix.DesktopApp.Core.Api;
 using PrideNix.DesktopApp.Core.Controllers;
-using PrideNix.DesktopApp.Core.Localization;
 using PrideNix.DesktopApp.Core.Models;
 using System;
 using System.ComponentModel;

@@ -1,7 +1,6 @@
 using PrideNix.DesktopApp.Core.Controllers;
 using PrideNix.DesktopApp.Core.Logging;
 using PrideNix.DesktopApp.Core.Models;
-using PrideNix.DesktopApp.Core.SharedComponents;
 using PrideNix.DesktopApp.Core.Utils;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.CSharp.RuntimeBinder;

@@ -30,6 +30,7 @@ namespace PrideNix.DesktopApp.Core.Api
         }
 
         private string _notificationsUrl;
+        public string NotificationsUrl => _notificationsUrl;
         private HubConnection _notificationHub;
 
         public override string GetAutorizationToken()

@@ -4,10 +4,6 @@ using System.ComponentModel.Composition;
 
 namespace PrideNix.DesktopApp.Core.Controllers
 {
-    public interface IController : IApplicationComponent
-    {
-    }
-
     /// <summary>
     /// Base for exported controllers; Initialized only turns true once Init has run, so overrides
     /// must call base.Init.

@@ -5,7 +5,6 @@ using System;
 using PrideNix.DesktopApp.Core.Logging;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using PrideNix.DesktopApp.Core.Views.EventArguments;
 
 namespace PrideNix.DesktopApp.Core.Controllers
 {

@@ -61,7 +61,7 @@ namespace PrideNix.DesktopApp.Core.Models
                 }
                 case NotificationType.ChatMessage:
                 {
-                    return GetDataAs<IChatMessage>();
+                    return GetDataAs<ITextMessage>();
                 }
                 default:
                 {

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Collections.Generic;
 using System.Data.Entity.Design.PluralizationServices;
 using System.Globalization;
 
@@ -13,6 +16,19 @@ namespace PrideNix.DesktopApp.Core.Utils {
             }
 
             return PluralizationService.CreateService(new CultureInfo("en-US")).Pluralize(value);
+        }
+
+        /// <summary>
+        /// Sorts the collection in place (stable), moving items so bound views follow.
+        /// </summary>
+        public static void Sort<T>(this ObservableCollection<T> collection, Comparison<T> comparison) {
+            var sorted = collection.OrderBy(item => item, Comparer<T>.Create(comparison)).ToList();
+            for (int i = 0; i < sorted.Count; i++) {
+                int current = collection.IndexOf(sorted[i]);
+                if (current != i) {
+                    collection.Move(current, i);
+                }
+            }
         }
     }
 }

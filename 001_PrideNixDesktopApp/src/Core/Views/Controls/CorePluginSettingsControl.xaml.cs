@@ -65,10 +65,10 @@ namespace PrideNix.DesktopApp.Core.Views.Controls
                 if (result)
                 {
                     // try to logout
-                    ApplicationController.Instance.Logout(spawnLogin: false, autoLogin: false);
+                    ApplicationController.Instance.Logout(relogin: false, closeApp: false);
 
                     // and close settings window to  force application to restart
-                    parentWindow.ForceRestart(spawnLogin: false);
+                    parentWindow.ForceRestart(showRestartDialog: false);
                 }
             }
         }

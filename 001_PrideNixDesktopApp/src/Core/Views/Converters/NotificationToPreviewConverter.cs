@@ -67,7 +67,7 @@ namespace PrideNix.DesktopApp.Core.Views.Converters
                             formated = "<b>" + Encode(appointmentConfirmation.LastName) + ", " + Encode(appointmentConfirmation.FirstName) + "</b><br/>confirmed the appointment for <br/>" + appointmentConfirmation.Date.ToShortDateString() + " " + appointmentConfirmation.Date.ToShortTimeString();
                             break;
                         case "ChatMessage":
-                            var chatMessage = notification.GetDataAs<IChatMessage>();
+                            var chatMessage = notification.GetDataAs<ITextMessage>();
                             // Any chat text containing "[attach]" is replaced by the attachment
                             // message instead of being shown.
                             formated = "Message from <b>" + Encode(chatMessage.LastName) + ", " + Encode(chatMessage.FirstName) + "</b><br/>" + ((chatMessage.Message?.IndexOf("[attach]") >= 0) ? SentAttachmentMessage : Encode(chatMessage.Message));

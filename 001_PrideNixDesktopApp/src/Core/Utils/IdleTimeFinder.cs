@@ -1,15 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace PrideNix.DesktopApp.Update
+namespace PrideNix.DesktopApp.Core.Utils
 {
-    [StructLayout(LayoutKind.Sequential)]
-    internal struct LASTINPUTINFO
-    {
-        public uint cbSize;
-        public uint dwTime;
-    }
-
     /// <summary>
     /// Find how long the user has been away from their desk
     /// </summary>
