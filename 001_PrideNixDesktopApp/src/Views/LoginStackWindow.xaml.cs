@@ -200,6 +200,8 @@ namespace PrideNix.DesktopApp.Views
             this.Loaded += LoginStackWindow_Loaded;
             // Must run after InitializeComponent, which creates the controls it assigns.
             UpdateViewModels();
+            // Activation by code is shown first; the user name login is reached from its link.
+            ChangeState(LoginState.InsertCode);
         }
 
         #endregion Constructors
