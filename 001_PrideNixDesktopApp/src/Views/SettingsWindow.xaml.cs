@@ -127,7 +127,7 @@ namespace PrideNix.DesktopApp.Views
 
         private void BuildSettingsTags()
         {
-            foreach (ContentControl view in ApplicationController.Instance.GetViews("SettingsWindow", false))
+            foreach (ContentControl view in ApplicationController.Instance.GetViews("SettingsWindow", true))
             {
                 // A view that is already a TabItem is added as is; any other view is wrapped in a
                 // 50 wide icon tab.

@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml.Linq;
 
@@ -7,10 +8,23 @@ namespace PrideNix.DesktopApp.Core.Utils
     /// <summary>
     /// Builds the inlines of a TextBlock from the small markup that toasts, tiles and previews
     /// use: a single root element holding text, &lt;b&gt;, &lt;i&gt;, &lt;br/&gt; and
-    /// &lt;span size='N'&gt;.
+    /// &lt;span size='N'&gt;. Set on a TextBlock, the attached Markup (without the root element)
+    /// replaces its inlines.
     /// </summary>
     public static class FormatedTextBehaviour
     {
+        public static readonly DependencyProperty MarkupProperty = DependencyProperty.RegisterAttached(
+            "Markup", typeof(string), typeof(FormatedTextBehaviour), new PropertyMetadata(null, (d, e) =>
+            {
+                var textBlock = (TextBlock)d;
+                textBlock.Inlines.Clear();
+                textBlock.Inlines.Add(Process("<root>" + e.NewValue + "</root>"));
+            }));
+
+        public static string GetMarkup(DependencyObject element) => (string)element.GetValue(MarkupProperty);
+
+        public static void SetMarkup(DependencyObject element, string value) => element.SetValue(MarkupProperty, value);
+
         public static Inline Process(string markup)
         {
             return Build(XElement.Parse(markup, LoadOptions.PreserveWhitespace));
