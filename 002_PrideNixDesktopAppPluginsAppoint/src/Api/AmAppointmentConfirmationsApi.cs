@@ -1,14 +1,12 @@
 using PrideNix.DesktopApp.Core.Api;
 using PrideNix.DesktopApp.Core.Controllers;
 using PrideNix.DesktopApp.Core.Extensibility;
-using PrideNix.DesktopApp.Models;
 using PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Models;
 using RestSharp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static PrideNix.DesktopApp.Core.Models.Enums;
 
 namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Api
 {

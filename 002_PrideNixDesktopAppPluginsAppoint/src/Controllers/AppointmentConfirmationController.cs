@@ -24,9 +24,9 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Controllers
     /// Collection that can take many appointments while raising one change event instead of one per
     /// item.
     /// </summary>
-    public class AppointmentConfirmationsCollection : ObservableCollection<Appointment>
+    public class AppointmentConfirmationsCollection : ObservableCollection<Models.Appointment>
     {
-        public void AddRange(IEnumerable<Appointment> range)
+        public void AddRange(IEnumerable<Models.Appointment> range)
         {
             foreach (var i in range)
             {
@@ -78,9 +78,9 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Controllers
                     {
                         customizedToast.MouseUp += (s, evt) =>
                         {
-                            // Passes AppointmentId, which the API method takes as a communication
-                            // id and looks up in confirmations/{id}.
-                            ToastClickAction(message.AppointmentId);
+                            // The API method looks the confirmation up by its communication id
+                            // in confirmations/{id}.
+                            ToastClickAction(message.CommunicationId);
                         };
                     }
                 });
@@ -155,7 +155,7 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Controllers
                 Background = Colors.Green,
                 HorizontalTitleAlignment = HorizontalAlignment.Center,
                 VerticalTitleAlignment = VerticalAlignment.Top,
-                Size = TileSize.Double,
+                Size = TileSize.Big,
                 Icon = PackIconMaterialKind.BellRing,
                 Title = "Confirmations",
                 MainWindowTab = "AppointmentConfirmationsTab",
