@@ -34,10 +34,15 @@ namespace PrideNix.DesktopApp.Tests
         public static ApplicationController App => ApplicationController.Instance;
 
         /// <summary>
-        /// A fresh PluginController holding the given plugins, with no session.
+        /// A fresh PluginController holding the given plugins, with no session and none of the
+        /// event handlers that earlier tests' parts subscribed, as at the program's start.
         /// </summary>
         public static void Compose(params Type[] pluginTypes)
         {
+            foreach (var name in new[] { "NotificationEvent", "ApplicationEvent", "Login", "ChangeScreen", "ApplicationPropertyChanged" })
+            {
+                typeof(ApplicationController).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(App, null);
+            }
             var controller = new PluginController();
             typeof(ApplicationController).GetField("_pluginController", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(App, controller);
             AttributedModelServices.ComposeParts(new CompositionContainer(new TypeCatalog(pluginTypes)), controller);
