@@ -95,6 +95,8 @@ namespace PrideNix.DesktopApp.Views.Controls
         {
             var tile = MahApps.Metro.Controls.TreeHelper.TryFindParent<MahApps.Metro.Controls.Tile>((System.Windows.Controls.Button)sender);
             var comm = tile.DataContext as Plugins.Chat.Views.ViewModels.Communication;
+            // The button sits in the tile, so its click would also open the conversation.
+            e.Handled = true;
 
             if (comm != null)
             {

@@ -12,7 +12,6 @@ using PrideNix.DesktopApp.Plugins.Chat.Api;
 using PrideNix.DesktopApp.Plugins.Chat.Models;
 using PrideNix.DesktopApp.Plugins.Chat.Views.Controls;
 using PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels;
-using MahApps.Metro.Controls;
 using MahApps.Metro.IconPacks;
 using Newtonsoft.Json;
 using RestSharp;
@@ -85,7 +84,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
             Background = Colors.BlueViolet,
             HorizontalTitleAlignment = HorizontalAlignment.Center,
             VerticalTitleAlignment = VerticalAlignment.Top,
-            Size = TileSize.Medium,
+            Size = TileSize.Small,
             Icon = PackIconMaterialKind.CommentQuote,
             Title = "Chat",
             MainWindowTab = "Chat",
@@ -411,7 +410,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                   var chatMessage = new Message()
                   {
                      MessageId = notificationMessage.CommunicationId,
-                     Side = (message.Data.ToPractice ? MessageSide.Right : MessageSide.Left),
+                     Side = (message.Data.ToPractice ? MessageSide.You : MessageSide.Me),
                      Text = notificationMessage.Message,
                      Timestamp = message.Data.Sent,
                      RecipientAddress = notificationMessage.ToFrom
@@ -425,9 +424,9 @@ namespace PrideNix.DesktopApp.Core.Controllers
                      await comm.AddMessage(chatMessage);
                   }
 
-                  if (comm != null && chatMessage.Side == MessageSide.Right && !notification.Hidden)
+                  if (comm != null && chatMessage.Side == MessageSide.You && !notification.Hidden)
                   {
-                     // Only messages with Side Right (sent to the practice) from notifications
+                     // Only messages with Side You (sent to the practice) from notifications
                      // that are not hidden raise the unread count and the tile text. A null count
                      // starts at 0, so the first such message gives 1.
                      comm.UnreadCount = comm.UnreadCount.GetValueOrDefault() + 1;
@@ -457,7 +456,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                         _logger.Debug(() => "trying to show notification");
                         var windowGlassColor = SystemParameters.WindowGlassColor;
 
-                        var foreground = windowGlassColor.FindBestContrast();
+                        var foreground = ColorUtils.FindBestContrast(windowGlassColor);
 
                         var plugin = ApplicationController.Instance.GetPlugin<ChatPlugin>();
                         plugin.GetChatNotificationSettings();
@@ -474,7 +473,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                            var desktopNotification = await ApplicationController.Instance.ShowNotification(
                               notification.NotificationId,
                               $"<b>[{EncodeMarkup(notificationMessage.LastName)}, {EncodeMarkup(notificationMessage.FirstName)}]</b>: {notificationMessageText}",
-                              ToastNotificationType.Error,
+                              ToastNotificationType.Custom,
                               foreground,
                               windowGlassColor,
                               PackIconMaterialKind.CommentQuote,
@@ -529,15 +528,15 @@ namespace PrideNix.DesktopApp.Core.Controllers
             {
                // A message counts as unread only when its Read date has year 1900 and IsRead is
                // false. Any other Read date marks it read.
-               var unreadStatus = m.Read.Year == 1900 && !m.IsRead ? Message.MessageUnreadStatus.Unread : Message.MessageUnreadStatus.Read;
-               // Both branches give Seen, so every merged message gets Status Seen whatever its
+               var unreadStatus = m.Read.Year == 1900 && !m.IsRead ? Message.MessageUnreadStatus.UnRead : Message.MessageUnreadStatus.Read;
+               // Both branches give Read, so every merged message gets Status Read whatever its
                // unread state.
-               var messageStatus = unreadStatus == Message.MessageUnreadStatus.Read ? Message.MessageStatus.Seen : Message.MessageStatus.Seen;
+               var messageStatus = unreadStatus == Message.MessageUnreadStatus.Read ? Message.MessageStatus.Read : Message.MessageStatus.Read;
 
                var chatMessage = new Message()
                {
                   MessageId = m.Id.ToString(),
-                  Side = (m.ToPractice ? MessageSide.Right : MessageSide.Left),
+                  Side = (m.ToPractice ? MessageSide.You : MessageSide.Me),
                   Text = m.Content,
                   Timestamp = m.Sent,
                   RecipientAddress = m.RecipientAddress,

@@ -126,14 +126,14 @@ namespace PrideNix.DesktopApp.Plugins.Chat
 
         public override void AppLogin()
         {
-            // Unread messages are checked only when the plugin is ready and active, with
-            // notifications allowed across all conversations.
+            // Unread counts are checked only when the plugin is ready and active; message bodies
+            // are read when a conversation is opened.
             if (Ready && Settings.Active)
             {
                 ChatController chatController = ApplicationController.Instance.GetController<ChatController>();
                 if (chatController != null)
                 {
-                    chatController.CheckUnreadMessages(muteNotification: false, primaryConversationOnly: false);
+                    chatController.CheckUnreadMessages(updateComms: false, checkStartedComms: false);
                 }
             }
         }

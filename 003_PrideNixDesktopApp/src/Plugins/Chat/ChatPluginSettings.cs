@@ -20,8 +20,8 @@ namespace PrideNix.DesktopApp.Plugins.Chat
             get
             {
                 // The default is registered on every read, so the first read of a fresh store
-                // yields Instant; it is stored as the enum and read back as an int.
-                PluginSettingsStore.Instance.AddDefaultSetting(PluginType, nameof(ShowTextMessages), ChatAvailabilityType.Instant);
+                // yields Always; it is stored as the enum and read back as an int.
+                PluginSettingsStore.Instance.AddDefaultSetting(PluginType, nameof(ShowTextMessages), ChatAvailabilityType.Always);
                 return (ChatAvailabilityType)PluginSettingsStore.Instance.GetPluginSetting<int>(PluginType, nameof(ShowTextMessages));
             }
             set

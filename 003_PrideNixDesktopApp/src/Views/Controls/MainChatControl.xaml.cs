@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using PrideNix.DesktopApp.Core.Controllers;
 using PrideNix.DesktopApp.Core.Local;
-using PrideNix.DesktopApp.Core.Telephony;
 using PrideNix.DesktopApp.Core.Views;
 using MahApps.Metro.IconPacks;
 

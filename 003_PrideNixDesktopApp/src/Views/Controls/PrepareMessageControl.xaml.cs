@@ -319,7 +319,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                 {
                     ViewModel = { ClientContext = context.Data },
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                    Owner = ApplicationController.Instance.MainWindow
+                    Owner = ApplicationController.Instance.MainWindow as Window
                 };
                 window.ShowDialog();
             }

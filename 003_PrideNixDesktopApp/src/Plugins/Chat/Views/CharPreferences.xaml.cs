@@ -72,11 +72,11 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
             }
 
             /// <summary>
-            /// The detail controls are enabled only at the Complete level.
+            /// The detail controls are enabled only at the OnSchedule level.
             /// </summary>
             public bool DetailsEnabled
             {
-                get { return ShowTextMessageNotifications == ChatAvailabilityType.Complete; }
+                get { return ShowTextMessageNotifications == ChatAvailabilityType.OnSchedule; }
             }
 
             public GeneralPreferences GeneralPreferences
@@ -100,8 +100,8 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
             {
                 get
                 {
-                    // Missing preferences or missing notification settings read as Instant.
-                    return GeneralPreferences?.notificationSettings?.showTextMessageNotifications ?? ChatAvailabilityType.Instant;
+                    // Missing preferences or missing notification settings read as Always.
+                    return GeneralPreferences?.notificationSettings?.showTextMessageNotifications ?? ChatAvailabilityType.Always;
                 }
                 set
                 {
@@ -127,9 +127,9 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
                     // SelectedValuePath=Value, not by instance.
                     return new List<ChatAvailabilityOption>
                     {
-                        new ChatAvailabilityOption (ChatAvailabilityType.Instant),
-                        new ChatAvailabilityOption(ChatAvailabilityType.BasicInfo),
-                        new ChatAvailabilityOption(ChatAvailabilityType.Complete)
+                        new ChatAvailabilityOption (ChatAvailabilityType.Always),
+                        new ChatAvailabilityOption(ChatAvailabilityType.Never),
+                        new ChatAvailabilityOption(ChatAvailabilityType.OnSchedule)
                     };
                 }
             }

@@ -21,7 +21,6 @@ using PrideNix.DesktopApp.Plugins.Chat;
 using PrideNix.DesktopApp.Plugins.Chat.Api;
 using PrideNix.DesktopApp.Plugins.Chat.Models;
 using PrideNix.DesktopApp.Plugins.Chat.Views;
-using PrideNix.DesktopApp.Core.Controllers.EventArgs;
 
 
 namespace PrideNix.DesktopApp.Plugins.Chat.Views
@@ -87,7 +86,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
             if (providerApi != null)
             {
                 var res = await providerApi.GetGeneralPreferences();
-                // If the request fails, preferences stay null, the window shows Instant and
+                // If the request fails, preferences stay null, the window shows Always and
                 // nothing is sent back.
                 if (res.Ok)
                 {
@@ -107,7 +106,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
                 if (preferences != null)
                 {
                     await providerApi.PutGeneralPreferences(preferences);
-                    chatPlugin.Settings.ShowTextMessages = preferences?.notificationSettings?.showTextMessageNotifications ?? ChatAvailabilityType.Instant;
+                    chatPlugin.Settings.ShowTextMessages = preferences?.notificationSettings?.showTextMessageNotifications ?? ChatAvailabilityType.Always;
                 }
             }
         }

@@ -118,7 +118,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
         {
             get
             {
-                if (Side == MessageSide.Other)
+                if (Side == MessageSide.You)
                     return "from " + this.RecipientAddress;
 
                 return string.Empty;
