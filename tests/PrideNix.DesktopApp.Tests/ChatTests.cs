@@ -6,11 +6,13 @@ using Newtonsoft.Json.Linq;
 using PrideNix.DesktopApp.Core.Api;
 using PrideNix.DesktopApp.Core.Controllers;
 using PrideNix.DesktopApp.Core.Local;
+using PrideNix.DesktopApp.Core.Models;
 using PrideNix.DesktopApp.Core.Plugins;
 using PrideNix.DesktopApp.Plugins.Chat;
 using PrideNix.DesktopApp.Plugins.Chat.Api;
 using PrideNix.DesktopApp.Plugins.Chat.Models;
 using PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels;
+using PrideNix.DesktopApp.Views;
 using Xunit;
 
 namespace PrideNix.DesktopApp.Tests
@@ -68,7 +70,7 @@ namespace PrideNix.DesktopApp.Tests
         {
             using (var server = new FakeServer())
             {
-                server.On("GET", "person/p1", 200, "{\"firstName\":\"Ann\",\"lastName\":\"Lee\",\"listOfRecipients\":[{\"recipientAddress\":\"555-0100\",\"canSendText\":false},{\"recipientAddress\":\"555-0101\",\"canSendText\":true}],\"communicationsExchanged\":[{\"id\":\"9\",\"content\":\"hi\",\"toPractice\":true}]}");
+                server.On("GET", "person/p1", 200, "{\"firstName\":\"Ann\",\"lastName\":\"Lee\",\"listOfRecipients\":[{\"recipientAddressRaw\":\"5550100\",\"canSendText\":false},{\"recipientAddressRaw\":\"5550101\",\"canSendText\":true}],\"communicationsExchanged\":[{\"id\":\"9\",\"content\":\"hi\",\"toPractice\":true}]}");
                 var api = Start(server);
                 var comm = new Communication() { Person = new Person() { Id = "p1" } };
 
@@ -82,7 +84,7 @@ namespace PrideNix.DesktopApp.Tests
                 Assert.Equal("?withmessages=True&nbMessages=100", server.Last("person/p1").Query);
                 Assert.Equal("Lee", data.Data.LastName);
                 Assert.Equal("hi", data.Data.CommunicationsExchanged.Single().Content);
-                Assert.Equal(new[] { "555-0101", "555-0100" }, comm.MessagesGroups.Select(g => g.RecipientAddress));
+                Assert.Equal(new[] { "5550101", "5550100" }, comm.MessagesGroups.Select(g => g.RecipientAddress));
 
                 await api.GetPersonData("p1", false);
                 Assert.Equal("?withmessages=False", server.Last("person/p1").Query);
@@ -165,6 +167,75 @@ namespace PrideNix.DesktopApp.Tests
                 Assert.Equal(2, stored.Single().UnreadCount);
                 Assert.Empty(stored.Single().MessagesGroups);
                 Assert.Equal("?withmessages=False", server.Last("person/p1").Query);
+            }
+        }
+        private static AmProviderServicesApi Provider(FakeServer server)
+        {
+            var provider = new AmProviderServicesApi().At(server);
+            Seam.Register<CorePlugin>(new IApi[] { provider });
+            return provider;
+        }
+
+        [Fact]
+        public async Task ComposeFillsTheTemplateAndOffersAnImageOnlyWhenTheAccountAllowsMms()
+        {
+            using (var server = new FakeServer())
+            {
+                server.On("GET", "messagetemplates", 200, "{\"content\":\"See you soon, Ann\"}");
+                server.On("GET", "accounts/me", 200, "{\"account\":{\"mmsAuthorized\":true}}");
+                Start(server);
+                Provider(server);
+                var vm = new ComposeMessageWindow.Vm() { Patient = new PatientDto() { Id = "c1" } };
+                var texted = new TaskCompletionSource<bool>();
+                vm.PropertyChanged += (s, e) => { if (e.PropertyName == "MessageText") texted.TrySetResult(true); };
+
+                vm.SelectedMessageTemplate = new MessageTemplate() { Id = "t1" };
+                vm.IsMmsAuthorized = await Seam.App.GetPlugin<ChatPlugin>().IsMmsAuthorized();
+                vm.SelectedPhone = new PhoneInfoDto() { CanSendText = true };
+                await Task.WhenAny(texted.Task, Task.Delay(5000));
+
+                Assert.Equal("See you soon, Ann", vm.MessageText);
+                Assert.Equal("?templateId=t1&patientId=c1", server.Last("messagetemplates").Query);
+                Assert.True(vm.ButtonSendMessageEnabled);
+                Assert.True(vm.ButtonUploadImageEnabled);
+                vm.SelectedPhone = new PhoneInfoDto() { CanSendText = false, CanSendTextLabel = "Landline" };
+                Assert.False(vm.ButtonSendMessageEnabled);
+                Assert.False(vm.ButtonUploadImageEnabled);
+                Assert.Equal("Landline", vm.ButtonSendTextContent);
+            }
+        }
+
+        [Fact]
+        public async Task AttachmentTemplatesComeFromTheAccountReadOnceForAWhile()
+        {
+            using (var server = new FakeServer())
+            {
+                server.On("GET", "accounts/me", 200, "{\"account\":{\"attachThumbDownloadTemplateURL\":\"http://files/thumb/@DocumentID\",\"attachDownloadTemplateURL\":\"http://files/full/@DocumentID\"}}");
+                Start(server);
+                var plugin = Seam.App.GetPlugin<ChatPlugin>();
+
+                Assert.Equal("http://files/full/@DocumentID", await plugin.GetAttachToken1x1());
+                Assert.Equal("http://files/thumb/@DocumentID", await plugin.GetAttachToken());
+                Assert.False(await plugin.IsMmsAuthorized());
+                Assert.Single(server.Requests, r => r.Path.EndsWith("accounts/me"));
+            }
+        }
+
+        [Fact]
+        public async Task TheStoredTextMessageChoiceIsTheOneTheToastRuleReads()
+        {
+            using (var server = new FakeServer())
+            {
+                server.On("GET", "accounts/me/preferences", 200, "{\"notificationSettings\":{\"showTextMessageNotifications\":20}}");
+                Start(server);
+                var provider = Provider(server);
+                var settings = Seam.App.GetPlugin<ChatPlugin>().Settings;
+                Assert.True(settings.Availability.CheckAvailability(settings.ShowTextMessages));
+
+                settings.ShowTextMessages = (await provider.GetGeneralPreferences()).Data.notificationSettings.showTextMessageNotifications;
+
+                Assert.Equal(ChatAvailabilityType.Never, settings.ShowTextMessages);
+                Assert.False(settings.Availability.CheckAvailability(settings.ShowTextMessages));
             }
         }
     }

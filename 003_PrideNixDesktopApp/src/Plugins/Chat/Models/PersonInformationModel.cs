@@ -28,7 +28,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Models
         /// </summary>
         public string GetPhoneNumber()
         {
-            return ListOfRecipients?.FirstOrDefault(r => r.CanSendText)?.RecipientAddress;
+            return ListOfRecipients?.FirstOrDefault(r => r.CanSendText)?.RecipientAddressRaw;
         }
     }
 }

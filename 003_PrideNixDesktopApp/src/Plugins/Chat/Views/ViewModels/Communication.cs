@@ -67,7 +67,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
 
         public Task TryAddMessageGroup(PhoneInfoDto recipient)
         {
-            return TryAddMessageGroup(Person.Id, recipient.RecipientAddress);
+            return TryAddMessageGroup(Person.Id, recipient.RecipientAddressRaw);
         }
 
         /// <summary>
