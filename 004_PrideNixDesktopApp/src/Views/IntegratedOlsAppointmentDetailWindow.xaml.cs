@@ -85,8 +85,8 @@ namespace PrideNix.DesktopApp.Views
             }
 
             // This must run after the fields above are copied. The setter raises change
-            // notifications for Appointment and ClientButtonVisible, and the button visibility
-            // reads PersonId.
+            // notifications for Appointment and the values derived from it, and the button
+            // visibilities read PersonId.
             this.ViewModel.Appointment = appointment;
             this.ViewModel.WindowHeader = windowHeader;
         }
@@ -153,7 +153,7 @@ namespace PrideNix.DesktopApp.Views
             // told instead.
             if (!string.IsNullOrEmpty(this.ViewModel.Appointment.PersonId))
             {
-                var patientData = await apiService.GetPatientAsync(this.ViewModel.Appointment.PersonId);
+                var patientData = await apiService.GetPatientAsync(this.ViewModel.Appointment.PersonId, true);
                 // A failed call or empty data shows nothing and leaves the window open.
                 if (patientData.Ok && patientData.Data != null)
                 {
@@ -224,9 +224,11 @@ namespace PrideNix.DesktopApp.Views
                 {
                     _appointment = value;
                     OnPropertyChanged("Appointment");
-                    // ClientButtonVisible is derived from Appointment, so it is announced whenever
-                    // Appointment changes.
+                    // ClientButtonVisible, AreActionsEnabled and IsVirtualVisitVisible are derived
+                    // from Appointment, so they are announced whenever Appointment changes.
                     OnPropertyChanged("ClientButtonVisible");
+                    OnPropertyChanged("AreActionsEnabled");
+                    OnPropertyChanged("IsVirtualVisitVisible");
                 }
             }
 

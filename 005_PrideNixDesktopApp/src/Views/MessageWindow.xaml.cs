@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using PrideNix.DesktopApp.Core.Controllers;
 using PrideNix.DesktopApp.Core.Models;
-using PrideNix.DesktopApp.Plugins.OlsAppointments.Models;
+using PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Models;
 
 namespace PrideNix.DesktopApp.Views
 {

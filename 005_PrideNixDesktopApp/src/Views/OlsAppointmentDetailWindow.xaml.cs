@@ -8,8 +8,8 @@ using PrideNix.DesktopApp.Core.Api;
 using PrideNix.DesktopApp.Core.Controllers;
 using PrideNix.DesktopApp.Core.Models;
 using PrideNix.DesktopApp.Core.Views;
-using PrideNix.DesktopApp.Plugins.OlsAppointments.Api;
-using PrideNix.DesktopApp.Plugins.OlsAppointments.Models;
+using PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Api;
+using PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Models;
 
 namespace PrideNix.DesktopApp.Views
 {
@@ -133,7 +133,7 @@ namespace PrideNix.DesktopApp.Views
         private async void btnReply_Click(object sender, RoutedEventArgs e)
         {
             var appController = ApplicationController.Instance;
-            var appointmentsApi = appController.GetApi<AmAppointmentRequestsApi>();
+            var appointmentsApi = appController.GetApi<AmIntegratedAppointmentRequestsApi>();
             var machineName = appController.MachineName;
 
             MessageWindow window = new MessageWindow();
@@ -168,7 +168,7 @@ namespace PrideNix.DesktopApp.Views
         private async void btnSchedule_Click(object sender, RoutedEventArgs e)
         {
             var appController = ApplicationController.Instance;
-            var appointmentsApi = appController.GetApi<AmAppointmentRequestsApi>();
+            var appointmentsApi = appController.GetApi<AmIntegratedAppointmentRequestsApi>();
             var machineName = appController.MachineName;
 
             DateTime dateTime = DateTime.Now;
@@ -205,7 +205,7 @@ namespace PrideNix.DesktopApp.Views
         private async void btnConfirm_Click(object sender, RoutedEventArgs e)
         {
             var appController = ApplicationController.Instance;
-            var appointmentsApi = appController.GetApi<AmAppointmentRequestsApi>();
+            var appointmentsApi = appController.GetApi<AmIntegratedAppointmentRequestsApi>();
             var machineName = appController.MachineName;
             string message = null;
 
@@ -239,7 +239,7 @@ namespace PrideNix.DesktopApp.Views
         private async void btnArchive_Click(object sender, RoutedEventArgs e)
         {
             var appController = ApplicationController.Instance;
-            var appointmentsApi = appController.GetApi<AmAppointmentRequestsApi>();
+            var appointmentsApi = appController.GetApi<AmIntegratedAppointmentRequestsApi>();
             var machineName = appController.MachineName;
 
             if (OlsAppointment != null)
@@ -267,8 +267,8 @@ namespace PrideNix.DesktopApp.Views
             private IAppointment _appointment;
             public IAppointment Appointment {
                 get { return _appointment; }
-                // ClientButtonVisible is derived from Appointment, so it is raised here as well.
-                set { _appointment = value; OnPropertyChanged("Appointment"); OnPropertyChanged("ClientButtonVisible"); }
+                // ClientButtonVisible and AreActionsEnabled are derived from Appointment, so they are raised here as well.
+                set { _appointment = value; OnPropertyChanged("Appointment"); OnPropertyChanged("ClientButtonVisible"); OnPropertyChanged("AreActionsEnabled"); }
             }
 
             public string WindowHeader {

@@ -12,7 +12,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments
         {
             // The key "OlsAppointmentNotification" must match the one read in
             // GetOlsAppointmentNotificationSettings, or the lookup will not find these settings.
-            this.Settings.AddNotificationSettings("OlsAppointmentNotification", "New Online Scheduling Request", Core.Plugins.Notifications.NotificationPosition.Top);
+            this.Settings.AddNotificationSettings("OlsAppointmentNotification", "New Online Scheduling Request", Core.Plugins.Notifications.NotificationPosition.TopRight);
         }
 
         public NotificationSettings GetOlsAppointmentNotificationSettings()

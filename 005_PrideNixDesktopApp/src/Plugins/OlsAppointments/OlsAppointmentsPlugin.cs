@@ -11,8 +11,8 @@ using PrideNix.DesktopApp.Core.Utils;
 using System;
 using PrideNix.DesktopApp.Core.Api;
 using PrideNix.DesktopApp.Core.Views.Notifications;
-using PrideNix.DesktopApp.Plugins.OlsAppointments.Api;
-using PrideNix.DesktopApp.Plugins.OlsAppointments.Models;
+using PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Api;
+using PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Models;
 
 namespace PrideNix.DesktopApp.Plugins.OlsAppointments
 {
@@ -53,10 +53,10 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments
                 this.lastCheck = DateTime.Now;
 
                 // Check to see if we have appointments waiting
-                var api = ApplicationController.Instance.GetApi<AmAppointmentRequestsApi>();
-                // Looks only at the first page of ten requests, oldest first.
-                var result = await api.GetAppointmentRequests(page: 1,
-                    filter: AmAppointmentRequestsApi.EventFilter.NotActedUpon, descending: false, itemsPerPage: 10);
+                var api = ApplicationController.Instance.GetApi<AmIntegratedAppointmentRequestsApi>();
+                // Looks only at the first page of ten requests.
+                var result = await api.GetAppointmentRequests(pageNumber: 1,
+                    filter: AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon, top: 10);
 
                 var toastBackground = SystemParameters.WindowGlassColor;
                 var toastForeground = ColorUtils.FindBestContrast(toastBackground);
@@ -72,12 +72,13 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments
                             ApplicationController.Instance.CheckAndInvoke(async () =>
                             {
                                 var popup = await ApplicationController.Instance.ShowNotification(
-                                    messageType: ToastNotificationType.NotifyWarning,
+                                    notificationId: 0,
                                     message: "<b>Unconfirmed Appointments</b>: You have unconfirmed online appointments",
-                                    messageForeground: toastForeground,
-                                    toastBackground: toastBackground,
-                                    toastIcon: (PackIconMaterialKind)242,
-                                    settings: new NotificationSettings());
+                                    type: ToastNotificationType.Warning,
+                                    foreground: toastForeground,
+                                    background: toastBackground,
+                                    icon: (PackIconMaterialKind)242,
+                                    settings: GetOlsAppointmentNotificationSettings());
 
                                 if(popup != null)
                                 {

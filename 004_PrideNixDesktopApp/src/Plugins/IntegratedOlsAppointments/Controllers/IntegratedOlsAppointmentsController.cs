@@ -15,7 +15,6 @@ using MahApps.Metro.IconPacks;
 using PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Models;
 using PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Converters;
 using RestSharp;
-using PrideNix.DesktopApp.Core.ViewModels.Dialogs;
 
 namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Controllers {
   /// <summary>
@@ -51,7 +50,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Controllers {
         Background = Colors.OrangeRed,
         HorizontalTitleAlignment = HorizontalAlignment.Center,
         VerticalTitleAlignment = VerticalAlignment.Top,
-        Size = TileSize.Regular,
+        Size = TileSize.Small,
         Icon = PackIconMaterialKind.Web,
         Title = "Online Scheduling",
         MainWindowTab = "OlsAppointmentsTab",
@@ -111,7 +110,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Controllers {
         IDesktopAppNotification desktopNotif = await ApplicationController.Instance.ShowNotification(
           notification.NotificationId,
           GetMessageForToastNotification(message),
-          ToastNotificationType.Default,
+          ToastNotificationType.Custom,
           toastForeground,
           toastBackground,
           PackIconMaterialKind.AppointmentStarred,

@@ -196,7 +196,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
                 var taskDetailWindow = new IntegratedOlsAppointmentDetailWindow();
 
                 taskDetailWindow.SetAppointment(task, "", true);
-                taskDetailWindow.Owner = ApplicationController.Instance.MainWindow;
+                taskDetailWindow.Owner = ApplicationController.Instance.MainWindow as Window;
                 taskDetailWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // Modal: the list stays blocked until the detail window closes.
                 taskDetailWindow.ShowDialog();

@@ -85,7 +85,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
 
                 // The Uri(string) constructor throws UriFormatException unless BuildImagePath
                 // returns an absolute path or URI.
-                bgImage.Source = new BitmapImage(new System.Uri(Local.Images.BuildImagePath(image, market)));
+                bgImage.Source = new BitmapImage(new System.Uri(Core.Local.Images.BuildImagePath(image, market)));
 
                 myGrid.Children.Add(bgImage);
                 myVisualBrush.Visual = myGrid;

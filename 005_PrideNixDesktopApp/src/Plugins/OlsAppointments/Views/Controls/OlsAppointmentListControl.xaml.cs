@@ -16,8 +16,8 @@ using PrideNix.DesktopApp.Core.Controllers;
 using PrideNix.DesktopApp.Core.Local;
 using PrideNix.DesktopApp.Core.Models;
 using PrideNix.DesktopApp.Core.Utils;
-using PrideNix.DesktopApp.Plugins.OlsAppointments.Api;
-using PrideNix.DesktopApp.Plugins.OlsAppointments.Models;
+using PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Api;
+using PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Models;
 using PrideNix.DesktopApp.Views;
 using MahApps.Metro.Controls;
 using Color = System.Windows.Media.Color;
@@ -137,14 +137,14 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
             if (ViewModel.OlsAppointments != null)
                 ViewModel.OlsAppointments = new ObservableCollection<OlsAppointment>();
 
-            var api = ApplicationController.Instance.GetApi<AmAppointmentRequestsApi>();
+            var api = ApplicationController.Instance.GetApi<AmIntegratedAppointmentRequestsApi>();
             // Later checks win, so Pending beats Confirmed and Confirmed beats All. The toggles
             // keep exactly one flag set, so normally one branch applies. If none is set,
             // NotActedUpon is used.
-            var outcome = AmAppointmentRequestsApi.EventFilter.NotActedUpon;
-            if (ViewModel.ShowAllApointments) outcome = AmAppointmentRequestsApi.EventFilter.All;
-            if (ViewModel.ShowConfirmedApointments) outcome = AmAppointmentRequestsApi.EventFilter.ActedUpon;
-            if (ViewModel.ShowUnconfirmedApointments) outcome = AmAppointmentRequestsApi.EventFilter.NotActedUpon;
+            var outcome = AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon;
+            if (ViewModel.ShowAllApointments) outcome = AmIntegratedAppointmentRequestsApi.EventFilter.All;
+            if (ViewModel.ShowConfirmedApointments) outcome = AmIntegratedAppointmentRequestsApi.EventFilter.ActedUpon;
+            if (ViewModel.ShowUnconfirmedApointments) outcome = AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon;
             // Pages are 1-based, with 100 rows per page.
             var confirmations = await api.GetAppointmentRequests(ViewModel.PageNumber, outcome, true, 100);
             if (confirmations.Ok)
@@ -191,7 +191,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
             // In the cell template the button's DataContext is the row item.
             var app = ((FrameworkElement)sender).DataContext as OlsAppointment;
             var controller = ApplicationController.Instance;
-            var api = controller.GetApi<AmAppointmentRequestsApi>();
+            var api = controller.GetApi<AmIntegratedAppointmentRequestsApi>();
             var statement = controller.MachineName;
             string message = null;
             var winner = new MessageWindow
