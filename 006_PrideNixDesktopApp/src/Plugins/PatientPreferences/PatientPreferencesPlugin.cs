@@ -1,16 +1,9 @@
 using PrideNix.DesktopApp.Core.Api;
 using PrideNix.DesktopApp.Core.Controllers;
-using PrideNix.DesktopApp.Core.Events;
 using PrideNix.DesktopApp.Core.Extensibility;
-using PrideNix.DesktopApp.Core.Globalization;
 using PrideNix.DesktopApp.Core.Models;
 using PrideNix.DesktopApp.Core.Plugins;
 using PrideNix.DesktopApp.Core.Plugins.Notifications;
-using PrideNix.DesktopApp.Core.Policy;
-using PrideNix.DesktopApp.Core.Properties;
-using PrideNix.DesktopApp.Core.Services;
-using PrideNix.DesktopApp.Core.Services.RabbitMq;
-using PrideNix.DesktopApp.Core.Util;
 using PrideNix.DesktopApp.Core.Views;
 using PrideNix.DesktopApp.Plugins.PatientPreferences.Models;
 using PrideNix.DesktopApp.Views;

@@ -1,7 +1,6 @@
 using PrideNix.DesktopApp.Core;
 using PrideNix.DesktopApp.Core.Controllers;
 using PrideNix.DesktopApp.Core.Extensibility;
-using PrideNix.DesktopApp.Core.Helpers;
 using PrideNix.DesktopApp.Core.Models;
 using PrideNix.DesktopApp.Core.Plugins;
 using PrideNix.DesktopApp.Core.Plugins.Notifications;
@@ -18,7 +17,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills
         {
             // The key "RefillNotification" must match the one used in
             // GetRefillNotificationSettings.
-            Settings.AddNotificationSettings("RefillNotification", "Refill Notification", NotificationPosition.Top);
+            Settings.AddNotificationSettings("RefillNotification", "Refill Notification", NotificationPosition.TopRight);
             // The singleton's event holds a reference to this plugin for as long as the
             // subscription stays.
             PrideNix.DesktopApp.Core.Controllers.ApplicationController.Instance.ApplicationEvent += Instance_ApplicationTickEvent;

@@ -89,7 +89,7 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Controllers
             // The pop-up takes the system glass colour, and the text colour is picked for best
             // contrast against it.
             var toastBackground = SystemParameters.WindowGlassColor;
-            var toastForeground = IdealTextColor.FindBestContrast(toastBackground);
+            var toastForeground = ColorUtils.FindBestContrast(toastBackground);
             // Parsed once here so the pop-up text and the click handler see the same data.
             var message = new PatientPreferenceChange(notification.Data);
             // Only checked in debug builds; in release an empty name still produces text such as
@@ -104,7 +104,7 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Controllers
                 var output = await ApplicationController.Instance.ShowNotification(
                     notification.NotificationId,
                     GetMessageForToastNotification(message),
-                    ToastNotificationType.Notification, toastForeground, toastBackground,
+                    ToastNotificationType.Custom, toastForeground, toastBackground,
                     PackIconMaterialKind.CardTextOutline,
                     ApplicationController.Instance.GetPlugin<PatientPreferencesPlugin>().PatientPreferencesNotificationSettings());
                 // ShowNotification can return null, in which case there is nothing to attach the

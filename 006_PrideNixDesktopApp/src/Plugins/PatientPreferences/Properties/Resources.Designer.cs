@@ -11,7 +11,7 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Properties {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources {
+    public class Resources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -25,7 +25,7 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Properties {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("PrideNix.DesktopApp.Plugins.PatientPreferences.Properties.Resources", typeof(Resources).Assembly);
@@ -40,12 +40,30 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Properties {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
             set {
                 resourceCulture = value;
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plugin is active.
+        /// </summary>
+        public static string PluginIsActive {
+            get {
+                return ResourceManager.GetString("PluginIsActive", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plugin is not active.
+        /// </summary>
+        public static string PluginIsNotActive {
+            get {
+                return ResourceManager.GetString("PluginIsNotActive", resourceCulture);
             }
         }
     }

@@ -11,7 +11,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Api
     /// <summary>
     /// Exported so the application can resolve it through GetApi&lt;RefillsApi&gt;.
     /// </summary>
-    [ExportApplicationComponentAttribute(typeof(IApi), "RefillsApi", "Api")]
+    [ExportApplicationComponent(typeof(IApi), "RefillsApi", "Api")]
     public class RefillsApi : ApiBase
     {
         public RefillsApi()

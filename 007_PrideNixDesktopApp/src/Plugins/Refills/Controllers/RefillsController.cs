@@ -97,7 +97,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Controllers
             if (notification == null || notification.Hidden) return;
 
             var toastBackground = SystemParameters.WindowGlassColor;
-            var toastForeground = IdealTextColor.FindBestContrast(toastBackground);
+            var toastForeground = ColorUtils.FindBestContrast(toastBackground);
 
             // The payload is read outside the UI callback and captured by the click handler below.
             var message = notification.GetDataAs<IRefill>();
@@ -107,7 +107,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Controllers
                 var notif = await ApplicationController.Instance.ShowNotification(
                     notification.NotificationId,
                     GetMessageForToastNotification(message),
-                    ToastNotificationType.Coveted,
+                    ToastNotificationType.Custom,
                     toastForeground,
                     toastBackground,
                     PackIconMaterialKind.Pill,

@@ -2,8 +2,6 @@ using PrideNix.DesktopApp.Plugins.PatientPreferences;
 using PrideNix.DesktopApp.Core.Controllers;
 using PrideNix.DesktopApp.Core.Plugins;
 using PrideNix.DesktopApp.Core.Plugins.Notifications;
-using PrideNix.DesktopApp.Properties;
-using PrideNix.DesktopApp.Core.Util;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -13,6 +11,7 @@ using System.Windows.Controls;
 using static PrideNix.DesktopApp.Plugins.PatientPreferences.Views.Controls.PluginSettingsControl;
 using System.Runtime.CompilerServices;
 using PrideNix.DesktopApp.Core.Views;
+using PrideNix.DesktopApp.Views;
 using MahApps.Metro.IconPacks;
 using MahApps.Metro.Controls;
 namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Views.Controls

@@ -198,7 +198,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             {
                 var wnd = new RefillsDetailWindow();
                 wnd.SetRefill(refill);
-                wnd.Owner = ApplicationController.Instance.MainWindow;
+                wnd.Owner = ApplicationController.Instance.MainWindow as Window;
                 wnd.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // A true dialog result makes the list reload.
                 var dlgRes = wnd.ShowDialog();
