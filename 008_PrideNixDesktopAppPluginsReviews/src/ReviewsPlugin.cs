@@ -18,7 +18,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews
         {
             // The key "ReviewNotification" must match the one read in
             // GetReviewNotificationSettings.
-            this.Settings.AddNotificationSettings("ReviewNotification", "Review Notification", NotificationPosition.TopCenter);
+            this.Settings.AddNotificationSettings("ReviewNotification", "Review Notification", NotificationPosition.TopRight);
 
             // The attribute filter on the handler limits it to "ApplicationTick" events.
             ApplicationController.Instance.ApplicationEvent += this.Instance_ApplicationTickEvent;

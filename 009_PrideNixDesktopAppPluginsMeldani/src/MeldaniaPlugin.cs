@@ -16,7 +16,7 @@ namespace PrideNix.DesktopApp.Plugins.Meldania
         {
             // The key passed here must match the one GetReviewNotificationSettings reads, or the
             // toast falls back to whatever the host returns for an unknown key.
-            Settings.AddNotificationSettings("MeldaniaNotification", "Meldania Notification", NotificationPosition.TopCenter);
+            Settings.AddNotificationSettings("MeldaniaNotification", "Meldania Notification", NotificationPosition.TopRight);
             ApplicationController.Instance.ApplicationEvent += Instance_ApplicationTickEvent;
         }
 
@@ -31,7 +31,7 @@ namespace PrideNix.DesktopApp.Plugins.Meldania
         /// The filter attribute limits this handler to the ApplicationTick event; the body is
         /// empty, so ticks have no effect.
         /// </summary>
-        [ApplicationEventFilter(nameof(ApplicationController.ApplicationTick))]
+        [ApplicationEventFilter("ApplicationTick")]
         private void Instance_ApplicationTickEvent(object sender, ApplicationEventArgs args)
         {
         }

@@ -10,6 +10,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Controllers
     using PrideNix.DesktopApp.Core.Views.Tiles;
     using PrideNix.DesktopApp.Plugins.Reviews.Api;
     using PrideNix.DesktopApp.Plugins.Reviews.Models;
+    using PrideNix.DesktopApp.Views;
 
     /// <summary>
     /// Singleton that adds the reviews tab and tile and shows a toast for each new-review
@@ -59,7 +60,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Controllers
                 Background = System.Windows.Media.Colors.Olive,
                 HorizontalTitleAlignment = HorizontalAlignment.Center,
                 VerticalTitleAlignment = VerticalAlignment.Top,
-                Size = TileSize.Tile1x1,
+                Size = TileSize.Small,
                 Icon = MahApps.Metro.IconPacks.PackIconMaterialKind.AlphaRBox,
                 Title = "Client Reviews",
                 MainWindowTab = "ClientReviewsTab",
@@ -115,7 +116,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Controllers
             // The toast uses the system glass colour, with text in whichever colour contrasts best
             // with it.
             Color toastBackground = SystemParameters.WindowGlassColor;
-            Color toastForeground = IdealTextColor.FindBestContrast(toastBackground);
+            Color toastForeground = ColorUtils.FindBestContrast(toastBackground);
         
             // The payload is read once, outside the invoked callback; the toast text and the click
             // handler both use it.
@@ -126,12 +127,11 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Controllers
                 var desktopAppNotification = await ApplicationController.Instance.ShowNotification(
                     notification.NotificationId,
                     GetMessageForToastNotification(message),
-                    ToastNotificationType.Alert | ToastNotificationType.Success,
+                    ToastNotificationType.Custom,
                     toastForeground,
                     toastBackground,
                     MahApps.Metro.IconPacks.PackIconMaterialKind.Message,
-                    ApplicationController.Instance.GetPlugin<ReviewsPlugin>().GetReviewNotificationSettings(),
-                    playSoundNotification: false);
+                    ApplicationController.Instance.GetPlugin<ReviewsPlugin>().GetReviewNotificationSettings());
                 // A null result means there is no toast to attach the click to.
                 if (desktopAppNotification != null)
                 {
@@ -157,6 +157,10 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Controllers
             if (response.Ok)
             {
                 response.Data.Id = reviewId;
+                var reviewDetailWindow = new ReviewsDetailWindow();
+                reviewDetailWindow.SetReview(response.Data);
+                reviewDetailWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                reviewDetailWindow.ShowDialog();
             }
         }
     }

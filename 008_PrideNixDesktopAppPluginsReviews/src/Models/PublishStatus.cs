@@ -8,6 +8,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Models
         submitted,
         flagged,
         accepted,
-        onHold
+        onHold,
+        none
     }
 }

@@ -1,10 +1,7 @@
 using PrideNix.DesktopApp.Core.Controllers;
-using PrideNix.DesktopApp.Core.Data.Events;
 using PrideNix.DesktopApp.Core.Extensibility;
 using PrideNix.DesktopApp.Core.Models;
-using PrideNix.DesktopApp.Core.Models.Settings;
 using PrideNix.DesktopApp.Core.Plugins.Notifications;
-using PrideNix.DesktopApp.Core.Services.ApplicationDbContext.Services;
 using PrideNix.DesktopApp.Core.Utils;
 using PrideNix.DesktopApp.Core.Views;
 using PrideNix.DesktopApp.Core.Views.Converters;
@@ -77,7 +74,7 @@ namespace PrideNix.DesktopApp.Plugins.Meldania.Controllers
             // Colors are read here, outside the UI-thread callback, and the foreground is picked
             // for contrast against the glass color.
             var toastBackground = global::System.Windows.SystemParameters.WindowGlassColor;
-            var toastForeground = IdealTextColor.FindBestContrast(toastBackground);
+            var toastForeground = ColorUtils.FindBestContrast(toastBackground);
             var message = notification.GetDataAs<IMeldaniaData>();
 
             // The toast is built on the UI thread through CheckAndInvoke.
@@ -86,7 +83,7 @@ namespace PrideNix.DesktopApp.Plugins.Meldania.Controllers
                 IDesktopAppNotification toast = await ApplicationController.Instance.ShowNotification(
                     notification.NotificationId,
                     GetMessageForToastNotification(message),
-                    ToastNotificationType.MeldaniaToast,
+                    ToastNotificationType.Custom,
                     toastForeground, toastBackground,
                     PackIconMaterialKind.Translate,
                     ApplicationController.Instance.GetPlugin<MeldaniaPlugin>().GetReviewNotificationSettings());

@@ -84,7 +84,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                     Opacity = 0.5,
                 };
 
-                background.Source = new BitmapImage(new Uri(Local.Images.BuildImagePath(image, market)));
+                background.Source = new BitmapImage(new Uri(Core.Local.Images.BuildImagePath(image, market)));
                 grid.Children.Add(background);
 
                 visualBrush.Visual = grid;
@@ -216,7 +216,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             {
                 var reviewDetailWindow = new ReviewsDetailWindow();
                 reviewDetailWindow.SetReview(review);
-                reviewDetailWindow.Owner = ApplicationController.Instance.MainWindow;
+                reviewDetailWindow.Owner = ApplicationController.Instance.MainWindow as Window;
 
                 reviewDetailWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
@@ -354,13 +354,13 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 {
                     _reviews = value;
                     OnPropertyChanged("Reviews");
+                    OnPropertyChanged("ReviewsListVisible");
                 }
             }
 
 
             /// <summary>
-            /// Depends on Reviews, but no change is raised for it, so bindings read it only when
-            /// they are first evaluated.
+            /// Depends on Reviews, so the Reviews setter raises its change too.
             /// </summary>
             public Visibility ReviewsListVisible
             {

@@ -18,8 +18,8 @@ namespace PrideNix.DesktopApp.Plugins.Meldania.Views.Controls
     /// <summary>
     ///     Interaction logic for PluginSettingsControl.xaml
     /// </summary>
-    [ApplicationView(UILocation = nameof(ApplicationWindow.SettingsWindow))]
-    public partial class PluginSettingsControl : IPluginSettingView
+    [ApplicationView(UILocation = UILocation.SettingsWindow)]
+    public partial class PluginSettingsControl : ITabView, IPluginSettingView
     {
         public event PropertyChangedEventHandler PropertyChanged;
 

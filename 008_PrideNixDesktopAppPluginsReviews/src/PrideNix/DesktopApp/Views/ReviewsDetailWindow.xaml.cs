@@ -141,6 +141,10 @@ namespace PrideNix.DesktopApp.Views
                     this.OnPropertyChanged();
                     this.OnPropertyChanged(nameof(this.ClientButtonVisible));
                     this.OnPropertyChanged(nameof(this.QuestionsLabelVisible));
+                    this.OnPropertyChanged(nameof(this.IsActionVisible));
+                    this.OnPropertyChanged(nameof(this.ReviewLabelVisible));
+                    this.OnPropertyChanged(nameof(this.WindowTitle));
+                    this.OnPropertyChanged(nameof(this.HeaderText));
                 }
             }
             public string WindowHeader
