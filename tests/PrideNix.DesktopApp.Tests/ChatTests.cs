@@ -150,6 +150,20 @@ namespace PrideNix.DesktopApp.Tests
         }
 
         [Fact]
+        public async Task TheNotificationsTabFindsTheClientOfAMessageThroughTheChatController()
+        {
+            using (var server = new FakeServer())
+            {
+                server.On("GET", "messages/M.42", 200, "{\"id\":\"42\",\"personId\":\"p1\"}");
+                Start(server);
+
+                var chat = Seam.App.GetControllerAs<PrideNix.DesktopApp.Views.Controls.IChatController>("ChatController");
+
+                Assert.Equal("p1", await chat.GetPersonIdFromCommunicationId("M.42"));
+            }
+        }
+
+        [Fact]
         public async Task ConversationsAreKeptAsChatdataAndRestoredByPerson()
         {
             using (var server = new FakeServer())

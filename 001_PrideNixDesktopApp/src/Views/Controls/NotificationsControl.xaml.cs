@@ -1,4 +1,5 @@
 using MahApps.Metro.IconPacks;
+using PrideNix.DesktopApp.Core.Api;
 using PrideNix.DesktopApp.Core.Controllers;
 using PrideNix.DesktopApp.Core.Logging;
 using PrideNix.DesktopApp.Core.Models;
@@ -8,12 +9,14 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace PrideNix.DesktopApp.Views.Controls
 {
     /// <summary>
     /// The Notifications tab: the notifications of the last week as the server keeps them, with
-    /// what became of each. Loading them marks the unread ones as shown.
+    /// what became of each. Loading them marks the unread ones as shown; a double click opens what
+    /// the notification is about, through the plugin that handles its type.
     /// </summary>
     [ApplicationView(UILocation = "MainTabControl")]
     public partial class NotificationsControl : UserControl, ITabView
@@ -39,6 +42,37 @@ namespace PrideNix.DesktopApp.Views.Controls
         private void btnReload_Click(object sender, RoutedEventArgs e)
         {
             Reload();
+        }
+
+        private async void DataGridRow_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            var notification = ((sender as DataGridRow)?.Item as NotificationHistoryEntry)?.Content;
+            try
+            {
+                switch (notification?.Type)
+                {
+                    case NotificationType.PatientPreferences:
+                        ApplicationController.Instance.GetControllerAs<IPreferenceChangeController>("PatientPreferencesController")?.ShowPreferenceNotificationDetails(notification);
+                        break;
+                    case "RxRefill":
+                        ApplicationController.Instance.FireApplicationEvent(this, new ApplicationEventArgs<System.Dynamic.ExpandoObject>("OpenRxRefill", notification.Data));
+                        break;
+                    case NotificationType.TextMessage:
+                    case NotificationType.ChatMessage:
+                    case NotificationType.MultiMediaMessage:
+                        var chat = ApplicationController.Instance.GetControllerAs<IChatController>("ChatController");
+                        var personId = chat == null ? null : await chat.GetPersonIdFromCommunicationId(notification.GetDataAs<ITextMessage>().CommunicationId);
+                        if (personId != null)
+                        {
+                            ApplicationController.Instance.MainWindow.ShowPrepareAction(ApplicationController.Instance.GetApi<AmProviderServicesApi>().GetPatientAsync(personId));
+                        }
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex);
+            }
         }
 
         private async void Reload()
