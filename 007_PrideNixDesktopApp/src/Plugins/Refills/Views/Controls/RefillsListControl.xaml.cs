@@ -420,7 +420,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                         return $"(in {months} {"month".Pluralize(months)})";
                     // Exactly one month back reads "last month"; other past values use the
                     // absolute month count.
-                    return months != 1 ? $"({Math.Abs(months)} {"month".Pluralize(months)} ago)" : $"(last month)";
+                    return months != -1 ? $"({Math.Abs(months)} {"month".Pluralize(months)} ago)" : $"(last month)";
                 }
 
                 if (Math.Abs(days) > 3) return days <= 0 ? $"({Math.Abs(days)} {"days".Pluralize(days)} ago)" : $"(in {days} {"days".Pluralize(days)})";
