@@ -146,7 +146,7 @@ namespace PrideNix.DesktopApp.Core.Utils
                 }
                 if (type.IsInterface && !typeof(IEnumerable).IsAssignableFrom(type))
                 {
-                    return typeof(ObjectCaster).GetMethod(nameof(As)).MakeGenericMethod(type).Invoke(null, new object[] { value, true });
+                    return new DuckProxy(type, value).GetTransparentProxy();
                 }
                 if (value is IEnumerable items && !(value is string) && type.IsGenericType)
                 {
