@@ -91,6 +91,7 @@ namespace PrideNix.DesktopApp.Views
 
             private ChallengesResponde _ChallengesResponde;
             private ObservableCollection<SelectableOption> _Options;
+            private ConnectionData _ConnectionData;
 
 		#endregion Fields
 
@@ -146,7 +147,7 @@ namespace PrideNix.DesktopApp.Views
             }
             public bool LoginOk { get; set; }
             public string Uid { get; set; }
-            public ConnectionData ConnectionData { get; set; }
+            public ConnectionData ConnectionData { get => _ConnectionData; set { _ConnectionData = value; OnPropertyChanged(); } }
             #endregion Properties
 
             #region Methods
