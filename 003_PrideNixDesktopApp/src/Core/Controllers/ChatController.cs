@@ -473,7 +473,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                            var desktopNotification = await ApplicationController.Instance.ShowNotification(
                               notification.NotificationId,
                               $"<b>[{EncodeMarkup(notificationMessage.LastName)}, {EncodeMarkup(notificationMessage.FirstName)}]</b>: {notificationMessageText}",
-                              ToastNotificationType.Custom,
+                              ToastNotificationType.Error,
                               foreground,
                               windowGlassColor,
                               PackIconMaterialKind.CommentQuote,
