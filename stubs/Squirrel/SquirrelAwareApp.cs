@@ -11,9 +11,9 @@ namespace Squirrel
     public static class SquirrelAwareApp
     {
         public static void HandleEvents(Action<Version> onInitialInstall = null, Action<Version> onAppUpdate = null,
-            Action<Version> onAppUninstall = null, Action onFirstRun = null, string[] arguments = null)
+            Action<Version> onAppUninstall = null, Action onFirstRun = null)
         {
-            var args = arguments ?? Environment.GetCommandLineArgs().Skip(1).ToArray();
+            var args = Environment.GetCommandLineArgs().Skip(1).ToArray();
             if (args.Length == 0) return;
             if (args[0] == "--squirrel-firstrun")
             {

@@ -33,7 +33,7 @@ namespace Squirrel
         {
             var releases = ReleaseEntry.ParseReleaseFile(await ReadReleasesFile());
             var assembly = Assembly.GetEntryAssembly() ?? Assembly.GetCallingAssembly();
-            var current = new ReleaseEntry(null, Path.GetFileName(assembly.Location), 0, new SemanticVersion(assembly.GetName().Version));
+            var current = new ReleaseEntry(new SemanticVersion(assembly.GetName().Version));
             var newer = releases.Where(r => r.Version > current.Version).OrderBy(r => r.Version).ToList();
             return new UpdateInfo(current, newer.LastOrDefault() ?? current, newer);
         }
@@ -94,20 +94,14 @@ namespace Squirrel
 
     public class ReleaseEntry
     {
-        private static readonly Regex Line = new Regex(@"^\s*(?<sha1>[0-9a-fA-F]{40})\s+(?<file>\S+)\s+(?<size>\d+)\s*$");
+        private static readonly Regex Line = new Regex(@"^\s*[0-9a-fA-F]{40}\s+(?<file>\S+)\s+\d+\s*$");
         private static readonly Regex FullPackage = new Regex(@"-(?<version>\d+(\.\d+){1,3})-full\.nupkg$", RegexOptions.IgnoreCase);
 
-        public ReleaseEntry(string sha1, string filename, long filesize, SemanticVersion version)
+        public ReleaseEntry(SemanticVersion version)
         {
-            SHA1 = sha1;
-            Filename = filename;
-            Filesize = filesize;
             Version = version;
         }
 
-        public string SHA1 { get; }
-        public string Filename { get; }
-        public long Filesize { get; }
         public SemanticVersion Version { get; }
 
         internal static List<ReleaseEntry> ParseReleaseFile(string text)
@@ -117,11 +111,9 @@ namespace Squirrel
             {
                 var line = Line.Match(raw);
                 if (!line.Success) continue;
-                var file = line.Groups["file"].Value;
-                var package = FullPackage.Match(file);
+                var package = FullPackage.Match(line.Groups["file"].Value);
                 if (!package.Success) continue;
-                entries.Add(new ReleaseEntry(line.Groups["sha1"].Value, file, long.Parse(line.Groups["size"].Value),
-                    new SemanticVersion(System.Version.Parse(package.Groups["version"].Value))));
+                entries.Add(new ReleaseEntry(new SemanticVersion(System.Version.Parse(package.Groups["version"].Value))));
             }
             return entries;
         }
@@ -144,8 +136,6 @@ namespace Squirrel
         public override int GetHashCode() => Version.GetHashCode();
         public override string ToString() => Version.ToString(Version.Revision == 0 ? 3 : 4);
 
-        public static bool operator ==(SemanticVersion a, SemanticVersion b) => a is null ? b is null : a.Equals(b);
-        public static bool operator !=(SemanticVersion a, SemanticVersion b) => !(a == b);
         public static bool operator <(SemanticVersion a, SemanticVersion b) => Compare(a, b) < 0;
         public static bool operator >(SemanticVersion a, SemanticVersion b) => Compare(a, b) > 0;
 

@@ -12,7 +12,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 using ToastNotifications.Core;
-using ToastNotifications.Position;
 
 namespace ToastNotifications
 {
@@ -106,7 +105,7 @@ namespace ToastNotifications
         {
             Toast[] toasts;
             lock (_toasts) toasts = _toasts.ToArray();
-            var provider = _configuration.PositionProvider ?? new PrimaryScreenPositionProvider(Corner.TopRight, 10, 10);
+            var provider = _configuration.PositionProvider;
             double stacked = 0;
             for (var i = toasts.Length - 1; i >= 0; i--)
             {

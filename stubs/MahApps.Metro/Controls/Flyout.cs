@@ -1,16 +1,16 @@
 // Stand-in for the MahApps.Metro library (not served by any package registry here): a Flyout is a
-// panel with a header and a close button, laid over the MetroWindow's content at the side that
-// Position names. It is visible only while IsOpen (no slide animation). IsPinned = false lets a mouse
-// press outside it close it; IsModal dims the window content while it is open. Theme picks its colours.
+// panel with a header and a close button, laid over the right side of the MetroWindow's content. It
+// is visible only while IsOpen (no slide animation). IsPinned = false lets a mouse press outside it
+// close it; IsModal dims the window content while it is open.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
 namespace MahApps.Metro.Controls
 {
-    public enum Position { Left, Right, Top, Bottom }
+    public enum Position { Right }
 
-    public enum FlyoutTheme { Adapt, Light, Dark, Accent }
+    public enum FlyoutTheme { Adapt }
 
     /// <summary>Holds a window's flyouts, all stacked in one cell over the content.</summary>
     public class FlyoutsControl : ItemsControl
@@ -34,7 +34,7 @@ namespace MahApps.Metro.Controls
             nameof(IsPinned), typeof(bool), typeof(Flyout), new PropertyMetadata(true));
 
         public static readonly DependencyProperty PositionProperty = DependencyProperty.Register(
-            nameof(Position), typeof(Position), typeof(Flyout), new PropertyMetadata(Position.Left));
+            nameof(Position), typeof(Position), typeof(Flyout), new PropertyMetadata(Position.Right));
 
         public static readonly DependencyProperty ThemeProperty = DependencyProperty.Register(
             nameof(Theme), typeof(FlyoutTheme), typeof(Flyout), new PropertyMetadata(FlyoutTheme.Adapt));

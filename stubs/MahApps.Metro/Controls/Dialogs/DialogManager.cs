@@ -11,13 +11,13 @@ namespace MahApps.Metro.Controls.Dialogs
 
     public enum MessageDialogResult { Negative, Affirmative }
 
-    public enum MetroDialogColorScheme { Theme, Accented }
+    public enum MetroDialogColorScheme { Accented }
 
     public class MetroDialogSettings
     {
         public string AffirmativeButtonText { get; set; } = "OK";
         public string NegativeButtonText { get; set; } = "Cancel";
-        public MetroDialogColorScheme ColorScheme { get; set; } = MetroDialogColorScheme.Theme;
+        public MetroDialogColorScheme ColorScheme { get; set; }
     }
 
     public static class DialogManager
