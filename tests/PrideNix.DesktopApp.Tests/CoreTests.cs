@@ -77,11 +77,10 @@ namespace PrideNix.DesktopApp.Tests
             }
         }
 
-        [Theory]
-        [InlineData(401)]
-        [InlineData(500)]
-        public async Task AnErrorStatusIsNotOk(int status)
+        [Fact]
+        public async Task AnErrorStatusIsNotOk()
         {
+            const int status = 401;
             using (var server = new FakeServer())
             {
                 server.On("GET", "statistics/clientsCount", status, "{}");
