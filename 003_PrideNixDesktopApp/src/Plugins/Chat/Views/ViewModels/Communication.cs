@@ -84,7 +84,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
                     messages[i].ShowDateTime = i == 0 || messages[i - 1].Timestamp.Date != messages[i].Timestamp.Date;
                     messages[i].ShowBallonPointer = i == messages.Count - 1 || messages[i + 1].Side != messages[i].Side;
                 }
-                group.Unread = messages.Count(m => m.Side == MessageSide.You && m.UnreadStatus == Message.MessageUnreadStatus.UnRead);
+                group.Unread = group.UnreadMessages.Count();
             }
         }
 
@@ -107,8 +107,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
 
         public Message GetLastUnreadMessage()
         {
-            return MessagesGroups.SelectMany(g => g.Messages)
-                .Where(m => m.Side == MessageSide.You && m.UnreadStatus == Message.MessageUnreadStatus.UnRead)
+            return MessagesGroups.SelectMany(g => g.UnreadMessages)
                 .OrderBy(m => m.Timestamp)
                 .LastOrDefault();
         }

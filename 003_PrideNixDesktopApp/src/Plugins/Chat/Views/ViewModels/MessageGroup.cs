@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -30,11 +31,16 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
         public MessageCollection Messages { get; } = new MessageCollection();
 
         /// <summary>
+        /// The messages from the person that are not read yet.
+        /// </summary>
+        public IEnumerable<Message> UnreadMessages => Messages.Where(m => m.Side == MessageSide.You && m.UnreadStatus == Message.MessageUnreadStatus.UnRead);
+
+        /// <summary>
         /// Marks the person's unread messages read on the server.
         /// </summary>
         public void MarkAsRead()
         {
-            foreach (var message in Messages.Where(m => m.Side == MessageSide.You && m.UnreadStatus == Message.MessageUnreadStatus.UnRead).ToList())
+            foreach (var message in UnreadMessages.ToList())
             {
                 message.MarkAsRead();
             }
