@@ -1,9 +1,11 @@
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading.Tasks;
 using NLog;
 using NLog.Config;
 using NLog.Targets;
+using PrideNix.DesktopApp.Core.Local;
 using PrideNix.DesktopApp.Update;
 using Squirrel;
 using Xunit;
@@ -51,6 +53,33 @@ namespace PrideNix.DesktopApp.Tests
             Assert.Contains("Downloading version 999.1.0.0", log);
             Assert.DoesNotContain("No update found.", log);
             Assert.Contains(log, line => line.Contains("NotSupportedException"));
+        }
+
+        [Fact]
+        public async Task ATimerTickWhoseFeedFailsLogsTheErrorInsteadOfThrowing()
+        {
+            using (var server = new FakeServer())
+            {
+                var log = new MemoryTarget("updatetick") { Layout = "${message}" };
+                var configuration = LogManager.Configuration ?? new LoggingConfiguration();
+                configuration.AddRule(LogLevel.Trace, LogLevel.Fatal, log);
+                LogManager.Configuration = configuration;
+                var updates = (ApplicationUpdateManager)System.Activator.CreateInstance(typeof(ApplicationUpdateManager), true);
+                var previous = AppSettings.Instance.GetSetting<string>("UpdateUri");
+                AppSettings.Instance.SaveSetting("UpdateUri", server.Url + "updates");
+                try
+                {
+                    var tick = typeof(ApplicationUpdateManager).GetMethod("UpdateTimerCallback", BindingFlags.Instance | BindingFlags.NonPublic);
+                    await (Task)tick.Invoke(updates, null);
+                }
+                finally
+                {
+                    AppSettings.Instance.SaveSetting("UpdateUri", previous);
+                }
+
+                Assert.NotNull(server.Last("/updates/RELEASES"));
+                Assert.Contains(log.Logs, line => line.Contains("WebException"));
+            }
         }
     }
 }

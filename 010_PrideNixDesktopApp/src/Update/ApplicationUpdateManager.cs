@@ -192,6 +192,10 @@ namespace PrideNix.DesktopApp.Update
                         await GetUpdate(mgr);
                     }
                 }
+                catch (Exception ex)
+                {
+                    logger.Error(ex);
+                }
                 finally
                 {
                     updatingApp = false;
@@ -273,7 +277,7 @@ namespace PrideNix.DesktopApp.Update
 
                 // Make sure start menu shortcut is up to date
                 var links = ShortcutLocation.StartMenu | ShortcutLocation.Desktop | ShortcutLocation.Startup;
-                var exeName = Path.GetFileName(Assembly.GetEntryAssembly().Location);
+                var exeName = CheckExeFileName(Path.GetFileName(Assembly.GetEntryAssembly().Location));
                 try
                 {
                     mgr.RemoveShortcutsForExecutable(exeName, links);
