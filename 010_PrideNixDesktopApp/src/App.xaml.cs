@@ -196,9 +196,9 @@ namespace PrideNix.DesktopApp
             {
                 _logger.Error(() => e.ExceptionObject.ToString());
 
-                // The mutex is released before the new process starts, so its single-instance
-                // check finds no owner and does not abort.
-                ReleaseMutex();
+                // The mutex is released on the startup thread that owns it, before the new process
+                // starts, so its single-instance check finds no owner and does not abort.
+                Dispatcher.Invoke(ReleaseMutex);
 
                 Process.Start(ResourceAssembly.Location);
                 Application.Current.Shutdown();
