@@ -30,6 +30,7 @@ namespace PrideNix.DesktopApp
     public partial class MainWindow : MetroWindow, IMainWindow
     {
         private bool loginInProgress;
+        private readonly object loginLock = new object();
         private static Logger _logger = new Logger(typeof(MainWindow));
 
         /// <summary>
@@ -271,9 +272,8 @@ namespace PrideNix.DesktopApp
             {
                 if (online)
                 {
-                    // Removes only the "(Offline)" text and leaves the space added before it, so
-                    // the title keeps one trailing space after going back online.
-                    Title = this.Title.Replace("(Offline)", "");
+                    // Removes the " (Offline)" suffix together with the space added before it.
+                    Title = this.Title.Replace(" (Offline)", "");
                 }
                 else
                 {
@@ -569,21 +569,21 @@ namespace PrideNix.DesktopApp
         }
 
         /// <summary>
-        /// Blocks the calling thread until no other login is running, so only one login dialog is
-        /// shown at a time. The wait is a plain 10 ms sleep loop over a field with no lock, so a
-        /// caller on the dispatcher thread stalls the UI while it waits.
+        /// Returns false at once while another login is running, so only one login dialog is
+        /// shown at a time and the calling thread, the dispatcher's included, is never held.
         /// </summary>
         public bool LoginDialog()
         {
-            while (loginInProgress)
+            lock (loginLock)
             {
-                Thread.Sleep(10);
+                if (loginInProgress)
+                    return false;
+                loginInProgress = true;
             }
-            loginInProgress = true;
             try
             {
-                // Returns true at once when a session already exists, so a waiter released by an
-                // earlier successful login does not open a second dialog.
+                // Returns true at once when a session already exists, so a request made after a
+                // successful login does not open a second dialog.
                 if (ApplicationController.Instance.ConnectionData != null)
                     return true;
 
