@@ -20,6 +20,7 @@ using PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Models;
 using PrideNix.DesktopApp.Views;
 using Xunit;
 using OlsApi = ols::PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Api.AmIntegratedAppointmentRequestsApi;
+using OlsDatePickVm = ols::PrideNix.DesktopApp.Views.DatePickWindow.Vm;
 using OlsListVm = ols::PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls.OlsAppointmentListControl.Vm;
 using OlsPlugin = ols::PrideNix.DesktopApp.Plugins.OlsAppointments.OlsAppointmentsPlugin;
 using OlsSettings = ols::PrideNix.DesktopApp.Plugins.OlsAppointments.OlsAppointmentsPluginSettings;
@@ -164,6 +165,15 @@ namespace PrideNix.DesktopApp.Tests
             vm.ShowConfirmedApointments = false;
             Assert.Equal((false, false, true), (vm.ShowAllApointments, vm.ShowConfirmedApointments, vm.ShowUnconfirmedApointments));
             Assert.Equal(3, reloads);
+        }
+
+        [Fact]
+        public void ThePickedMinuteWrapsWithinTheHour()
+        {
+            var vm = new OlsDatePickVm { Minute = 60 };
+            Assert.Equal(0, vm.Minute);
+            vm.Minute = -1;
+            Assert.Equal(59, vm.Minute);
         }
 
         [Fact]

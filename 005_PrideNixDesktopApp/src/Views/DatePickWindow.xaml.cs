@@ -95,8 +95,8 @@ namespace PrideNix.DesktopApp.Views
                 get { return minute; }
                 set
                 {
-                    if (value > 60) value = 0;
-                    if (value < 0) value = 60;
+                    if (value > 59) value = 0;
+                    if (value < 0) value = 59;
                     minute = value; OnPropertyChanged("Minute");
                 }
             }
