@@ -78,7 +78,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments
                                     foreground: toastForeground,
                                     background: toastBackground,
                                     icon: (PackIconMaterialKind)242,
-                                    settings: new NotificationSettings());
+                                    settings: GetOlsAppointmentNotificationSettings());
 
                                 if(popup != null)
                                 {
