@@ -154,7 +154,7 @@ namespace PrideNix.DesktopApp.Views
             if (!string.IsNullOrEmpty(this.ViewModel.Appointment.PersonId))
             {
                 var patientData = await apiService.GetPatientAsync(this.ViewModel.Appointment.PersonId, true);
-                // A failed call or empty data shows nothing and leaves the window open.
+                // A failed call or empty data is shown and leaves the window open.
                 if (patientData.Ok && patientData.Data != null)
                 {
                     var patient = patientData.Data;
@@ -171,6 +171,10 @@ namespace PrideNix.DesktopApp.Views
                     {
                         MessageBox.Show("this client doen't have any pets");
                     }
+                }
+                else
+                {
+                    MessageBox.Show(this, patientData.Message, "Client Lookup Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             }
             else
@@ -199,6 +203,10 @@ namespace PrideNix.DesktopApp.Views
                     var dataTask = Task.Run(() => { return patientData; });
                     var window = (Application.Current.MainWindow as IMainWindow);
                     window.ShowPrepareAction(dataTask);
+                }
+                else
+                {
+                    MessageBox.Show(this, patientData.Message, "Client Lookup Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             }
             else
