@@ -449,9 +449,9 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
                 {
                     //GetDays
                     if (daysDifference > 0)
-                        return string.Format("(in {0} {1})", daysDifference, "days".Pluralize(daysDifference));
+                        return string.Format("(in {0} {1})", daysDifference, "day".Pluralize(daysDifference));
                     else
-                        return string.Format("({0} {1} ago)", Math.Abs(daysDifference), "days".Pluralize(daysDifference));
+                        return string.Format("({0} {1} ago)", Math.Abs(daysDifference), "day".Pluralize(daysDifference));
                 }
 
                 if (daysDifference >= 0)

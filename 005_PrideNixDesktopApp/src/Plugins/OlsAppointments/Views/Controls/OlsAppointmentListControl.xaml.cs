@@ -555,8 +555,8 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
                 if (Math.Abs(diff) > 3)
                 {
                     if (diff <= 0)
-                        return $"({Math.Abs(diff)} {"days".Pluralize(diff)} ago)";
-                    return $"(in {diff} {"days".Pluralize(diff)})";
+                        return $"({Math.Abs(diff)} {"day".Pluralize(diff)} ago)";
+                    return $"(in {diff} {"day".Pluralize(diff)})";
                 }
 
                 if (diff >= 0)
