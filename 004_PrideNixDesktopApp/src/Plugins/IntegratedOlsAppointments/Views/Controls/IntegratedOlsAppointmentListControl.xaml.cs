@@ -26,6 +26,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
         public bool LoadingData { get; set; }
         private bool _dataLoaded;
         private bool _showingConfirmed;
+        private int loadCount;
 
         /// <summary>
         /// Builds the view model before subscribing to market changes, so a market switch can
@@ -97,22 +98,29 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
         }
 
         /// <summary>
-        /// Shows the ring on the calling thread, loads on a worker, then always hides the ring and
-        /// shows the grid through the controller, even when the request fails or throws.
+        /// Shows the ring on the calling thread, loads on a worker, then hides the ring and shows
+        /// the grid through the controller, even when the request fails or throws. A load that a
+        /// newer one has overtaken leaves the list and the ring to the newer one.
         /// </summary>
         private void GetOlsAppointmentBg()
         {
+            var load = ++loadCount;
             ControlProgressRing.IsActive = true;
             Task.Run(async () =>
             {
                 try
                 {
-                    await GetOlsAppointment();
+                    await GetOlsAppointment(load);
+                }
+                catch (Exception ex)
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() => MessageBox.Show(ex.Message));
                 }
                 finally
                 {
                     ApplicationController.Instance.CheckAndInvokeAsync(() =>
                     {
+                        if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
                         AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
                     });
@@ -120,7 +128,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
             });
         }
 
-        private async Task GetOlsAppointment()
+        private async Task GetOlsAppointment(int load)
         {
 
             // Swaps in an empty list before the request so rows from the previous page do not stay
@@ -133,6 +141,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
             var filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.All;
             // Requests the current page with the All filter and a page size of 100.
             var appointmentsResults = await api.GetAppointmentRequests(ViewModel.PageNumber, filterOption, true, 100);
+            if (load != loadCount) return;
             // On a failed result the list stays empty rather than showing stale rows.
             if(appointmentsResults.Ok)
             {

@@ -31,6 +31,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
     {
         private bool _dataLoaded;
         private bool _showingConfirmed;
+        private int loadCount;
 
 
         public bool LoadingData { get; set; }
@@ -108,14 +109,21 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
 
         private void GetOlsAppointmentBg()
         {
+            var load = ++loadCount;
             ControlProgressRing.IsActive = true;
             // The fetch runs off the UI thread. The finally stops the ring and shows the grid even
-            // if the request throws. The grid starts collapsed in XAML and first appears here.
+            // if the request throws, unless a newer fetch has started since. The grid starts
+            // collapsed in XAML and first appears here.
             Task.Run(async () =>
             {
                 try
                 {
-                    await GetOlsAppointment();
+                    await GetOlsAppointment(load);
+                }
+                catch (Exception ex)
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() =>
+                        MessageBox.Show(ex.Message, "Loading Appointments Failed", MessageBoxButton.OK, MessageBoxImage.Warning));
                 }
                 finally
                 {
@@ -123,6 +131,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
                     // directly, so the reset goes through CheckAndInvokeAsync.
                     ApplicationController.Instance.CheckAndInvokeAsync(() =>
                     {
+                        if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
                         AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
                     });
@@ -130,7 +139,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
             });
         }
 
-        private async Task GetOlsAppointment()
+        private async Task GetOlsAppointment(int load)
         {
             // The grid is emptied before the request. If the call is not Ok it stays empty, or
             // stays null on the first load.
@@ -147,6 +156,8 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
             if (ViewModel.ShowUnconfirmedApointments) outcome = AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon;
             // Pages are 1-based, with 100 rows per page.
             var confirmations = await api.GetAppointmentRequests(ViewModel.PageNumber, outcome, true, 100);
+            // A newer fetch has started since: its result is the one shown.
+            if (load != loadCount) return;
             if (confirmations.Ok)
             {
                 var data = new ObservableCollection<OlsAppointment>(confirmations.Data) ;
