@@ -50,11 +50,12 @@ namespace PrideNix.DesktopApp.Views
             else
             {
                 // Any other appointment type gets a stub whose request id is the appointment id,
-                // so actions are sent under that id.
+                // so actions are sent under that id, and whose date is the appointment's.
                 OlsAppointment = new OlsAppointment()
                 {
                     AppointmentId = appointment.AppointmentId,
-                    AppointmentRequestId = appointment.AppointmentId
+                    AppointmentRequestId = appointment.AppointmentId,
+                    Date = appointment.Date
                 };
 
             }
@@ -162,8 +163,8 @@ namespace PrideNix.DesktopApp.Views
         }
 
         /// <summary>
-        /// For a request, the picker starts at the date SetAppointment wrote onto it. The chosen
-        /// day and time are sent as the new slot.
+        /// The picker starts at the appointment's date (for a request, the date SetAppointment
+        /// wrote onto it). The chosen day and time are sent as the new slot.
         /// </summary>
         private async void btnSchedule_Click(object sender, RoutedEventArgs e)
         {
