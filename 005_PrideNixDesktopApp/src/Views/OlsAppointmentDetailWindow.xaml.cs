@@ -119,6 +119,10 @@ namespace PrideNix.DesktopApp.Views
                     (Application.Current.MainWindow as IMainWindow)
                         .ShowPrepareAction(Task.Run(() => { return ret; }), null);
                 }
+                else
+                {
+                    MessageBox.Show(this, ret.Message, "Client Lookup Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
             }
             else
             {
