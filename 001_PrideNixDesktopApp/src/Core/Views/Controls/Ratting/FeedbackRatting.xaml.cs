@@ -15,11 +15,11 @@ namespace PrideNix.DesktopApp.Core.Views.Controls.Ratting
         /// </summary>
         private int _max = 5;
         /// <summary>
-        /// The dependency property is registered as "Rating" while the CLR wrapper is named Value.
+        /// The rating, 0..5; bindable two-way.
         /// </summary>
         public static readonly DependencyProperty ValueProperty
         = DependencyProperty.Register(
-            "Rating",
+            "Value",
             typeof(int),
             typeof(FeedbackRatting),
             new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(RatingChanged)));
