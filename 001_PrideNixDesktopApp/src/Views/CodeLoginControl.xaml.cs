@@ -34,7 +34,7 @@ namespace PrideNix.DesktopApp.Views
         /// </summary>
         private void CodeLoginControl_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            bool disable = false;
+            bool disable = !btnLogin.IsEnabled;
             if (e.Key == Key.Return)
             {
                 if (!disable
