@@ -70,6 +70,8 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         public Vm ViewModel { get; set; }
 
+        private int loadCount;
+
         public PrepareClientInfoControl()
         {
             this.InitializeComponent();
@@ -80,6 +82,7 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         public void SetPatient(PatientDto patient, string appointmentId = null)
         {
+            ++loadCount;
             this.ViewModel.Patient = patient;
         }
 
@@ -89,6 +92,7 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         public void SetPatient(Task<ApiResponse<PatientDto>> patientTask, string appointmentId = null)
         {
+            var load = ++loadCount;
             this.ViewModel.Patient = new PatientDto() { Name = "Loading ..." };
             var task = Task.Run(async () =>
             {
@@ -99,6 +103,8 @@ namespace PrideNix.DesktopApp.Views.Controls
                     // marshalled back through the Dispatcher.
                     this.Dispatcher.Invoke(() =>
                     {
+                        if (load != loadCount)
+                            return;
                         this.ViewModel.Patient = patientResponse.Data;
                     });
                 }
