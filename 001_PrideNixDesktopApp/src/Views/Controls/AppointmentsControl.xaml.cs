@@ -267,11 +267,11 @@ namespace PrideNix.DesktopApp.Views.Controls
                     {
                         if (difference > 0)
                         {
-                            return $"(in {difference} {"days".Pluralize(difference)})";
+                            return $"(in {difference} {"day".Pluralize(difference)})";
                         }
                         else
                         {
-                            return $"({Math.Abs(difference)} {"days".Pluralize(difference)} ago)";
+                            return $"({Math.Abs(difference)} {"day".Pluralize(difference)} ago)";
                         }
                     }
                     else
