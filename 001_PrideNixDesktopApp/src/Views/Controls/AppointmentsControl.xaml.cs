@@ -431,12 +431,14 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// and, if both that day and the next found day have at most smallTileLimit appointments,
         /// the next day too. A busier second day moves on to the following column instead.
         /// </summary>
-        private void GetAppointments(DateTime day, bool goBackward = false)
+        private void GetAppointments(DateTime day, bool goBackward, int load)
         {
             AmAppointmentsApi api = ApplicationController.Instance.GetApi<AmAppointmentsApi>();
             int days = goBackward ? -6 : 6;
             var task = api.GetAppointmentsForNDays(day, days);
             task.Wait();
+            // A newer page load has started since; its result fills the columns.
+            if (load != loadCount) return;
             // Groups the results by calendar date. Keys are midnight values from .Date, which is
             // what the day walkers rely on.
             Dictionary<DateTime, List<AppointmentResume>> dates = new Dictionary<DateTime, List<AppointmentResume>>();
@@ -593,6 +595,8 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         bool dataLoaded = false;
 
+        private int loadCount;
+
         private async void AppointmentsController_Loaded(object sender, RoutedEventArgs e)
         {
             // Loads today only on the first visible load. After that, the paging buttons drive
@@ -605,10 +609,11 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         /// <summary>
         /// Clears the columns and shows the progress ring, then loads on a worker thread. The
-        /// finally block hides the ring even if the load throws.
+        /// finally block hides the ring even if the load throws, unless a newer load has started.
         /// </summary>
         private void GetAppointmentsBg(DateTime date, bool goBackward = false)
         {
+            var load = ++loadCount;
             ApplicationController.Instance.CheckAndInvoke(() =>
             {
                 dates[0].Dates.Clear();
@@ -622,13 +627,14 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 try
                 {
-                    GetAppointments(date, goBackward);
+                    GetAppointments(date, goBackward, load);
                 }
                 finally
                 {
                     ApplicationController.Instance.CheckAndInvokeAsync(() =>
                     {
-                        ControlProgressRing.IsActive = false;
+                        if (load == loadCount)
+                            ControlProgressRing.IsActive = false;
                     });
                 }
             });
