@@ -401,7 +401,7 @@ namespace PrideNix.DesktopApp.Views.Controls
 
                 if (Math.Abs(days) > 3)
                 {
-                    return days > 0 ? $"(in {days} {"days".Pluralize(days)})" : $"({Math.Abs(days)} {"days".Pluralize(days)} ago)";
+                    return days > 0 ? $"(in {days} {"day".Pluralize(days)})" : $"({Math.Abs(days)} {"day".Pluralize(days)} ago)";
                 }
 
                 // Today and the next three days show the plain weekday; past days within three
