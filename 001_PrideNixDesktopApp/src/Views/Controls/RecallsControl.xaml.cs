@@ -34,6 +34,8 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private bool dataLoaded = false;
 
+        private int loadCount;
+
         /// <summary>
         /// Property name defaults to the caller, so the bare call raises the change for the
         /// property being set.
@@ -166,15 +168,16 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private void GetRecallsBg(DateTime from, DateTime to)
         {
+            var load = ++loadCount;
             // Turned off in the finally, so the ring stops and the grid shows even when the fetch
-            // throws.
+            // throws, unless a newer fetch has started.
             ControlProgressRing.IsActive = true;
 
             Task.Run(async () =>
             {
                 try
                 {
-                    await GetRecalls(from, to);
+                    await GetRecalls(from, to, load);
                 }
                 finally
                 {
@@ -182,6 +185,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                     // dispatcher.
                     ApplicationController.Instance.CheckAndInvokeAsync(() =>
                     {
+                        if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
                         AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
                     });
@@ -189,7 +193,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             });
         }
 
-        private async Task GetRecalls(DateTime from, DateTime to)
+        private async Task GetRecalls(DateTime from, DateTime to, int load)
         {
             // Clears the old day's rows at once, so a failed fetch shows an empty grid and not
             // stale data. A null list stays null.
@@ -201,6 +205,8 @@ namespace PrideNix.DesktopApp.Views.Controls
             var apiGetPatientServices = ApplicationController.Instance.GetApi<AmAppointmentsApi>();
 
             var apiResp = await apiGetPatientServices.GetListOfRecallsAsync(from, true);
+            // A newer fetch has started since; its day fills the grid.
+            if (load != loadCount) return;
 
             if (apiResp.Ok)
             {
