@@ -179,6 +179,13 @@ namespace PrideNix.DesktopApp.Views.Controls
                 {
                     await GetRecalls(from, to, load);
                 }
+                catch (Exception ex)
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() =>
+                    {
+                        MessageBox.Show($"Something went wrong. {ex.Message}", "Error loading reminders", MessageBoxButton.OK, MessageBoxImage.Error);
+                    });
+                }
                 finally
                 {
                     // The finally runs on a pool thread; UI elements may only be touched from the
