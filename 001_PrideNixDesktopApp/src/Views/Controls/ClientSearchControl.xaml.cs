@@ -187,35 +187,41 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private async Task PerformSearch(string searchStr)
         {
-            ApplicationController.Instance.CheckAndInvoke(() =>
-            {
-                if (this.ViewModel.Results != null) { this.ViewModel.Results.Clear(); }
-            });
-            var response = await ApplicationController.Instance.GetApi<AmProviderServicesApi>().GetPatientsAsync(searchStr);
-            var patients = response.Data;
-            if (patients != null && patients.Count > 0)
+            try
             {
                 ApplicationController.Instance.CheckAndInvoke(() =>
                 {
-                    // Clearing again right before adding keeps a single result group even if
-                    // another search finished in the meantime.
-                    this.ViewModel.Results.Clear();
-                    this.ViewModel.Results.Add(new SearchResult() { Patients = patients, SearchString = searchStr });
+                    if (this.ViewModel.Results != null) { this.ViewModel.Results.Clear(); }
                 });
-            }
-            else
-            {
-                // Without an enclosing MetroWindow no message is shown; only the ring is hidden.
-                var window = TreeHelper.TryFindParent<MetroWindow>(this);
-                if (window != null)
+                var response = await ApplicationController.Instance.GetApi<AmProviderServicesApi>().GetPatientsAsync(searchStr);
+                var patients = response.Data;
+                if (patients != null && patients.Count > 0)
                 {
-                    await window.ShowMessageAsync("No Results", $"No patients/clients were found searching by \"{searchStr}\"");
+                    ApplicationController.Instance.CheckAndInvoke(() =>
+                    {
+                        // Clearing again right before adding keeps a single result group even if
+                        // another search finished in the meantime.
+                        this.ViewModel.Results.Clear();
+                        this.ViewModel.Results.Add(new SearchResult() { Patients = patients, SearchString = searchStr });
+                    });
+                }
+                else
+                {
+                    // Without an enclosing MetroWindow no message is shown; only the ring is hidden.
+                    var window = TreeHelper.TryFindParent<MetroWindow>(this);
+                    if (window != null)
+                    {
+                        await window.ShowMessageAsync("No Results", $"No patients/clients were found searching by \"{searchStr}\"");
+                    }
                 }
             }
-            ApplicationController.Instance.CheckAndInvoke(() =>
+            finally
             {
-                this.ControlProgressRing.Visibility = Visibility.Hidden;
-            });
+                ApplicationController.Instance.CheckAndInvoke(() =>
+                {
+                    this.ControlProgressRing.Visibility = Visibility.Hidden;
+                });
+            }
         }
 
         /// <summary>
