@@ -81,11 +81,13 @@ namespace PrideNix.DesktopApp.Core.Views.Controls
                 {
                     if (_notificationSettings != value)
                     {
+                        if (_notificationSettings != null)
+                        {
+                            _notificationSettings.PropertyChanged -= _notificationSettings_PropertyChanged;
+                        }
                         _notificationSettings = value;
                         if (value != null)
                         {
-                            // The handler is never removed from the old settings object, so a
-                            // replaced instance can still raise notifications here.
                             _notificationSettings.PropertyChanged += _notificationSettings_PropertyChanged;
                         }
 
