@@ -41,6 +41,8 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private bool loadingAutoComplete = false;
 
+        private int loadCount;
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void OnPropertyChanged([CallerMemberName] string property = null)
@@ -187,6 +189,7 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private async Task PerformSearch(string searchStr)
         {
+            var load = ++loadCount;
             try
             {
                 ApplicationController.Instance.CheckAndInvoke(() =>
@@ -194,6 +197,8 @@ namespace PrideNix.DesktopApp.Views.Controls
                     if (this.ViewModel.Results != null) { this.ViewModel.Results.Clear(); }
                 });
                 var response = await ApplicationController.Instance.GetApi<AmProviderServicesApi>().GetPatientsAsync(searchStr);
+                // A newer search has started since; its results are shown.
+                if (load != loadCount) return;
                 var patients = response.Data;
                 if (patients != null && patients.Count > 0)
                 {
@@ -219,7 +224,8 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 ApplicationController.Instance.CheckAndInvoke(() =>
                 {
-                    this.ControlProgressRing.Visibility = Visibility.Hidden;
+                    if (load == loadCount)
+                        this.ControlProgressRing.Visibility = Visibility.Hidden;
                 });
             }
         }
