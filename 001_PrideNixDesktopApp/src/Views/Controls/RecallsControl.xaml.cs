@@ -34,6 +34,8 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private bool dataLoaded = false;
 
+        private int loadCount;
+
         /// <summary>
         /// Property name defaults to the caller, so the bare call raises the change for the
         /// property being set.
@@ -166,15 +168,23 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private void GetRecallsBg(DateTime from, DateTime to)
         {
+            var load = ++loadCount;
             // Turned off in the finally, so the ring stops and the grid shows even when the fetch
-            // throws.
+            // throws, unless a newer fetch has started.
             ControlProgressRing.IsActive = true;
 
             Task.Run(async () =>
             {
                 try
                 {
-                    await GetRecalls(from, to);
+                    await GetRecalls(from, to, load);
+                }
+                catch (Exception ex)
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() =>
+                    {
+                        MessageBox.Show($"Something went wrong. {ex.Message}", "Error loading reminders", MessageBoxButton.OK, MessageBoxImage.Error);
+                    });
                 }
                 finally
                 {
@@ -182,6 +192,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                     // dispatcher.
                     ApplicationController.Instance.CheckAndInvokeAsync(() =>
                     {
+                        if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
                         AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
                     });
@@ -189,7 +200,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             });
         }
 
-        private async Task GetRecalls(DateTime from, DateTime to)
+        private async Task GetRecalls(DateTime from, DateTime to, int load)
         {
             // Clears the old day's rows at once, so a failed fetch shows an empty grid and not
             // stale data. A null list stays null.
@@ -201,6 +212,8 @@ namespace PrideNix.DesktopApp.Views.Controls
             var apiGetPatientServices = ApplicationController.Instance.GetApi<AmAppointmentsApi>();
 
             var apiResp = await apiGetPatientServices.GetListOfRecallsAsync(from, true);
+            // A newer fetch has started since; its day fills the grid.
+            if (load != loadCount) return;
 
             if (apiResp.Ok)
             {
@@ -401,7 +414,7 @@ namespace PrideNix.DesktopApp.Views.Controls
 
                 if (Math.Abs(days) > 3)
                 {
-                    return days > 0 ? $"(in {days} {"days".Pluralize(days)})" : $"({Math.Abs(days)} {"days".Pluralize(days)} ago)";
+                    return days > 0 ? $"(in {days} {"day".Pluralize(days)})" : $"({Math.Abs(days)} {"day".Pluralize(days)} ago)";
                 }
 
                 // Today and the next three days show the plain weekday; past days within three
