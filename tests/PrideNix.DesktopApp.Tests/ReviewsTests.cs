@@ -47,13 +47,15 @@ namespace PrideNix.DesktopApp.Tests
 
                 vm.PageNumber += 1;
                 vm.PageNumber -= 2;
-                var response = await Seam.App.GetApi<ReviewsApi>().GetReviews(vm.PageNumber, DateTime.Today.AddDays(1), DateTime.Today.AddDays(-100));
+                var response = await Seam.App.GetApi<ReviewsApi>().GetReviews(vm.PageNumber, DateTime.Today.AddDays(-100), DateTime.Today.AddDays(1));
                 vm.Reviews = new ObservableCollection<Review>(response.Data);
 
                 var request = server.Last("/Reviews");
                 Assert.Equal("/amreviewsapi/v1/Reviews", request.Path);
                 Assert.Contains("PageNumber=2", request.Query);
                 Assert.Contains("PublishStatus=all", request.Query);
+                Assert.Contains("DateFrom=" + DateTime.Today.AddDays(-100).ToString("yyyy-MM-dd"), request.Query);
+                Assert.Contains("DateTo=" + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), request.Query);
                 Assert.Equal("Bearer t-8", request.Authorization);
                 Assert.Equal("Ann Lee Great visit 2024-05-02", $"{vm.Reviews[0].FirstName} {vm.Reviews[0].LastName} {vm.Reviews[0].Message} {vm.Reviews[0].ReceivedDate:yyyy-MM-dd}");
                 Assert.Contains("ReviewsListVisible", raised);

@@ -64,9 +64,11 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Api
 				AccessToken = GetAutorizationToken()
 			};
 
-			// Requests every publish status; PageNumber selects the page.
+			// Requests every publish status received between the two dates; PageNumber selects the page.
 			parameters.AddParameter("PublishStatus", "all", ParameterType.QueryString);
 			parameters.AddParameter("PageNumber", pageNumber, ParameterType.QueryString);
+			parameters.AddParameter("DateFrom", dateFrom.ToString("yyyy-MM-dd"), ParameterType.QueryString);
+			parameters.AddParameter("DateTo", dateTo.ToString("yyyy-MM-dd"), ParameterType.QueryString);
 
 			return await GetData<List<Review>>("Reviews", parameters);
 		}

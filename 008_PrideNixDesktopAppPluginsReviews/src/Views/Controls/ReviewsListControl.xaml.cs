@@ -148,9 +148,9 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
 
  
             // Requests the current page for the window from 100 days before today up to tomorrow.
-            // For example, if today is the 10th, the window is the 11th back to 100 days before
-            // the 10th.
-            var response = await ApplicationController.Instance.GetApi<ReviewsApi>().GetReviews(ViewModel.PageNumber, DateTime.Today.AddDays(1), DateTime.Today.AddDays(-100));
+            // For example, if today is the 10th, the window is 100 days before the 10th up to the
+            // 11th.
+            var response = await ApplicationController.Instance.GetApi<ReviewsApi>().GetReviews(ViewModel.PageNumber, DateTime.Today.AddDays(-100), DateTime.Today.AddDays(1));
 
             // On a failed response the list stays as set above, so a reload after a failure shows
             // an empty or null list.
