@@ -32,7 +32,7 @@ namespace PrideNix.DesktopApp.Tests
                 server.On("GET", "Prescriptions/refills", 200, "[" + RefillJson + "]");
                 Start(server);
 
-                var response = await Seam.App.GetApi<RefillsApi>().GetRefills();
+                var response = await Seam.App.GetApi<RefillsApi>().GetRefills(2);
 
                 Assert.True(response.Ok);
                 var refill = Assert.Single(response.Data);
@@ -40,6 +40,7 @@ namespace PrideNix.DesktopApp.Tests
                 Assert.Equal(2.5m, refill.RxQuantity);
                 var request = server.Last("Prescriptions/refills");
                 Assert.Equal("/prescriptionsapi/Prescriptions/refills", request.Path);
+                Assert.Contains("PageNumber=2", request.Query);
                 Assert.Equal("Bearer t-7", request.Authorization);
             }
         }

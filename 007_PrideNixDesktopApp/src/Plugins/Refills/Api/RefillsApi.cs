@@ -33,14 +33,15 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Api
         }
 
         /// <summary>
-        /// The request carries no page parameter, so each call asks for the same resource.
+        /// PageNumber selects the page of refill requests.
         /// </summary>
-        public async Task<ApiResponse<List<Refill>>> GetRefills()
+        public async Task<ApiResponse<List<Refill>>> GetRefills(int pageNumber)
         {
             var apiCallParams = new ApiCallParameters
             {
                 AccessToken = GetAutorizationToken()
             };
+            apiCallParams.AddParameter("PageNumber", pageNumber, ParameterType.QueryString);
             
             return await this.GetData<List<Refill>>("Prescriptions/refills", apiCallParams);
         }

@@ -129,7 +129,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                 ViewModel.Refills = new ObservableCollection<Refill>();
             }
 
-            var getRefillsResponse = await ApplicationController.Instance.GetApi<RefillsApi>().GetRefills();
+            var getRefillsResponse = await ApplicationController.Instance.GetApi<RefillsApi>().GetRefills(ViewModel.PageNumber);
 
             // On a failed response the list stays empty (or null on first load) and no error is
             // shown.
