@@ -405,20 +405,23 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
             });
         }
 
+        /// <summary>
+        /// The list is assigned on the UI thread, where its collection view is made and bound.
+        /// </summary>
         private async Task GetAppointmentConfirmations(DateTime from, DateTime to, bool confirmed)
         {
             // An already loaded list is swapped for an empty one so the previous day's rows vanish
             // while loading. On the first load it stays null.
             if (ViewModel.AppointmentConfirmations != null)
             {
-                ViewModel.AppointmentConfirmations = new ObservableCollection<AppointmentDto>();
+                ApplicationController.Instance.CheckAndInvoke(() => ViewModel.AppointmentConfirmations = new ObservableCollection<AppointmentDto>());
             }
             var result = await ApplicationController.Instance.GetApi<AmProviderServicesApi>().GetSchedulesFast(from, to, true);
             // When the request fails, the list stays empty, or null on the first load.
             if (result.Ok)
             {
                 var collection = new ObservableCollection<AppointmentDto>(result.Data);
-                ViewModel.AppointmentConfirmations = collection;
+                ApplicationController.Instance.CheckAndInvoke(() => ViewModel.AppointmentConfirmations = collection);
             }
             // Both flags are set whether or not the request succeeded.
             LoadingData = true;
