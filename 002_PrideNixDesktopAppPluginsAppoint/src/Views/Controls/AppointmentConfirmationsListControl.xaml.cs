@@ -386,19 +386,23 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
 
         public bool LoadingData { get; set; }
 
+        private int loadCount;
+
         /// <summary>
         /// The ring is switched on here, on the calling thread, before the fetch moves to a pool
-        /// thread. The ring and grid are then updated back through CheckAndInvokeAsync. The grid
-        /// stays collapsed until the first load finishes.
+        /// thread. The ring and grid are then updated back through CheckAndInvokeAsync, unless a
+        /// newer load has started. The grid stays collapsed until the first load finishes.
         /// </summary>
         private void GetAppointmentConfirmationsBg(DateTime @from, DateTime to, bool confirmed)
         {
             ControlProgressRing.IsActive = true;
+            var load = ++loadCount;
             Task.Run(async () =>
             {
-                await GetAppointmentConfirmations(@from, to, confirmed);
+                await GetAppointmentConfirmations(@from, to, confirmed, load);
                 ApplicationController.Instance.CheckAndInvokeAsync(() =>
                 {
+                    if (load != loadCount) return;
                     ControlProgressRing.IsActive = false;
                     AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
                 });
@@ -408,7 +412,7 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
         /// <summary>
         /// The list is assigned on the UI thread, where its collection view is made and bound.
         /// </summary>
-        private async Task GetAppointmentConfirmations(DateTime from, DateTime to, bool confirmed)
+        private async Task GetAppointmentConfirmations(DateTime from, DateTime to, bool confirmed, int load)
         {
             // An already loaded list is swapped for an empty one so the previous day's rows vanish
             // while loading. On the first load it stays null.
@@ -417,11 +421,16 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
                 ApplicationController.Instance.CheckAndInvoke(() => ViewModel.AppointmentConfirmations = new ObservableCollection<AppointmentDto>());
             }
             var result = await ApplicationController.Instance.GetApi<AmProviderServicesApi>().GetSchedulesFast(from, to, true);
-            // When the request fails, the list stays empty, or null on the first load.
+            // When the request fails, the list stays empty, or null on the first load. A newer
+            // load's result is the one shown.
             if (result.Ok)
             {
                 var collection = new ObservableCollection<AppointmentDto>(result.Data);
-                ApplicationController.Instance.CheckAndInvoke(() => ViewModel.AppointmentConfirmations = collection);
+                ApplicationController.Instance.CheckAndInvoke(() =>
+                {
+                    if (load == loadCount)
+                        ViewModel.AppointmentConfirmations = collection;
+                });
             }
             // Both flags are set whether or not the request succeeded.
             LoadingData = true;
