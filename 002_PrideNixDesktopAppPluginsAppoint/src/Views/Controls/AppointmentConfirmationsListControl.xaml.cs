@@ -399,13 +399,23 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
             var load = ++loadCount;
             Task.Run(async () =>
             {
-                await GetAppointmentConfirmations(@from, to, confirmed, load);
-                ApplicationController.Instance.CheckAndInvokeAsync(() =>
+                try
                 {
-                    if (load != loadCount) return;
-                    ControlProgressRing.IsActive = false;
-                    AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
-                });
+                    await GetAppointmentConfirmations(@from, to, confirmed, load);
+                }
+                catch (Exception e)
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() => MessageBox.Show(e.Message, "Error loading appointments", MessageBoxButton.OK, MessageBoxImage.Error));
+                }
+                finally
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() =>
+                    {
+                        if (load != loadCount) return;
+                        ControlProgressRing.IsActive = false;
+                        AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
+                    });
+                }
             });
         }
 
