@@ -112,24 +112,29 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             }
         }
 
+        private int loadCount;
+
         /// <summary>
         /// Starts the spinner on the UI thread, then fetches on a pool thread. The finally block
-        /// always stops the spinner and shows the grid, even when the request fails or throws.
+        /// stops the spinner and shows the grid, even when the request fails or throws, unless a
+        /// newer load has started.
         /// </summary>
         private void GetReviewsBg()
         {
             ControlProgressRing.IsActive = true;
+            var load = ++loadCount;
 
             Task.Run(async () =>
             {
                 try
                 {
-                    await GetReviews();
+                    await GetReviews(load);
                 }
                 finally
                 {
                     ApplicationController.Instance.CheckAndInvokeAsync(() =>
                     {
+                        if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
                         ReviewsGrid.Visibility = Visibility.Visible;
                     });
@@ -137,7 +142,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             });
         }
 
-        private async Task GetReviews()
+        private async Task GetReviews(int load)
         {
             // Clears the list before the request so old rows are dropped while the new page loads.
             // A null list stays null here.
@@ -151,6 +156,8 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             // For example, if today is the 10th, the window is 100 days before the 10th up to the
             // 11th.
             var response = await ApplicationController.Instance.GetApi<ReviewsApi>().GetReviews(ViewModel.PageNumber, DateTime.Today.AddDays(-100), DateTime.Today.AddDays(1));
+            // A newer load has started since; its page is the one shown.
+            if (load != loadCount) return;
 
             // On a failed response the list stays as set above, so a reload after a failure shows
             // an empty or null list.
