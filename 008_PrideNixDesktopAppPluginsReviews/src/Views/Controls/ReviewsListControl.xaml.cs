@@ -115,9 +115,9 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
         private int loadCount;
 
         /// <summary>
-        /// Starts the spinner on the UI thread, then fetches on a pool thread. The finally block
-        /// stops the spinner and shows the grid, even when the request fails or throws, unless a
-        /// newer load has started.
+        /// Starts the spinner on the UI thread, then fetches on a pool thread. An exception is shown
+        /// in a message box. The finally block stops the spinner and shows the grid, even when the
+        /// request fails or throws, unless a newer load has started.
         /// </summary>
         private void GetReviewsBg()
         {
@@ -129,6 +129,10 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 try
                 {
                     await GetReviews(load);
+                }
+                catch (Exception ex)
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() => MessageBox.Show(ex.Message, "Error loading reviews", MessageBoxButton.OK, MessageBoxImage.Error));
                 }
                 finally
                 {
