@@ -452,9 +452,8 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 int months = days / 30;
                 string label = "";
 
-                // Beyond 29 days in either direction the label is given in months. The past branch
-                // checks months == 1, but past months are negative, so "(last month)" is never
-                // chosen for them.
+                // Beyond 29 days in either direction the label is given in months. Past months are
+                // negative, so one month back reads "(last month)".
                 if (Math.Abs(days) > 29)
                 {
                     if (days > 0)
@@ -463,7 +462,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                     }
                     else
                     {
-                        if (months == 1)
+                        if (months == -1)
                         {
                             label = "(last month)";
                         }
