@@ -284,10 +284,11 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 {
                     _currentDateTime = value;
                     OnPropertyChanged("CurrentDateTime");
-                    // The labels are computed from CurrentDateTime, so they are raised together
-                    // with it.
+                    // The labels and HeadBackground are computed from CurrentDateTime, so they are
+                    // raised together with it.
                     OnPropertyChanged("LabelA");
                     OnPropertyChanged("LabelB");
+                    OnPropertyChanged("HeadBackground");
                 }
             }
 

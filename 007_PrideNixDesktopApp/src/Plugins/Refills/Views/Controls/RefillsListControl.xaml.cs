@@ -250,9 +250,11 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                 {
                     _currentDateTime = value;
                     OnPropertyChanged("CurrentDateTime");
-                    // The labels are derived from the date, so they must be raised here too.
+                    // The labels and HeadBackground are derived from the date, so they must be raised
+                    // here too.
                     OnPropertyChanged("LabelA");
                     OnPropertyChanged("LabelB");
+                    OnPropertyChanged("HeadBackground");
                 }
             }
 
