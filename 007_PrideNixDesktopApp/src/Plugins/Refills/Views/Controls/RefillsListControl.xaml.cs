@@ -93,26 +93,30 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             }
         }
 
+        private int loadCount;
+
         /// <summary>
         /// Starts the ring on the UI thread, then fetches on a pool thread. The finally block stops
-        /// the ring even when the request throws, and marshals back because the ring and grid are
-        /// UI elements.
+        /// the ring even when the request throws, unless a newer load has started, and marshals
+        /// back because the ring and grid are UI elements.
         /// </summary>
         private void GetRefillsBg()
         {
             ControlProgressRing.IsActive = true;
+            var load = ++loadCount;
 
             // The task is discarded, so an exception from GetRefills is not observed; only the
             // finally block is guaranteed to run.
             _ = Task.Run(async () => {
                 try
                 {
-                    await GetRefills();
+                    await GetRefills(load);
                 }
                 finally
                 {
                     ApplicationController.Instance.CheckAndInvokeAsync(() =>
                     {
+                        if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
                         RefillsGrid.Visibility = Visibility.Visible;
                     });
@@ -120,7 +124,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             });
         }
 
-        private async Task GetRefills()
+        private async Task GetRefills(int load)
         {
             // Replaces an existing list with an empty one first, so old rows are gone while the
             // request is in flight; a null list stays null until data arrives.
@@ -130,6 +134,8 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             }
 
             var getRefillsResponse = await ApplicationController.Instance.GetApi<RefillsApi>().GetRefills(ViewModel.PageNumber);
+            // A newer load has started since; its page is the one shown.
+            if (load != loadCount) return;
 
             // On a failed response the list stays empty (or null on first load) and no error is
             // shown.
