@@ -105,12 +105,16 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             ControlProgressRing.IsActive = true;
             var load = ++loadCount;
 
-            // The task is discarded, so an exception from GetRefills is not observed; only the
-            // finally block is guaranteed to run.
+            // The task is discarded, so an exception from GetRefills is caught here and shown in a
+            // message box.
             _ = Task.Run(async () => {
                 try
                 {
                     await GetRefills(load);
+                }
+                catch (Exception ex)
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() => MessageBox.Show(ex.Message, "Error loading refills", MessageBoxButton.OK, MessageBoxImage.Error));
                 }
                 finally
                 {
