@@ -318,7 +318,7 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
                 }
                 if (Math.Abs(days) > 3)
                 {
-                    return days <= 0 ? String.Format("({0} {1} ago)", Math.Abs(days), "days".Pluralize(days)) : String.Format("(in {0} {1})", days, "days".Pluralize(days));
+                    return days <= 0 ? String.Format("({0} {1} ago)", Math.Abs(days), "day".Pluralize(days)) : String.Format("(in {0} {1})", days, "day".Pluralize(days));
                 }
                 // Within three days either way, only the weekday is shown, with "last" added for
                 // past dates.

@@ -477,11 +477,11 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 {
                     if (days > 0)
                     {
-                        label = $"(in {days} { "days".Pluralize(days)})";
+                        label = $"(in {days} { "day".Pluralize(days)})";
                     }
                     else
                     {
-                        label = $"({Math.Abs(days)} { "days".Pluralize(days) } ago)";
+                        label = $"({Math.Abs(days)} { "day".Pluralize(days) } ago)";
                     }
                 }
                 else

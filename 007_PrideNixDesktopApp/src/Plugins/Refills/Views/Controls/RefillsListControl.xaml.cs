@@ -435,7 +435,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                     return months != -1 ? $"({Math.Abs(months)} {"month".Pluralize(months)} ago)" : $"(last month)";
                 }
 
-                if (Math.Abs(days) > 3) return days <= 0 ? $"({Math.Abs(days)} {"days".Pluralize(days)} ago)" : $"(in {days} {"days".Pluralize(days)})";
+                if (Math.Abs(days) > 3) return days <= 0 ? $"({Math.Abs(days)} {"day".Pluralize(days)} ago)" : $"(in {days} {"day".Pluralize(days)})";
                 // Within three days, today and the next days show just the weekday; earlier days
                 // show "last" and the weekday.
                 if (days >= 0) return $"({date.DayOfWeek})";
