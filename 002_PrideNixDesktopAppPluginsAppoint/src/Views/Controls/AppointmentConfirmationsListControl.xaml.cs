@@ -318,7 +318,7 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
                 }
                 if (Math.Abs(days) > 3)
                 {
-                    return days <= 0 ? String.Format("({0} {1} ago)", Math.Abs(days), "days".Pluralize(days)) : String.Format("(in {0} {1})", days, "days".Pluralize(days));
+                    return days <= 0 ? String.Format("({0} {1} ago)", Math.Abs(days), "day".Pluralize(days)) : String.Format("(in {0} {1})", days, "day".Pluralize(days));
                 }
                 // Within three days either way, only the weekday is shown, with "last" added for
                 // past dates.
@@ -386,39 +386,61 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
 
         public bool LoadingData { get; set; }
 
+        private int loadCount;
+
         /// <summary>
         /// The ring is switched on here, on the calling thread, before the fetch moves to a pool
-        /// thread. The ring and grid are then updated back through CheckAndInvokeAsync. The grid
-        /// stays collapsed until the first load finishes.
+        /// thread. The ring and grid are then updated back through CheckAndInvokeAsync, unless a
+        /// newer load has started. The grid stays collapsed until the first load finishes.
         /// </summary>
         private void GetAppointmentConfirmationsBg(DateTime @from, DateTime to, bool confirmed)
         {
             ControlProgressRing.IsActive = true;
+            var load = ++loadCount;
             Task.Run(async () =>
             {
-                await GetAppointmentConfirmations(@from, to, confirmed);
-                ApplicationController.Instance.CheckAndInvokeAsync(() =>
+                try
                 {
-                    ControlProgressRing.IsActive = false;
-                    AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
-                });
+                    await GetAppointmentConfirmations(@from, to, confirmed, load);
+                }
+                catch (Exception e)
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() => MessageBox.Show(e.Message, "Error loading appointments", MessageBoxButton.OK, MessageBoxImage.Error));
+                }
+                finally
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() =>
+                    {
+                        if (load != loadCount) return;
+                        ControlProgressRing.IsActive = false;
+                        AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
+                    });
+                }
             });
         }
 
-        private async Task GetAppointmentConfirmations(DateTime from, DateTime to, bool confirmed)
+        /// <summary>
+        /// The list is assigned on the UI thread, where its collection view is made and bound.
+        /// </summary>
+        private async Task GetAppointmentConfirmations(DateTime from, DateTime to, bool confirmed, int load)
         {
             // An already loaded list is swapped for an empty one so the previous day's rows vanish
             // while loading. On the first load it stays null.
             if (ViewModel.AppointmentConfirmations != null)
             {
-                ViewModel.AppointmentConfirmations = new ObservableCollection<AppointmentDto>();
+                ApplicationController.Instance.CheckAndInvoke(() => ViewModel.AppointmentConfirmations = new ObservableCollection<AppointmentDto>());
             }
             var result = await ApplicationController.Instance.GetApi<AmProviderServicesApi>().GetSchedulesFast(from, to, true);
-            // When the request fails, the list stays empty, or null on the first load.
+            // When the request fails, the list stays empty, or null on the first load. A newer
+            // load's result is the one shown.
             if (result.Ok)
             {
                 var collection = new ObservableCollection<AppointmentDto>(result.Data);
-                ViewModel.AppointmentConfirmations = collection;
+                ApplicationController.Instance.CheckAndInvoke(() =>
+                {
+                    if (load == loadCount)
+                        ViewModel.AppointmentConfirmations = collection;
+                });
             }
             // Both flags are set whether or not the request succeeded.
             LoadingData = true;

@@ -112,24 +112,33 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             }
         }
 
+        private int loadCount;
+
         /// <summary>
-        /// Starts the spinner on the UI thread, then fetches on a pool thread. The finally block
-        /// always stops the spinner and shows the grid, even when the request fails or throws.
+        /// Starts the spinner on the UI thread, then fetches on a pool thread. An exception is shown
+        /// in a message box. The finally block stops the spinner and shows the grid, even when the
+        /// request fails or throws, unless a newer load has started.
         /// </summary>
         private void GetReviewsBg()
         {
             ControlProgressRing.IsActive = true;
+            var load = ++loadCount;
 
             Task.Run(async () =>
             {
                 try
                 {
-                    await GetReviews();
+                    await GetReviews(load);
+                }
+                catch (Exception ex)
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() => MessageBox.Show(ex.Message, "Error loading reviews", MessageBoxButton.OK, MessageBoxImage.Error));
                 }
                 finally
                 {
                     ApplicationController.Instance.CheckAndInvokeAsync(() =>
                     {
+                        if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
                         ReviewsGrid.Visibility = Visibility.Visible;
                     });
@@ -137,7 +146,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             });
         }
 
-        private async Task GetReviews()
+        private async Task GetReviews(int load)
         {
             // Clears the list before the request so old rows are dropped while the new page loads.
             // A null list stays null here.
@@ -148,9 +157,11 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
 
  
             // Requests the current page for the window from 100 days before today up to tomorrow.
-            // For example, if today is the 10th, the window is the 11th back to 100 days before
-            // the 10th.
-            var response = await ApplicationController.Instance.GetApi<ReviewsApi>().GetReviews(ViewModel.PageNumber, DateTime.Today.AddDays(1), DateTime.Today.AddDays(-100));
+            // For example, if today is the 10th, the window is 100 days before the 10th up to the
+            // 11th.
+            var response = await ApplicationController.Instance.GetApi<ReviewsApi>().GetReviews(ViewModel.PageNumber, DateTime.Today.AddDays(-100), DateTime.Today.AddDays(1));
+            // A newer load has started since; its page is the one shown.
+            if (load != loadCount) return;
 
             // On a failed response the list stays as set above, so a reload after a failure shows
             // an empty or null list.
@@ -273,10 +284,11 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 {
                     _currentDateTime = value;
                     OnPropertyChanged("CurrentDateTime");
-                    // The labels are computed from CurrentDateTime, so they are raised together
-                    // with it.
+                    // The labels and HeadBackground are computed from CurrentDateTime, so they are
+                    // raised together with it.
                     OnPropertyChanged("LabelA");
                     OnPropertyChanged("LabelB");
+                    OnPropertyChanged("HeadBackground");
                 }
             }
 
@@ -441,9 +453,8 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 int months = days / 30;
                 string label = "";
 
-                // Beyond 29 days in either direction the label is given in months. The past branch
-                // checks months == 1, but past months are negative, so "(last month)" is never
-                // chosen for them.
+                // Beyond 29 days in either direction the label is given in months. Past months are
+                // negative, so one month back reads "(last month)".
                 if (Math.Abs(days) > 29)
                 {
                     if (days > 0)
@@ -452,7 +463,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                     }
                     else
                     {
-                        if (months == 1)
+                        if (months == -1)
                         {
                             label = "(last month)";
                         }
@@ -466,11 +477,11 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 {
                     if (days > 0)
                     {
-                        label = $"(in {days} { "days".Pluralize(days)})";
+                        label = $"(in {days} { "day".Pluralize(days)})";
                     }
                     else
                     {
-                        label = $"({Math.Abs(days)} { "days".Pluralize(days) } ago)";
+                        label = $"({Math.Abs(days)} { "day".Pluralize(days) } ago)";
                     }
                 }
                 else

@@ -93,26 +93,34 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             }
         }
 
+        private int loadCount;
+
         /// <summary>
         /// Starts the ring on the UI thread, then fetches on a pool thread. The finally block stops
-        /// the ring even when the request throws, and marshals back because the ring and grid are
-        /// UI elements.
+        /// the ring even when the request throws, unless a newer load has started, and marshals
+        /// back because the ring and grid are UI elements.
         /// </summary>
         private void GetRefillsBg()
         {
             ControlProgressRing.IsActive = true;
+            var load = ++loadCount;
 
-            // The task is discarded, so an exception from GetRefills is not observed; only the
-            // finally block is guaranteed to run.
+            // The task is discarded, so an exception from GetRefills is caught here and shown in a
+            // message box.
             _ = Task.Run(async () => {
                 try
                 {
-                    await GetRefills();
+                    await GetRefills(load);
+                }
+                catch (Exception ex)
+                {
+                    ApplicationController.Instance.CheckAndInvokeAsync(() => MessageBox.Show(ex.Message, "Error loading refills", MessageBoxButton.OK, MessageBoxImage.Error));
                 }
                 finally
                 {
                     ApplicationController.Instance.CheckAndInvokeAsync(() =>
                     {
+                        if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
                         RefillsGrid.Visibility = Visibility.Visible;
                     });
@@ -120,7 +128,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             });
         }
 
-        private async Task GetRefills()
+        private async Task GetRefills(int load)
         {
             // Replaces an existing list with an empty one first, so old rows are gone while the
             // request is in flight; a null list stays null until data arrives.
@@ -129,7 +137,9 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                 ViewModel.Refills = new ObservableCollection<Refill>();
             }
 
-            var getRefillsResponse = await ApplicationController.Instance.GetApi<RefillsApi>().GetRefills();
+            var getRefillsResponse = await ApplicationController.Instance.GetApi<RefillsApi>().GetRefills(ViewModel.PageNumber);
+            // A newer load has started since; its page is the one shown.
+            if (load != loadCount) return;
 
             // On a failed response the list stays empty (or null on first load) and no error is
             // shown.
@@ -250,9 +260,11 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                 {
                     _currentDateTime = value;
                     OnPropertyChanged("CurrentDateTime");
-                    // The labels are derived from the date, so they must be raised here too.
+                    // The labels and HeadBackground are derived from the date, so they must be raised
+                    // here too.
                     OnPropertyChanged("LabelA");
                     OnPropertyChanged("LabelB");
+                    OnPropertyChanged("HeadBackground");
                 }
             }
 
@@ -423,7 +435,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                     return months != -1 ? $"({Math.Abs(months)} {"month".Pluralize(months)} ago)" : $"(last month)";
                 }
 
-                if (Math.Abs(days) > 3) return days <= 0 ? $"({Math.Abs(days)} {"days".Pluralize(days)} ago)" : $"(in {days} {"days".Pluralize(days)})";
+                if (Math.Abs(days) > 3) return days <= 0 ? $"({Math.Abs(days)} {"day".Pluralize(days)} ago)" : $"(in {days} {"day".Pluralize(days)})";
                 // Within three days, today and the next days show just the weekday; earlier days
                 // show "last" and the weekday.
                 if (days >= 0) return $"({date.DayOfWeek})";
