@@ -44,8 +44,8 @@ namespace PrideNix.DesktopApp.Core.Models
         }
 
         /// <summary>
-        /// The appointment id goes into PersonId, while ClientId is not carried over; the pet name
-        /// and time are copied as they are.
+        /// The appointment id goes into Id and the client id into PersonId; the pet name and time
+        /// are copied as they are.
         /// </summary>
         public static explicit operator Appointment(AppointmentResume resume)
         {
@@ -53,7 +53,8 @@ namespace PrideNix.DesktopApp.Core.Models
             {
                 PersonName = resume.Client,
                 PetName = resume.Pet,
-                PersonId = resume.Id,
+                Id = resume.Id,
+                PersonId = resume.ClientId,
                 DateTime = resume.DateTime
             };
         }
