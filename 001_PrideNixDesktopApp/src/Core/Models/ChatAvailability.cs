@@ -72,11 +72,7 @@ namespace PrideNix.DesktopApp.Core.Models
             return true;
         }
 
-        /// <summary>
-        /// The JSON key ends with a space, so it matches only a field sent with that exact name
-        /// including the space.
-        /// </summary>
-        [Newtonsoft.Json.JsonProperty("allowTextNotifications ")]
+        [Newtonsoft.Json.JsonProperty("allowTextNotifications")]
         public bool AllowTextNotifications
         {
             get { return allowTextNotifications; }

@@ -76,10 +76,7 @@ namespace PrideNix.DesktopApp.Core.Models
         [JsonProperty("olsPortalDirectUrl")]
         public string OlsPortalDirectUrl { get; set; }
 
-        /// <summary>
-        /// Bound to the JSON key "ID", not a reminder key, so whatever that key carries lands here.
-        /// </summary>
-        [JsonProperty("ID")]
+        [JsonProperty("NextReminderLabel")]
         public string NextReminderLabel { get; set; }
 
         [JsonProperty("NextAppointmentLabel")]
