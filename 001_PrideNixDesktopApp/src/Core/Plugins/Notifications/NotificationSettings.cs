@@ -151,8 +151,12 @@ namespace PrideNix.DesktopApp.Core.Plugins.Notifications
             set
             {
                 // Cleared first so that setting the same position again still changes the value
-                // and raises its notifications.
-                _position = NotificationPosition.None;
+                // and raises its notifications; unsetting a flag that is not the current position
+                // leaves the current one.
+                if(value || _position == NotificationPosition.TopLeft)
+                {
+                    _position = NotificationPosition.None;
+                }
                 if(value)
                 {
                     Position = NotificationPosition.TopLeft;
@@ -172,7 +176,10 @@ namespace PrideNix.DesktopApp.Core.Plugins.Notifications
             }
             set
             {
-                _position = NotificationPosition.None;
+                if (value || _position == NotificationPosition.TopRight)
+                {
+                    _position = NotificationPosition.None;
+                }
                 if (value)
                 {
                     Position = NotificationPosition.TopRight;
@@ -190,7 +197,10 @@ namespace PrideNix.DesktopApp.Core.Plugins.Notifications
             }
             set
             {
-                _position = NotificationPosition.None;
+                if (value || _position == NotificationPosition.BottomLeft)
+                {
+                    _position = NotificationPosition.None;
+                }
                 if (value)
                 {
                     Position = NotificationPosition.BottomLeft;
@@ -208,7 +218,10 @@ namespace PrideNix.DesktopApp.Core.Plugins.Notifications
             }
             set
             {
-                _position = NotificationPosition.None;
+                if (value || _position == NotificationPosition.BottomRight)
+                {
+                    _position = NotificationPosition.None;
+                }
                 if (value)
                 {
                     Position = NotificationPosition.BottomRight;
@@ -226,7 +239,10 @@ namespace PrideNix.DesktopApp.Core.Plugins.Notifications
             }
             set
             {
-                _position = NotificationPosition.None;
+                if (value || _position == NotificationPosition.Center)
+                {
+                    _position = NotificationPosition.None;
+                }
                 if (value)
                 {
                     Position = NotificationPosition.Center;
