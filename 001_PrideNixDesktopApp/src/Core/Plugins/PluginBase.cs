@@ -809,10 +809,10 @@ namespace PrideNix.DesktopApp.Core.Plugins
                         string json = reader.ReadToEnd();
                         try
                         {
-                            // The default file replaces the whole dictionary; a null result from
-                            // empty JSON is handled before the merge below.
+                            // The default file replaces the whole dictionary; an empty file or a
+                            // JSON null keeps the empty one.
                             Dictionary<string, Dictionary<string, object>> deserializedJson = JsonConvert.DeserializeObject<Dictionary<String, Dictionary<string, object>>>(json);
-                            settings = deserializedJson;
+                            settings = deserializedJson ?? settings;
                         }
                         catch (Exception e)
                         {
@@ -841,8 +841,6 @@ namespace PrideNix.DesktopApp.Core.Plugins
                             // If the user file is empty or holds null this throws on Keys and the
                             // error is only logged, leaving just the defaults.
                             Dictionary<string, Dictionary<string, object>> deserializedJson = JsonConvert.DeserializeObject<Dictionary<String, Dictionary<string, object>>>(json);
-                            // Settings can be null here if the default file contained the JSON
-                            // literal null.
                             if (settings == null)
                             {
                                 settings = new Dictionary<string, Dictionary<string, object>>();
