@@ -513,9 +513,9 @@ namespace PrideNix.DesktopApp.Core.Controllers {
         public event ApplicationEventHandler ApplicationEvent;
         protected virtual void OnApplicationEvent(object sender, ApplicationEventArgs args) {
             // Handlers run in subscription order and stop as soon as one marks the args Handled.
-            // The filter attribute on each handler method decides which event names it sees. This
-            // throws if no handler is subscribed, because ApplicationEvent is then null.
-            foreach(var item in ApplicationEvent.GetInvocationList()) {
+            // The filter attribute on each handler method decides which event names it sees. With
+            // no handler subscribed nothing runs.
+            foreach(var item in ApplicationEvent?.GetInvocationList() ?? Array.Empty<Delegate>()) {
                 if(args.Handled) break;
                 if(ApplicationEventFilterAttribute.CheckFilter(item.Method, args.EventName)) {
                     ((ApplicationEventHandler)item).Invoke(sender, args);
