@@ -62,16 +62,14 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             foreach(var plugin in PluginController.Plugins) {
                 res.AddRange(plugin.GetViews(UILocation, rebuildViews));
             }
-            // Only pairs where both views implement IOrderedView are compared. Any pair involving
-            // an unordered view returns 0, so the resulting order for mixed lists is not stable
-            // across sorts.
+            // Views that implement IOrderedView come first, by position; the others follow them.
             res.Sort((obj1, obj2) => {
                 if(obj1 is IOrderedView v1 && obj2 is IOrderedView v2) {
                     // Subtracting positions gives ascending order. Extreme int values could
                     // overflow and invert the comparison.
                     return (v1.PreferedPosition - v2.PreferedPosition);
                 }
-                return 0;
+                return (obj1 is IOrderedView ? -1 : 0) + (obj2 is IOrderedView ? 1 : 0);
             });
             return res;
         }
