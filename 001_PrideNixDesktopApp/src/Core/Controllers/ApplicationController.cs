@@ -1104,7 +1104,10 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             // The tick timer calls this method. It takes entries whose DueDate has passed, oldest
             // first, and replays at most 5 per tick. With the 2-minute tick, 12 overdue entries
             // need three ticks (5, 5, 2).
-            var sortedList = _notificationRetriggerList.OrderBy(e => e.DueDate);
+            List<NotificationDescription> sortedList;
+            lock(_notificationRetriggerListLocker) {
+                sortedList = _notificationRetriggerList.OrderBy(e => e.DueDate).ToList();
+            }
             var notificationsToRetrigger = new List<NotificationDescription>();
             foreach(var notification in sortedList) {
                 if(DateTime.Now > notification.DueDate) {
@@ -1116,7 +1119,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             // ShowNotification adds a fresh copy with a new DueDate, so the same alert keeps
             // cycling until it is shown while the user is active.
             foreach(var notification in notificationsToRetrigger.Take(5)) {
-                lock(_notificationRetriggerList) {
+                lock(_notificationRetriggerListLocker) {
                     _logger.Trace(() => { return $"Remove notification from the queue: {notification.NotificationId}:{notification.NotificationType}"; });
                     _notificationRetriggerList.Remove(notification);
                 }
@@ -1184,9 +1187,6 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             // user then sees it once they are back, not while they are away.
             if(spant.TotalMinutes >= 3 && settings.WillRetrigger) {
                 if(settings.WillRetrigger && settings.Position != NotificationPosition.Center) {
-                    // Entries added here use _notificationRetriggerListLocker, but TryRetrigger
-                    // removes them under a lock on the list object itself, so these two paths hold
-                    // different locks.
                     lock(_notificationRetriggerListLocker) {
                         /*
                         Added 3 min to the DueDate since Minimized windows not showing becomes actively would take incredibly
