@@ -255,10 +255,9 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                                 return System.Threading.Tasks.Task.Delay(600);
                             });
                         }
-                        // token is a local that is never reassigned, so this is always true here.
-                        // A login is attempted even when a waiting caller's earlier login has
-                        // already succeeded.
-                        if(token == null) {
+                        // A caller that waited logs in only when the login it waited for left
+                        // no session.
+                        if(this.ConnectionData?.Token?.AccessToken == null) {
                             requestingToken = true;
                             var result = AsyncHelper.RunSync(() => {
                                 return this.LoginAsync();
