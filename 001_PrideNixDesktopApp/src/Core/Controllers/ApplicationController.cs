@@ -1222,13 +1222,13 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                 // corner notifiers and are never queued for replay.
                 if(settings.Position == NotificationPosition.Center) {
                     var notf = new DesktopAppNotificationForDialog(notificationId, message, icon);
-                    var dlg = new NotificationDialog();
-                    dlg.Animate = settings.Animate;
-                    dlg.UpdateDesktopAppNotification(notf);
-                    // The dialog is a WPF window, so it must be shown on the dispatcher thread.
-                    // This method can be reached from timer and realtime callbacks that run on
-                    // pool threads.
+                    // The dialog is a WPF window, so it must be built and shown on the dispatcher
+                    // thread. This method can be reached from timer and realtime callbacks that
+                    // run on pool threads.
                     this.CheckAndInvoke(() => {
+                        var dlg = new NotificationDialog();
+                        dlg.Animate = settings.Animate;
+                        dlg.UpdateDesktopAppNotification(notf);
                         dlg.Show();
                     });
                     return notf;
