@@ -1166,11 +1166,12 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                 return new DesktopAppNotification(notificationId, message, foreground, background, icon);
             }
             var spant = IdleTimeFinder.GetIdleTime();
-            if(notificationId > 0) {
+            if(notificationId > 0 && !(reTriggered && spant.TotalMinutes >= 3 && settings.WillRetrigger)) {
                 try {
                     // The report sent back for an alert depends on idle time. Under 3 minutes it
                     // counts as Shown, otherwise as ShownOnIddle. Only ids above zero are
-                    // reported, so zero or negative ids are local-only toasts.
+                    // reported, so zero or negative ids are local-only toasts. A replay that finds
+                    // the user still idle is only queued again, and is not reported.
                     if(spant.TotalMinutes < 3) {
                         await rtapi.SendNotificationAction(notificationId, Models.NotificationAction.Shown);
                     } else {
