@@ -42,7 +42,7 @@ namespace PrideNix.DesktopApp.Tests
             {
                 server.On("GET", "clientnames/autocomplete", 200, "[\"Smith Ann\",\"Smith Bob\"]");
                 server.On("GET", "/clients", 200, "[{\"id\":\"c-1\",\"name\":\"Smith Ann\"},{\"id\":\"c-2\",\"name\":\"Smith Bob\"}]");
-                server.On("GET", "clients/c-2", 200, "{\"id\":\"c-2\",\"name\":\"Smith Bob\",\"cellPhone\":\"555\"}");
+                server.On("GET", "clients/c-2", 200, "{\"id\":\"c-2\",\"name\":\"Smith Bob\",\"cellPhone\":\"555\",\"NextReminderLabel\":\"Rabies 05/10\"}");
                 var api = Seam.App.GetApi<AmProviderServicesApi>();
 
                 var names = await api.GetPatientNamesAsync("smi");
@@ -54,6 +54,7 @@ namespace PrideNix.DesktopApp.Tests
                 Assert.Equal("?searchString=smith&nbClients=100", Query(server, "/clients"));
                 Assert.Equal("2 results found searching for \"smith\"", new ClientSearchControl.SearchResult { Patients = found.Data, SearchString = "smith" }.HeaderText);
                 Assert.Equal("555", opened.Data.CellPhone);
+                Assert.Equal(new[] { "c-2", "Rabies 05/10" }, new[] { opened.Data.Id, opened.Data.NextReminderLabel });
                 Assert.Equal("/providerservices/v1/clients/c-2", server.Last("clients/c-2").Path);
                 Assert.Equal("?remindersEventFilter=None&appointmentsEventFilter=None&includePets=false", Query(server, "clients/c-2"));
                 Assert.Equal("Bearer tok", server.Last("clients/c-2").Authorization);
@@ -73,6 +74,8 @@ namespace PrideNix.DesktopApp.Tests
                 Assert.Equal("?startDate=2024-05-10T00:00:00&numberOfDays=-6", Query(server, "Schedule/fast"));
                 Assert.Equal("c-1", response.Data[0].ClientId);
                 Assert.Equal(new DateTime(2024, 5, 9, 9, 30, 0), response.Data[0].DateTime);
+                var appointment = (Appointment)response.Data[0];
+                Assert.Equal(new[] { "a-1", "c-1" }, new[] { appointment.Id, appointment.PersonId });
             }
         }
 
@@ -193,6 +196,66 @@ namespace PrideNix.DesktopApp.Tests
             var read = new PluginSettings(typeof(CorePlugin)).GetNotificationSettings("NewAppointment");
             Assert.NotSame(notification, read);
             Assert.Equal(new object[] { "New appointment", "Beep", NotificationPosition.Center, false }, new object[] { read.Label, read.Sound, read.Position, read.WillRetrigger });
+        }
+
+        [Fact]
+        public void UnsettingAPositionThatIsNotTheChosenOneKeepsTheChoice()
+        {
+            var notification = new NotificationSettings() { Position = NotificationPosition.TopLeft };
+
+            notification.Position_BottomLeft = true;
+            notification.Position_TopLeft = false;
+            Assert.Equal(NotificationPosition.BottomLeft, notification.Position);
+
+            notification.Position_BottomLeft = false;
+            Assert.Equal(NotificationPosition.BottomRight, notification.Position);
+        }
+
+        [Fact]
+        public void PluginSettingsStartEmptyWhenTheDefaultFileHoldsNull()
+        {
+            Seam.Compose(typeof(CorePlugin));
+            var defaultFile = new System.IO.FileInfo(typeof(PluginSettingsStore).Assembly.Location).Directory.FullName + "\\DesktopApp_PluginSettings.json";
+            var userFile = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrideNix/Data/DesktopApp_PluginSettings.json");
+            System.IO.File.Delete(userFile);
+            System.IO.File.WriteAllText(defaultFile, "null");
+            try
+            {
+                Restart(typeof(PluginSettingsStore));
+
+                PluginSettingsStore.Instance.AddDefaultSetting(typeof(CorePlugin), "Active", true);
+                Assert.True(PluginSettingsStore.Instance.GetPluginSetting<bool>(typeof(CorePlugin), "Active"));
+            }
+            finally
+            {
+                System.IO.File.Delete(defaultFile);
+                Restart(typeof(PluginSettingsStore));
+            }
+        }
+
+        [Fact]
+        public async Task ChatPreferencesReadAndSendTheTextNotificationsFlag()
+        {
+            using (var server = Start(new AmProviderServicesApi()))
+            {
+                server.On("GET", "preferences/chat", 200, "{\"allowTextNotifications\":true,\"availability\":[]}");
+                server.On("PUT", "preferences/chat", 200, "{}");
+                var api = Seam.App.GetApi<AmProviderServicesApi>();
+
+                var preferences = await api.GetChatPreferences("desk-1");
+                await api.PutChatPreferences("desk-1", preferences.Data);
+
+                Assert.True(preferences.Data.AllowTextNotifications);
+                Assert.True((bool)JObject.Parse(server.Last("preferences/chat").Body)["allowTextNotifications"]);
+            }
+        }
+
+        [Fact]
+        public void AnApplicationEventWithNoHandlerSubscribedIsDropped()
+        {
+            Seam.Compose(typeof(CorePlugin));
+
+            Seam.App.FireApplicationEvent(this, new ApplicationEventArgs("ApplicationTick"));
         }
 
         private static void Restart(params Type[] singletons)

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using PrideNix.DesktopApp.Core.Api;
 using PrideNix.DesktopApp.Core.Controllers;
@@ -131,6 +133,29 @@ namespace PrideNix.DesktopApp.Tests
                 Assert.Equal("api.otac_code_already_used", challenge.ApiResponseCode);
                 Assert.True(resend.Ok);
                 Assert.Equal("{\"code\":\"AB12C\"}", a.Last("otacResends").Body);
+            }
+        }
+
+        [Fact]
+        public async Task ACallerWaitingForTheLoginUsesItsSession()
+        {
+            using (var a = new FakeServer())
+            using (var b = new FakeServer())
+            {
+                Start(a, b);
+                Assert.True(await App.LoginAsync("ann", "secret"));
+                App.ConnectionData = null;
+                var arrived = new ManualResetEventSlim();
+                b.On("POST", "/connections", request => { arrived.Set(); Thread.Sleep(800); return (200, Connection); });
+                var events = new List<string>();
+                App.ApplicationEvent += (sender, e) => events.Add(e.EventName);
+
+                var first = Task.Run(() => App.AccessToken);
+                arrived.Wait(5000);
+                var second = Task.Run(() => App.AccessToken);
+
+                Assert.Equal(new[] { "tok-1", "tok-1" }, await Task.WhenAll(first, second));
+                Assert.DoesNotContain("ShowLogin", events);
             }
         }
 
