@@ -62,16 +62,14 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             foreach(var plugin in PluginController.Plugins) {
                 res.AddRange(plugin.GetViews(UILocation, rebuildViews));
             }
-            // Only pairs where both views implement IOrderedView are compared. Any pair involving
-            // an unordered view returns 0, so the resulting order for mixed lists is not stable
-            // across sorts.
+            // Views that implement IOrderedView come first, by position; the others follow them.
             res.Sort((obj1, obj2) => {
                 if(obj1 is IOrderedView v1 && obj2 is IOrderedView v2) {
                     // Subtracting positions gives ascending order. Extreme int values could
                     // overflow and invert the comparison.
                     return (v1.PreferedPosition - v2.PreferedPosition);
                 }
-                return 0;
+                return (obj1 is IOrderedView ? -1 : 0) + (obj2 is IOrderedView ? 1 : 0);
             });
             return res;
         }
@@ -257,10 +255,9 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                                 return System.Threading.Tasks.Task.Delay(600);
                             });
                         }
-                        // token is a local that is never reassigned, so this is always true here.
-                        // A login is attempted even when a waiting caller's earlier login has
-                        // already succeeded.
-                        if(token == null) {
+                        // A caller that waited logs in only when the login it waited for left
+                        // no session.
+                        if(this.ConnectionData?.Token?.AccessToken == null) {
                             requestingToken = true;
                             var result = AsyncHelper.RunSync(() => {
                                 return this.LoginAsync();
@@ -513,9 +510,9 @@ namespace PrideNix.DesktopApp.Core.Controllers {
         public event ApplicationEventHandler ApplicationEvent;
         protected virtual void OnApplicationEvent(object sender, ApplicationEventArgs args) {
             // Handlers run in subscription order and stop as soon as one marks the args Handled.
-            // The filter attribute on each handler method decides which event names it sees. This
-            // throws if no handler is subscribed, because ApplicationEvent is then null.
-            foreach(var item in ApplicationEvent.GetInvocationList()) {
+            // The filter attribute on each handler method decides which event names it sees. With
+            // no handler subscribed nothing runs.
+            foreach(var item in ApplicationEvent?.GetInvocationList() ?? Array.Empty<Delegate>()) {
                 if(args.Handled) break;
                 if(ApplicationEventFilterAttribute.CheckFilter(item.Method, args.EventName)) {
                     ((ApplicationEventHandler)item).Invoke(sender, args);
@@ -1106,7 +1103,10 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             // The tick timer calls this method. It takes entries whose DueDate has passed, oldest
             // first, and replays at most 5 per tick. With the 2-minute tick, 12 overdue entries
             // need three ticks (5, 5, 2).
-            var sortedList = _notificationRetriggerList.OrderBy(e => e.DueDate);
+            List<NotificationDescription> sortedList;
+            lock(_notificationRetriggerListLocker) {
+                sortedList = _notificationRetriggerList.OrderBy(e => e.DueDate).ToList();
+            }
             var notificationsToRetrigger = new List<NotificationDescription>();
             foreach(var notification in sortedList) {
                 if(DateTime.Now > notification.DueDate) {
@@ -1118,7 +1118,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             // ShowNotification adds a fresh copy with a new DueDate, so the same alert keeps
             // cycling until it is shown while the user is active.
             foreach(var notification in notificationsToRetrigger.Take(5)) {
-                lock(_notificationRetriggerList) {
+                lock(_notificationRetriggerListLocker) {
                     _logger.Trace(() => { return $"Remove notification from the queue: {notification.NotificationId}:{notification.NotificationType}"; });
                     _notificationRetriggerList.Remove(notification);
                 }
@@ -1166,11 +1166,12 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                 return new DesktopAppNotification(notificationId, message, foreground, background, icon);
             }
             var spant = IdleTimeFinder.GetIdleTime();
-            if(notificationId > 0) {
+            if(notificationId > 0 && !(reTriggered && spant.TotalMinutes >= 3 && settings.WillRetrigger)) {
                 try {
                     // The report sent back for an alert depends on idle time. Under 3 minutes it
                     // counts as Shown, otherwise as ShownOnIddle. Only ids above zero are
-                    // reported, so zero or negative ids are local-only toasts.
+                    // reported, so zero or negative ids are local-only toasts. A replay that finds
+                    // the user still idle is only queued again, and is not reported.
                     if(spant.TotalMinutes < 3) {
                         await rtapi.SendNotificationAction(notificationId, Models.NotificationAction.Shown);
                     } else {
@@ -1186,9 +1187,6 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             // user then sees it once they are back, not while they are away.
             if(spant.TotalMinutes >= 3 && settings.WillRetrigger) {
                 if(settings.WillRetrigger && settings.Position != NotificationPosition.Center) {
-                    // Entries added here use _notificationRetriggerListLocker, but TryRetrigger
-                    // removes them under a lock on the list object itself, so these two paths hold
-                    // different locks.
                     lock(_notificationRetriggerListLocker) {
                         /*
                         Added 3 min to the DueDate since Minimized windows not showing becomes actively would take incredibly
@@ -1225,13 +1223,13 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                 // corner notifiers and are never queued for replay.
                 if(settings.Position == NotificationPosition.Center) {
                     var notf = new DesktopAppNotificationForDialog(notificationId, message, icon);
-                    var dlg = new NotificationDialog();
-                    dlg.Animate = settings.Animate;
-                    dlg.UpdateDesktopAppNotification(notf);
-                    // The dialog is a WPF window, so it must be shown on the dispatcher thread.
-                    // This method can be reached from timer and realtime callbacks that run on
-                    // pool threads.
+                    // The dialog is a WPF window, so it must be built and shown on the dispatcher
+                    // thread. This method can be reached from timer and realtime callbacks that
+                    // run on pool threads.
                     this.CheckAndInvoke(() => {
+                        var dlg = new NotificationDialog();
+                        dlg.Animate = settings.Animate;
+                        dlg.UpdateDesktopAppNotification(notf);
                         dlg.Show();
                     });
                     return notf;
