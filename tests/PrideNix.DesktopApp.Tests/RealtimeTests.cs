@@ -145,7 +145,7 @@ namespace PrideNix.DesktopApp.Tests
                 Assert.Equal("Hi", response.Data[0].Content.GetDataAs<ITextMessage>().Message);
                 var request = server.Last("api/notifications/history");
                 Assert.Equal("/realtimeapicore/api/notifications/history", request.Path);
-                Assert.Equal("?notificationType=All&detailed=False&fromId=4", request.Query);
+                Assert.Equal("?notificationType=All&top=20&detailed=False&fromId=4", request.Query);
                 Assert.Equal("Bearer abc", request.Authorization);
             }
         }

@@ -406,6 +406,7 @@ namespace PrideNix.DesktopApp.Core.Api
 
             parameters.AddParameter("notificationType", "All", ParameterType.QueryString);
             parameters.AddParameter("token", signalRToken, ParameterType.QueryString);
+            parameters.AddParameter("top", top, ParameterType.QueryString);
 
 
             parameters.AddParameter("detailed", detailed, ParameterType.QueryString);

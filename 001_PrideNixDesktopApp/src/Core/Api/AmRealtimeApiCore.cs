@@ -315,6 +315,7 @@ namespace PrideNix.DesktopApp.Core.Api
         {
             var parameters = new ApiCallParameters { RequiresAuthorization = true };
             parameters.AddParameter("notificationType", "All");
+            parameters.AddParameter("top", top);
             parameters.AddParameter("detailed", detailed);
 
             if (fromDate != null)
