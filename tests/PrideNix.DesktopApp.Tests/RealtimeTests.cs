@@ -149,5 +149,33 @@ namespace PrideNix.DesktopApp.Tests
                 Assert.Equal("Bearer abc", request.Authorization);
             }
         }
+
+        [Fact]
+        public async Task TheLegacyHubStaysClosedAfterDisconnect()
+        {
+            using (var server = new FakeServer())
+            {
+                // The older SignalR hub, over long polling (the server-sent events attempt gets 404).
+                server.On("GET", "signalr/negotiate", 200, "{\"Url\":\"/amrealtimeapi/signalr\",\"ConnectionToken\":\"t-1\",\"ConnectionId\":\"c-1\",\"KeepAliveTimeout\":20.0,"
+                    + "\"DisconnectTimeout\":30.0,\"ConnectionTimeout\":110.0,\"TryWebSockets\":false,\"TransportConnectTimeout\":5.0,\"LongPollDelay\":0.5,\"ProtocolVersion\":\"2.1\"}");
+                server.On("POST", "signalr/connect", 200, "{\"C\":\"m-1\",\"S\":1,\"M\":[]}");
+                server.On("GET", "signalr/start", 200, "{\"Response\":\"started\"}");
+                server.On("POST", "signalr/poll", 200, "{\"C\":\"m-2\",\"M\":[]}");
+                server.On("POST", "signalr/send", 200, "{\"I\":\"0\"}");
+                server.On("POST", "signalr/abort", 200, "");
+                Seam.Compose(typeof(CorePlugin));
+                Seam.App.ConnectionData = new ConnectionData { Token = new Token { AccessToken = "token-1" }, Account = new Account { AccountNumber = 7 } };
+                var api = new AmRealtimeApi();
+                api.RegisterDiscoveredBaseUrl(server.Url, "user-1");
+                for (var i = 0; i < 100 && !api.RealTimeApiConnected; i++) await Task.Delay(100);
+                Assert.True(api.RealTimeApiConnected);
+
+                await api.Disconnect();
+                await Task.Delay(1000);
+
+                Assert.Single(server.Requests, request => request.Path.EndsWith("signalr/negotiate"));
+                Assert.False(api.RealTimeApiConnected);
+            }
+        }
     }
 }

@@ -352,9 +352,10 @@ namespace PrideNix.DesktopApp.Core.Api
                         _logger.Error(() => "RealtimeApi signalR socket connection Closed!", nameof(InitSocketConnection));
                         _logger.Info(() => $"Trying to force a reconnect by initializing again");
                         RealTimeApiConnected = false;
-                        // Closing starts a full reconnect; the initing flag stops it from
-                        // overlapping another connect already running.
-                        InitSocketConnection();
+                        // Closing starts a full reconnect, unless Disconnect closed it; the initing
+                        // flag stops it from overlapping another connect already running.
+                        if (notificationHub != null)
+                            InitSocketConnection();
                     };
                 }
                 catch (Exception e)
@@ -375,13 +376,16 @@ namespace PrideNix.DesktopApp.Core.Api
 
         public Task Disconnect()
         {
+            // Cleared first, so that the Closed handler that Stop fires does not reconnect.
+            var hub = notificationHub;
+            notificationHub = null;
 
-            if (notificationHub != null)
+            if (hub != null)
             {
-                if (notificationHub.State == ConnectionState.Connected)
-                    notificationHub.Stop();
+                if (hub.State == ConnectionState.Connected)
+                    hub.Stop();
 
-                notificationHub.Dispose();
+                hub.Dispose();
             }
 
             RealTimeApiConnected = false;
