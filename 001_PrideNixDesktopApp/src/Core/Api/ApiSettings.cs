@@ -35,16 +35,17 @@ namespace PrideNix.DesktopApp.Core.Api
         {
             get
             {
-                // Double-checked lock, so Load runs once. The dictionary itself is not locked on
-                // later reads and writes.
+                // Double-checked lock, so Load runs once and the instance is shared only once loaded.
+                // The dictionary itself is not locked on later reads and writes.
                 if (_instance == null)
                 {
                     lock (_instanceLocker)
                     {
                         if (_instance == null)
                         {
-                            _instance = new ApiSettings();
-                            _instance.Load();
+                            var instance = new ApiSettings();
+                            instance.Load();
+                            _instance = instance;
                         }
                     }
                 }

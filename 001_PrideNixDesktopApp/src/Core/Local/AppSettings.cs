@@ -38,17 +38,17 @@ namespace PrideNix.DesktopApp.Core.Local
 		{
 			get
 			{
-				// Double-checked creation. Load runs inside the lock before the instance is
-				// returned. A failure in Load propagates, but _instance is already assigned, so
-				// later calls get a partly loaded instance.
+				// Double-checked creation. Load runs inside the lock, and the instance is shared
+				// only once it is loaded.
 				if (_instance == null)
 				{
 					lock (_instanceLocker)
 					{
 						if (_instance == null)
 						{
-							_instance = new AppSettings();
-							_instance.Load();
+							var instance = new AppSettings();
+							instance.Load();
+							_instance = instance;
 						}
 					}
 				}
