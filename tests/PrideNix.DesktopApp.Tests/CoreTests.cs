@@ -1,9 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using PrideNix.DesktopApp.Core.Api;
+using PrideNix.DesktopApp.Core.Local;
 using PrideNix.DesktopApp.Core.Models;
 using PrideNix.DesktopApp.Core.Plugins;
 using PrideNix.DesktopApp.Core.Utils;
@@ -93,6 +97,31 @@ namespace PrideNix.DesktopApp.Tests
 
                 Assert.False(response.Ok);
                 Assert.Equal((HttpStatusCode)status, response.StatusCode);
+            }
+        }
+    }
+
+    public class SettingsTests
+    {
+        [Fact]
+        public void SettingsReadBackFromTheirFilesTakeTheRequestedType()
+        {
+            Seam.Compose(typeof(CorePlugin));
+            AppSettings.Instance.SaveSetting("RecentOffices", new List<string> { "office-1", "office-2" });
+            var apiFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrideNix/Data/DesktopApp_ApiSettings.json");
+            File.WriteAllText(apiFile, "{\"AmRealtimeApiCore\":{\"RetryCount\":3,\"Office\":{\"Id\":\"office-1\"}}}");
+            try
+            {
+                foreach (var type in new[] { typeof(AppSettings), typeof(ApiSettings) })
+                    type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+
+                Assert.Equal(new List<string> { "office-1", "office-2" }, AppSettings.Instance.GetSetting<List<string>>("RecentOffices"));
+                Assert.Equal(3, ApiSettings.Instance.GetApiSetting<int>(typeof(AmRealtimeApiCore), "RetryCount"));
+                Assert.Equal("office-1", ApiSettings.Instance.GetApiSetting<AmRealtimeApiCore, Office>("Office").Id);
+            }
+            finally
+            {
+                File.Delete(apiFile);
             }
         }
     }

@@ -1,5 +1,6 @@
 using PrideNix.DesktopApp.Core.Logging;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -84,10 +85,17 @@ namespace PrideNix.DesktopApp.Core.Api
             if (settings.ContainsKey(typeof(T).Name) && settings[typeof(T).Name].ContainsKey(setting))
             {
                 object result = settings[typeof(T).Name][setting];
-                // JSON numbers load as long and objects as JObject, so asking for int or a class
-                // type gets default instead of a cast.
+                // JSON numbers load as long and objects as JObject, so those are converted to V;
+                // a value that does not convert gets default.
                 if (result is V)
                     return (V)result;
+                try
+                {
+                    return JToken.FromObject(result).ToObject<V>();
+                }
+                catch (Exception)
+                {
+                }
             }
             return default(V);
         }
@@ -100,6 +108,13 @@ namespace PrideNix.DesktopApp.Core.Api
                 var result = settings[api.Name][setting];
                     if (result is V)
                         return (V)result;
+                try
+                {
+                    return JToken.FromObject(result).ToObject<V>();
+                }
+                catch (Exception)
+                {
+                }
             }
             return default(V);
         }

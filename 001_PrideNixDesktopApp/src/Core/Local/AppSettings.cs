@@ -142,17 +142,17 @@ namespace PrideNix.DesktopApp.Core.Local
 			{
 				var settingValue = this.settings[setting];
                 // Values read from JSON come back as Json.NET types: numbers are long or double,
-                // and objects are JObject. A direct type test therefore usually fails for int, and
-                // the value falls through to the conversions below.
+                // and objects and arrays are JObject and JArray. A direct type test therefore
+                // usually fails for int, and the value falls through to the conversions below.
                 if (settingValue is T)
 				{
 					return (T)settingValue;
 				}
-				else if(settingValue is JObject)
+				else if(settingValue is JToken)
 				{
 					try
 					{
-						return (T)((JObject)settingValue).ToObject(typeof(T));
+						return (T)((JToken)settingValue).ToObject(typeof(T));
 					}
 					catch { }
 				}
