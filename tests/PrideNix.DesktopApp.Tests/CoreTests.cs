@@ -125,4 +125,13 @@ namespace PrideNix.DesktopApp.Tests
             }
         }
     }
+
+    public class ConnectionStatusTests
+    {
+        [Fact]
+        public void AHostThatDoesNotResolveIsNotUp()
+        {
+            Assert.False(ConnectionStatusUtils.IsHostUp("no-such-host.invalid"));
+        }
+    }
 }

@@ -32,12 +32,19 @@ namespace PrideNix.DesktopApp.Core.Utils {
 
         /// <summary>
         /// Resolves the host, then pings only its first address. Returns false when DNS yields no
-        /// address, no network interface is up, the reply is null, or the ping throws.
+        /// address or fails, no network interface is up, the reply is null, or the ping throws.
         /// </summary>
         public static bool IsHostUp(string host) {
             bool heyLooksWeHavePing = true;
 
-            var addr = Dns.GetHostEntry(host)?.AddressList?.FirstOrDefault();
+            IPAddress addr;
+            try {
+                addr = Dns.GetHostEntry(host)?.AddressList?.FirstOrDefault();
+            }
+            catch (System.Net.Sockets.SocketException sex) {
+                _logger.Error(sex, "resolve host " + host + " ");
+                return false;
+            }
             if (addr == null) {
                 _logger.Error("Can't find address for " + host + ".");
                 return false;
