@@ -22,7 +22,7 @@ namespace PrideNix.DesktopApp.Core.Api
     /// </summary>
     public class AmRealtimeApi : ApiBase, IAmRealtimeApi
     {
-        private static Logger _logger = new Logger(typeof(AmDesktopAppApi));
+        private static Logger _logger = new Logger(typeof(AmRealtimeApi));
 
         private string notificationsUrl;
         private HubConnection notificationHub;
@@ -30,6 +30,7 @@ namespace PrideNix.DesktopApp.Core.Api
 
         private bool initingSocketConnection;
         private bool initing;
+        private readonly object initingLocker = new object();
 
         public AmRealtimeApi()
         {
@@ -47,6 +48,7 @@ namespace PrideNix.DesktopApp.Core.Api
         public override void Init()
         {
             base.Init();
+            ApplicationController.Instance.Login -= Application_Login;
             ApplicationController.Instance.Login += Application_Login;
 
         }
@@ -237,13 +239,16 @@ namespace PrideNix.DesktopApp.Core.Api
 
 
             // Guards against overlapping connects: Closed handlers and error paths call this
-            // method without awaiting it.
-            if (initing)
+            // method without awaiting it, from other threads.
+            lock (initingLocker)
             {
-                return;
-            }
+                if (initing)
+                {
+                    return;
+                }
 
-            initing = true;
+                initing = true;
+            }
 
             try
             {

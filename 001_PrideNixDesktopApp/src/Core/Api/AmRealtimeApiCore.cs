@@ -19,7 +19,7 @@ namespace PrideNix.DesktopApp.Core.Api
     /// </summary>
     public class AmRealtimeApiCore : ApiBase, IAmRealtimeApi
     {
-        private static readonly Logger s_logger = new Logger(typeof(AmDesktopAppApi));
+        private static readonly Logger s_logger = new Logger(typeof(AmRealtimeApiCore));
 
         public AmRealtimeApiCore()
         {
@@ -42,6 +42,7 @@ namespace PrideNix.DesktopApp.Core.Api
         {
             base.Init();
 
+            ApplicationController.Instance.Login -= Application_Login;
             ApplicationController.Instance.Login += Application_Login;
         }
 
@@ -75,8 +76,7 @@ namespace PrideNix.DesktopApp.Core.Api
 
                 }.Uri.ToString();
 
-                // Init runs again on the first registration or when the host changed, which also
-                // subscribes Application_Login once more.
+                // Init runs again on the first registration or when the host changed.
                 if (!Initialized || !string.Equals(newUri, Uri, StringComparison.InvariantCultureIgnoreCase))
                 {
                     Uri = newUri;
@@ -110,10 +110,10 @@ namespace PrideNix.DesktopApp.Core.Api
         }
 
         /// <summary>
-        /// Guards against overlapping connects; it is a plain field, so two threads reaching the
-        /// check together can both pass.
+        /// Guards against overlapping connects; checked and set under _initializingLocker.
         /// </summary>
         private bool _initializingSocketConnection = false;
+        private readonly object _initializingLocker = new object();
 
         public bool RealTimeApiConnected { get; set; }
 
@@ -191,11 +191,14 @@ namespace PrideNix.DesktopApp.Core.Api
 
         public async Task InitSocketConnection()
         {
-            if (_initializingSocketConnection)
+            lock (_initializingLocker)
             {
-                return;
+                if (_initializingSocketConnection)
+                {
+                    return;
+                }
+                _initializingSocketConnection = true;
             }
-            _initializingSocketConnection = true;
 
             try
             {
