@@ -22,7 +22,7 @@ namespace PrideNix.DesktopApp.Core.Api
     /// </summary>
     public class AmRealtimeApi : ApiBase, IAmRealtimeApi
     {
-        private static Logger _logger = new Logger(typeof(AmDesktopAppApi));
+        private static Logger _logger = new Logger(typeof(AmRealtimeApi));
 
         private string notificationsUrl;
         private HubConnection notificationHub;
@@ -30,6 +30,7 @@ namespace PrideNix.DesktopApp.Core.Api
 
         private bool initingSocketConnection;
         private bool initing;
+        private readonly object initingLocker = new object();
 
         public AmRealtimeApi()
         {
@@ -47,6 +48,7 @@ namespace PrideNix.DesktopApp.Core.Api
         public override void Init()
         {
             base.Init();
+            ApplicationController.Instance.Login -= Application_Login;
             ApplicationController.Instance.Login += Application_Login;
 
         }
@@ -237,13 +239,16 @@ namespace PrideNix.DesktopApp.Core.Api
 
 
             // Guards against overlapping connects: Closed handlers and error paths call this
-            // method without awaiting it.
-            if (initing)
+            // method without awaiting it, from other threads.
+            lock (initingLocker)
             {
-                return;
-            }
+                if (initing)
+                {
+                    return;
+                }
 
-            initing = true;
+                initing = true;
+            }
 
             try
             {
@@ -352,9 +357,10 @@ namespace PrideNix.DesktopApp.Core.Api
                         _logger.Error(() => "RealtimeApi signalR socket connection Closed!", nameof(InitSocketConnection));
                         _logger.Info(() => $"Trying to force a reconnect by initializing again");
                         RealTimeApiConnected = false;
-                        // Closing starts a full reconnect; the initing flag stops it from
-                        // overlapping another connect already running.
-                        InitSocketConnection();
+                        // Closing starts a full reconnect, unless Disconnect closed it; the initing
+                        // flag stops it from overlapping another connect already running.
+                        if (notificationHub != null)
+                            InitSocketConnection();
                     };
                 }
                 catch (Exception e)
@@ -375,13 +381,16 @@ namespace PrideNix.DesktopApp.Core.Api
 
         public Task Disconnect()
         {
+            // Cleared first, so that the Closed handler that Stop fires does not reconnect.
+            var hub = notificationHub;
+            notificationHub = null;
 
-            if (notificationHub != null)
+            if (hub != null)
             {
-                if (notificationHub.State == ConnectionState.Connected)
-                    notificationHub.Stop();
+                if (hub.State == ConnectionState.Connected)
+                    hub.Stop();
 
-                notificationHub.Dispose();
+                hub.Dispose();
             }
 
             RealTimeApiConnected = false;
@@ -406,6 +415,7 @@ namespace PrideNix.DesktopApp.Core.Api
 
             parameters.AddParameter("notificationType", "All", ParameterType.QueryString);
             parameters.AddParameter("token", signalRToken, ParameterType.QueryString);
+            parameters.AddParameter("top", top, ParameterType.QueryString);
 
 
             parameters.AddParameter("detailed", detailed, ParameterType.QueryString);

@@ -1,5 +1,6 @@
 using PrideNix.DesktopApp.Core.Logging;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,16 +36,17 @@ namespace PrideNix.DesktopApp.Core.Api
         {
             get
             {
-                // Double-checked lock, so Load runs once. The dictionary itself is not locked on
-                // later reads and writes.
+                // Double-checked lock, so Load runs once and the instance is shared only once loaded.
+                // The dictionary itself is not locked on later reads and writes.
                 if (_instance == null)
                 {
                     lock (_instanceLocker)
                     {
                         if (_instance == null)
                         {
-                            _instance = new ApiSettings();
-                            _instance.Load();
+                            var instance = new ApiSettings();
+                            instance.Load();
+                            _instance = instance;
                         }
                     }
                 }
@@ -83,10 +85,17 @@ namespace PrideNix.DesktopApp.Core.Api
             if (settings.ContainsKey(typeof(T).Name) && settings[typeof(T).Name].ContainsKey(setting))
             {
                 object result = settings[typeof(T).Name][setting];
-                // JSON numbers load as long and objects as JObject, so asking for int or a class
-                // type gets default instead of a cast.
+                // JSON numbers load as long and objects as JObject, so those are converted to V;
+                // a value that does not convert gets default.
                 if (result is V)
                     return (V)result;
+                try
+                {
+                    return JToken.FromObject(result).ToObject<V>();
+                }
+                catch (Exception)
+                {
+                }
             }
             return default(V);
         }
@@ -99,6 +108,13 @@ namespace PrideNix.DesktopApp.Core.Api
                 var result = settings[api.Name][setting];
                     if (result is V)
                         return (V)result;
+                try
+                {
+                    return JToken.FromObject(result).ToObject<V>();
+                }
+                catch (Exception)
+                {
+                }
             }
             return default(V);
         }
