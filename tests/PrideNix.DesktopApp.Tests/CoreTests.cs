@@ -108,14 +108,16 @@ namespace PrideNix.DesktopApp.Tests
         {
             Seam.Compose(typeof(CorePlugin));
             AppSettings.Instance.SaveSetting("RecentOffices", new List<string> { "office-1", "office-2" });
+            PluginSettingsStore.Instance.SetPluginSetting(typeof(CorePlugin), "RecentOffices", new List<string> { "office-1" });
             var apiFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrideNix/Data/DesktopApp_ApiSettings.json");
             File.WriteAllText(apiFile, "{\"AmRealtimeApiCore\":{\"RetryCount\":3,\"Office\":{\"Id\":\"office-1\"}}}");
             try
             {
-                foreach (var type in new[] { typeof(AppSettings), typeof(ApiSettings) })
+                foreach (var type in new[] { typeof(AppSettings), typeof(ApiSettings), typeof(PluginSettingsStore) })
                     type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
                 Assert.Equal(new List<string> { "office-1", "office-2" }, AppSettings.Instance.GetSetting<List<string>>("RecentOffices"));
+                Assert.Equal(new List<string> { "office-1" }, PluginSettingsStore.Instance.GetPluginSetting<List<string>>(typeof(CorePlugin), "RecentOffices"));
                 Assert.Equal(3, ApiSettings.Instance.GetApiSetting<int>(typeof(AmRealtimeApiCore), "RetryCount"));
                 Assert.Equal("office-1", ApiSettings.Instance.GetApiSetting<AmRealtimeApiCore, Office>("Office").Id);
             }

@@ -168,9 +168,8 @@ namespace PrideNix.DesktopApp.Core.Api
                         try
                         {
                             var jsonSettings = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(data);
-                            // An install file holding only "null" sets settings to null; the merge
-                            // below recreates it, but with no user file later lookups will throw.
-                            settings = jsonSettings;
+                            // An install file holding only "null" keeps the empty settings.
+                            settings = jsonSettings ?? settings;
                         }
                         catch (Exception ex)
                         {

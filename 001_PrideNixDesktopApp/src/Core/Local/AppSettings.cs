@@ -235,10 +235,8 @@ namespace PrideNix.DesktopApp.Core.Local
 						try
 						{
 							var apiConfig = JsonConvert.DeserializeObject<Dictionary<string, object>>(str);
-							// A defaults file containing only "null" deserializes to null, so
-							// settings can be null after this line. The merge below guards against
-							// that, but later Add or Get calls do not.
-							this.settings = apiConfig;
+							// A defaults file containing only "null" keeps the empty settings.
+							this.settings = apiConfig ?? this.settings;
 						}
 						catch (Exception ex)
 						{

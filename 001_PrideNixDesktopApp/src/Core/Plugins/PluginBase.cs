@@ -538,8 +538,9 @@ namespace PrideNix.DesktopApp.Core.Plugins
                     {
                         if (_instance == null)
                         {
-                            _instance = new PluginSettingsStore();
-                            _instance.Load(); 
+                            var instance = new PluginSettingsStore();
+                            instance.Load();
+                            _instance = instance;
                         }
                     }
                 }
@@ -677,17 +678,16 @@ namespace PrideNix.DesktopApp.Core.Plugins
                 && settings[typeof(T).FullName].ContainsKey(setting))
             {
                 object value = settings[typeof(T).FullName][setting];
-                // Three cases: already the right type, a JSON object converted once and cached
-                // back, or a primitive converted with Convert.ChangeType, e.g. a stored long 5
-                // read as int 5. A JSON array hits the last branch, which fails unless it is
-                // already V.
+                // Three cases: already the right type, a JSON object or array converted once and
+                // cached back, or a primitive converted with Convert.ChangeType, e.g. a stored long
+                // 5 read as int 5.
                 if (value is V)
                 {
                     return (V)value;
                 }
-                else if(value is JObject)
+                else if(value is JToken)
                 {
-                    V toObject = (value as JObject).ToObject<V>();
+                    V toObject = (value as JToken).ToObject<V>();
                     return (V)(settings[typeof(T).FullName][setting] = toObject);
                 }
                 else
@@ -711,9 +711,9 @@ namespace PrideNix.DesktopApp.Core.Plugins
                 {
                     return (V)value;
                 }
-                else if (value is JObject)
+                else if (value is JToken)
                 {
-                    V toObject = (value as JObject).ToObject<V>();
+                    V toObject = (value as JToken).ToObject<V>();
                     return (V)(settings[plugin.FullName][setting] = toObject);
                 }
                 else
