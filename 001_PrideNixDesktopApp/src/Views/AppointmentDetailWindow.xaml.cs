@@ -110,7 +110,7 @@ namespace PrideNix.DesktopApp.Views
             {
                 var ret = await api.GetPatientAsync(ViewModel.Appointment.PersonId, false);
                 // The window closes and hands over only when the call succeeds with data;
-                // otherwise it stays open with no message.
+                // otherwise it stays open and tells the failure.
                 if (ret.Ok && ret.Data != null)
                 {
                     // Closed before the main window shows the client.
@@ -121,6 +121,10 @@ namespace PrideNix.DesktopApp.Views
                     // wrapped in one.
                     var faultWrapper = System.Threading.Tasks.Task.Run(() => ret);
                     p.ShowPrepareAction(faultWrapper, null);
+                }
+                else
+                {
+                    MessageBox.Show(this, ret.Message, "Client Lookup Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             }
             else

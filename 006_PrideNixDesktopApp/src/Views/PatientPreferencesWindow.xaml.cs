@@ -281,6 +281,10 @@ namespace PrideNix.DesktopApp.Views
 
                     window.ShowPrepareAction(envelopeRetTask, null);
                 }
+                else
+                {
+                    MessageBox.Show(this, ret.Message, "Client Lookup Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
             }
         }
     }

@@ -74,7 +74,7 @@ namespace PrideNix.DesktopApp.Views
             if (!string.IsNullOrEmpty(this.ViewModel.Refill.PersonId))
             {
                 var ret = await api.GetPatientAsync(this.ViewModel.Refill.PersonId, false);
-                // A failed lookup or empty data leaves the window open and shows nothing.
+                // A failed lookup or empty data leaves the window open and is shown.
                 if (ret.Ok && ret.Data != null)
                 {
                     // The window closes before the main window takes over the patient.
@@ -85,6 +85,10 @@ namespace PrideNix.DesktopApp.Views
                     // one.
                     var task = System.Threading.Tasks.Task.Run(() => { return ret; });
                     window.ShowPrepareAction(task, null);
+                }
+                else
+                {
+                    MessageBox.Show(this, ret.Message, "Client Lookup Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 return;
             }

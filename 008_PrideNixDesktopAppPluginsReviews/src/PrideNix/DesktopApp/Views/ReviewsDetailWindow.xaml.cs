@@ -66,8 +66,8 @@ namespace PrideNix.DesktopApp.Views
             if (!string.IsNullOrEmpty(this.ViewModel.Review.PersonId))
             {
                 ApiResponse<Core.Models.PatientDto> patient = await amProviderServicesApi.GetPatientAsync(this.ViewModel.Review.PersonId, false);
-                // If the lookup fails or returns no data, the window stays open and nothing is
-                // shown.
+                // If the lookup fails or returns no data, the window stays open and the failure
+                // is shown.
                 if (patient.Ok && patient.Data != null)
                 {
                     this.Close();
@@ -78,6 +78,10 @@ namespace PrideNix.DesktopApp.Views
                     // not fetch the patient again.
                     var t = Task.Run(() => patient);
                     mainWindow.ShowPrepareAction(t);
+                }
+                else
+                {
+                    MessageBox.Show(this, patient.Message, "Client Lookup Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             }
             else
