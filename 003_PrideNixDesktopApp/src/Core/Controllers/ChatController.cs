@@ -399,6 +399,10 @@ namespace PrideNix.DesktopApp.Core.Controllers
 
                   var message = await api.GetMessage(notificationMessage.CommunicationId);
                   _logger.Trace(() => $"Message from {message?.Data?.PersonId} {message?.Data?.LastName}");
+                  if (!message.Ok || message.Data == null)
+                  {
+                     return;
+                  }
                   if (notification.Hidden)
                   {
                      _logger.Warn(() => "Message Notification is Marked as hidden");
