@@ -183,6 +183,28 @@ namespace PrideNix.DesktopApp.Tests
                 Assert.Equal("?withmessages=False", server.Last("person/p1").Query);
             }
         }
+        [Fact]
+        public async Task ManyCallersStartingOnePersonsConversationAtOnceAllGetIt()
+        {
+            using (var server = new FakeServer())
+            {
+                Start(server);
+                var comm = Conversation("p1");
+                await comm.TryAddMessageGroup("p1", "555-0101");
+
+                var callers = Task.WhenAll(Enumerable.Range(0, 8).Select(_ => Task.Run(async () =>
+                {
+                    for (int i = 0; i < 20000; i++)
+                    {
+                        Assert.Same(comm, await ChatController.Instance.TryStartComunication("p1", false));
+                    }
+                })));
+
+                Assert.Same(callers, await Task.WhenAny(callers, Task.Delay(30000)));
+                await callers;
+            }
+        }
+
         private static AmProviderServicesApi Provider(FakeServer server)
         {
             var provider = new AmProviderServicesApi().At(server);

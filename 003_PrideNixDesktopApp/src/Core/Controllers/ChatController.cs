@@ -596,12 +596,20 @@ namespace PrideNix.DesktopApp.Core.Controllers
       public async Task<Communication> TryStartComunication(string personId, bool readMessages = true)
       {
          // Ensure only one thread is updating the conversation for a given communication (despite avoiding duplicates in the collection)
-         var semaphore = _commsInProgress.GetOrAdd(personId, new SemaphoreSlim(1));
+         SemaphoreSlim semaphore;
+         Task wait;
+         // The semaphore is taken and its wait queued under the same lock as its removal below, so
+         // no caller can get hold of a semaphore that is being removed and disposed.
+         lock (_commsInProgress)
+         {
+            semaphore = _commsInProgress.GetOrAdd(personId, new SemaphoreSlim(1));
+            wait = semaphore.WaitAsync();
+         }
          try
          {
             // The lookup and insert below run under this per-person lock, so two simultaneous
             // notifications for one person cannot both find no conversation and both add one.
-            await semaphore.WaitAsync();
+            await wait;
 
             var existingComcunications = Comunications.Where(obj => obj.Person.Id == personId);
             var api = ApplicationController.Instance.GetApi<AmChatApi>();
@@ -702,15 +710,18 @@ namespace PrideNix.DesktopApp.Core.Controllers
          }
          finally
          {
-            semaphore.Release();
-            // Release has already run, so a count of 1 means no caller is waiting on this
-            // semaphore; the entry is removed and disposed. A later call for the same person
-            // creates a fresh one through GetOrAdd.
-            if (semaphore.CurrentCount == 1) // No other thread is waiting
+            lock (_commsInProgress)
             {
-               if (_commsInProgress.TryRemove(personId, out var item))
+               semaphore.Release();
+               // Release has already run, so a count of 1 means no caller is waiting on this
+               // semaphore; the entry is removed and disposed. A later call for the same person
+               // creates a fresh one through GetOrAdd.
+               if (semaphore.CurrentCount == 1) // No other thread is waiting
                {
-                  item.Dispose();
+                  if (_commsInProgress.TryRemove(personId, out var item))
+                  {
+                     item.Dispose();
+                  }
                }
             }
          }
