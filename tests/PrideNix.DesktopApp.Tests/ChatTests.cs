@@ -205,6 +205,17 @@ namespace PrideNix.DesktopApp.Tests
             }
         }
 
+        [Fact]
+        public void ClearingTheShownConversationLeavesNoRecipients()
+        {
+            var vm = new PrideNix.DesktopApp.Views.Controls.ChatMessagesControl.Vm() { Comunication = new Communication() { Person = new Person() { Id = "p1" } } };
+
+            vm.Comunication = null;
+
+            Assert.True(vm.NoRecipients);
+            Assert.Null(vm.SelectedMessageGroup);
+        }
+
         private static AmProviderServicesApi Provider(FakeServer server)
         {
             var provider = new AmProviderServicesApi().At(server);

@@ -125,8 +125,9 @@ namespace PrideNix.DesktopApp.Views.Controls
                     OnPropertyChanged(nameof(ShowDetachArrow));
                     OnPropertyChanged(nameof(Detached));
 
-                    // Selects the first group, or null when the communication has no groups.
-                    SelectedMessageGroup = _comunication.MessagesGroups.FirstOrDefault();
+                    // Selects the first group, or null when there is no communication or it has no
+                    // groups.
+                    SelectedMessageGroup = _comunication?.MessagesGroups?.FirstOrDefault();
                 }
             }
 
