@@ -79,9 +79,9 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
         {
             get
             {
-                // Status values are ordered, so Dispatched and Read also show the sent mark; marks
-                // appear only on messages that show the balloon pointer.
-                return (Status >= MessageStatus.Sent && ShowBallonPointer) ? Visibility.Visible : Visibility.Collapsed;
+                // Status values are ordered, so Dispatched and Read also show the sent mark, and an
+                // Error shows none; marks appear only on messages that show the balloon pointer.
+                return (Status >= MessageStatus.Sent && Status != MessageStatus.Error && ShowBallonPointer) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -89,7 +89,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
         {
             get
             {
-                return (Status >= MessageStatus.Dispatched && ShowBallonPointer) ? Visibility.Visible : Visibility.Collapsed;
+                return (Status >= MessageStatus.Dispatched && Status != MessageStatus.Error && ShowBallonPointer) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
