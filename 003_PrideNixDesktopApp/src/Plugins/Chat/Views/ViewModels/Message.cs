@@ -155,6 +155,8 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
             {
                 _showBallonPointer = value;
                 this.OnPropertyChanged();
+                this.OnPropertyChanged("SentStatusVisible");
+                this.OnPropertyChanged("DispatchedStatusVisible");
             }
         }
 
