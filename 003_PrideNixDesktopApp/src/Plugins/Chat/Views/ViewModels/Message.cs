@@ -418,8 +418,8 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
                 chatPlugin.GetAttachToken().ContinueWith(task =>
                 {
                     // This continuation may run off the UI thread, so PropertyChanged can be
-                    // raised from a background thread.
-                    string attachToken = task.Result;
+                    // raised from a background thread. A failed request counts as no template.
+                    string attachToken = task.Status == TaskStatus.RanToCompletion ? task.Result : null;
 
                     if (attachToken == null)
                     {
