@@ -47,6 +47,8 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         public Vm ViewModel { get; set; }
 
+        private int loadCount;
+
         public PrepareMessageControl()
         {
             InitializeComponent();
@@ -103,6 +105,7 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         public void SetPatient(PatientDto patient, string appointmentId = null)
         {
+            ++loadCount;
             ViewModel.Patient = patient;
             ViewModel.AppointmentId = appointmentId;
         }
@@ -115,6 +118,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 Name = "Loading ..."
             };
+            var load = ++loadCount;
 
             Task.Run(async () =>
             {
@@ -124,9 +128,13 @@ namespace PrideNix.DesktopApp.Views.Controls
                 if (patientResponse.Ok)
                 {
                     // The patient arrives on a pool thread, so the assignments go back through the
-                    // dispatcher for the bindings.
+                    // dispatcher for the bindings. A patient set since then is kept.
                     this.Dispatcher.Invoke(() =>
                     {
+                        if (load != loadCount)
+                        {
+                            return;
+                        }
                         ViewModel.Patient = patientResponse.Data;
                         ViewModel.AppointmentId = appointmentId;
                     });
