@@ -43,7 +43,7 @@ namespace PrideNix.DesktopApp.Views
         }
         private void BtnDone(object sender, RoutedEventArgs e)
         {
-            Close();
+            DialogResult = true;
         }
 
         public class Vm

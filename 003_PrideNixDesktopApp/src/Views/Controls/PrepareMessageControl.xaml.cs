@@ -199,7 +199,11 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 var replacementWindow = new PredefinedMessageHelper();
                 replacementWindow.AddReplacementItemRange(notFoundList);
-                replacementWindow.ShowDialog();
+                // Closing or cancelling the dialog sends nothing.
+                if (replacementWindow.ShowDialog() != true)
+                {
+                    return;
+                }
                 var replacementListResult = replacementWindow.ViewModel.ReplacementItems;
                 foreach (var item in replacementListResult)
                 {
