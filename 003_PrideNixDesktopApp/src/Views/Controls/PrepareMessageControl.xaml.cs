@@ -297,9 +297,9 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 ViewModel.PredefinedMessages = new ObservableCollection<PredefinedMessage>();
             }
-            // If the name was changed in the dialog, this lookup may find a different template
-            // with that name and overwrite its text.
-            var existentItem = ViewModel.PredefinedMessages.ToList().Find(m => m.Name == predefindedMessage.Name);
+            // The entry edited in the dialog is looked up itself, so a renamed template never
+            // overwrites the text of another template that has the new name.
+            var existentItem = ViewModel.PredefinedMessages.ToList().Find(m => m == predefindedMessage);
             if (existentItem == null)
             {
                 ViewModel.PredefinedMessages.Add(predefindedMessage);
