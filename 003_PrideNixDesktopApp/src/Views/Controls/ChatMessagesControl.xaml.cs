@@ -240,13 +240,33 @@ namespace PrideNix.DesktopApp.Views.Controls
         {
         }
 
+        /// <summary>
+        /// The communication whose events this control is subscribed to.
+        /// </summary>
+        private Communication _shownComunication;
+
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            ViewModel.Comunication.PropertyChanged += Comunication_PropertyChanged;
+            // Only a new communication changes the subscriptions: the previous one is let go and
+            // the new one is subscribed once.
+            if (e.PropertyName == nameof(Vm.Comunication))
+            {
+                if (_shownComunication != null)
+                {
+                    _shownComunication.PropertyChanged -= Comunication_PropertyChanged;
+                    _shownComunication.MessagesGroups.CollectionChanged -= MessagesGroups_CollectionChanged;
+                }
+                _shownComunication = ViewModel.Comunication;
+                if (_shownComunication != null)
+                {
+                    _shownComunication.PropertyChanged += Comunication_PropertyChanged;
+                }
+            }
         }
 
         private void Comunication_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            ViewModel.Comunication.MessagesGroups.CollectionChanged -= MessagesGroups_CollectionChanged;
             ViewModel.Comunication.MessagesGroups.CollectionChanged += MessagesGroups_CollectionChanged;
         }
 
