@@ -512,9 +512,21 @@ namespace PrideNix.DesktopApp.Views.Controls
             }
             if (!System.IO.File.Exists(filePath))
             {
-                // Save the file to the specified absolute path
-                WebClient webClient = new WebClient();
-                await webClient.DownloadFileTaskAsync(uri, filePath);
+                // Save the file to the specified absolute path; a failed download leaves no file
+                // behind and is told to the user.
+                using (WebClient webClient = new WebClient())
+                {
+                    try
+                    {
+                        await webClient.DownloadFileTaskAsync(uri, filePath);
+                    }
+                    catch (WebException)
+                    {
+                        System.IO.File.Delete(filePath);
+                        MessageBox.Show("The image could not be downloaded.", "Chat", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
+                }
             }
             // Open the downloaded image using the default image viewer
             Process.Start(filePath);
