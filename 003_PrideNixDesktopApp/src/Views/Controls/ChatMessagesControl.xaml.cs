@@ -181,6 +181,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             this.DataContext = ViewModel;
             this.Detached = false;
             Loaded += ChatMessagesControl_Loaded;
+            Unloaded += ChatMessagesControl_Unloaded;
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
             var messagesGroups = ViewModel?.Comunication?.MessagesGroups;
             if (messagesGroups != null)
@@ -189,7 +190,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             }
 
             // The background is built once here and rebuilt whenever the application raises a
-            // "Market" change.
+            // "Market" change while the control is loaded.
             SetBackground("Bg1.jpg", ApplicationController.Instance.Market);
             ApplicationController.Instance.ApplicationPropertyChanged += Instance_ApplicationPropertyChanged;
 
@@ -238,6 +239,13 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         private void ChatMessagesControl_Loaded(object sender, RoutedEventArgs e)
         {
+            ApplicationController.Instance.ApplicationPropertyChanged -= Instance_ApplicationPropertyChanged;
+            ApplicationController.Instance.ApplicationPropertyChanged += Instance_ApplicationPropertyChanged;
+        }
+
+        private void ChatMessagesControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            ApplicationController.Instance.ApplicationPropertyChanged -= Instance_ApplicationPropertyChanged;
         }
 
         /// <summary>
