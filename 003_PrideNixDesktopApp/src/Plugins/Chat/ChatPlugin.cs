@@ -69,10 +69,10 @@ namespace PrideNix.DesktopApp.Plugins.Chat
             try
             {
                 // Only one fetch runs at a time; waiters re-check the cache below so a fetch just
-                // finished by another caller is reused instead of repeated.
+                // finished by another caller is reused instead of repeated, unless forced.
                 await _getMeThreadLimiter.WaitAsync();
 
-                if ((DateTime.UtcNow - _accountInfoLastFetch).TotalMinutes > AccountInfoCacheMinutes || _accountInfo == null)
+                if (forceFetch || (DateTime.UtcNow - _accountInfoLastFetch).TotalMinutes > AccountInfoCacheMinutes || _accountInfo == null)
                 {
                     AmChatApi api = ApplicationController.Instance.GetApi<AmChatApi>();
                     if (api != null)
