@@ -147,6 +147,7 @@ namespace PrideNix.DesktopApp.Views
             private string _imagePath;
             private PhoneInfoDto _selectedPhone;
             private bool _isMmsAuthorized;
+            private int loadCount;
 
             public PatientDto Patient
             {
@@ -315,7 +316,13 @@ namespace PrideNix.DesktopApp.Views
             /// </summary>
             async Task ComposeMessage()
             {
+                var load = ++loadCount;
                 var viewModelResponse = await ContextMain.Instance.GetApi<AmProviderServicesApi>().BuildMessageText(SelectedMessageTemplate.Id, AppointmentId, patient.Id);
+                // The text of a template chosen since then is the one kept.
+                if (load != loadCount)
+                {
+                    return;
+                }
                 if (viewModelResponse.Ok)
                 {
                     MessageText = viewModelResponse.Data?.Content ?? viewModelResponse.Data?.Message ?? string.Empty;
