@@ -125,8 +125,9 @@ namespace PrideNix.DesktopApp.Views.Controls
                     OnPropertyChanged(nameof(ShowDetachArrow));
                     OnPropertyChanged(nameof(Detached));
 
-                    // Selects the first group, or null when the communication has no groups.
-                    SelectedMessageGroup = _comunication.MessagesGroups.FirstOrDefault();
+                    // Selects the first group, or null when there is no communication or it has no
+                    // groups.
+                    SelectedMessageGroup = _comunication?.MessagesGroups?.FirstOrDefault();
                 }
             }
 
@@ -180,6 +181,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             this.DataContext = ViewModel;
             this.Detached = false;
             Loaded += ChatMessagesControl_Loaded;
+            Unloaded += ChatMessagesControl_Unloaded;
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
             var messagesGroups = ViewModel?.Comunication?.MessagesGroups;
             if (messagesGroups != null)
@@ -188,7 +190,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             }
 
             // The background is built once here and rebuilt whenever the application raises a
-            // "Market" change.
+            // "Market" change while the control is loaded.
             SetBackground("Bg1.jpg", ApplicationController.Instance.Market);
             ApplicationController.Instance.ApplicationPropertyChanged += Instance_ApplicationPropertyChanged;
 
@@ -237,15 +239,42 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         private void ChatMessagesControl_Loaded(object sender, RoutedEventArgs e)
         {
+            ApplicationController.Instance.ApplicationPropertyChanged -= Instance_ApplicationPropertyChanged;
+            ApplicationController.Instance.ApplicationPropertyChanged += Instance_ApplicationPropertyChanged;
         }
+
+        private void ChatMessagesControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            ApplicationController.Instance.ApplicationPropertyChanged -= Instance_ApplicationPropertyChanged;
+        }
+
+        /// <summary>
+        /// The communication whose events this control is subscribed to.
+        /// </summary>
+        private Communication _shownComunication;
 
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            ViewModel.Comunication.PropertyChanged += Comunication_PropertyChanged;
+            // Only a new communication changes the subscriptions: the previous one is let go and
+            // the new one is subscribed once.
+            if (e.PropertyName == nameof(Vm.Comunication))
+            {
+                if (_shownComunication != null)
+                {
+                    _shownComunication.PropertyChanged -= Comunication_PropertyChanged;
+                    _shownComunication.MessagesGroups.CollectionChanged -= MessagesGroups_CollectionChanged;
+                }
+                _shownComunication = ViewModel.Comunication;
+                if (_shownComunication != null)
+                {
+                    _shownComunication.PropertyChanged += Comunication_PropertyChanged;
+                }
+            }
         }
 
         private void Comunication_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            ViewModel.Comunication.MessagesGroups.CollectionChanged -= MessagesGroups_CollectionChanged;
             ViewModel.Comunication.MessagesGroups.CollectionChanged += MessagesGroups_CollectionChanged;
         }
 
@@ -491,9 +520,21 @@ namespace PrideNix.DesktopApp.Views.Controls
             }
             if (!System.IO.File.Exists(filePath))
             {
-                // Save the file to the specified absolute path
-                WebClient webClient = new WebClient();
-                await webClient.DownloadFileTaskAsync(uri, filePath);
+                // Save the file to the specified absolute path; a failed download leaves no file
+                // behind and is told to the user.
+                using (WebClient webClient = new WebClient())
+                {
+                    try
+                    {
+                        await webClient.DownloadFileTaskAsync(uri, filePath);
+                    }
+                    catch (WebException)
+                    {
+                        System.IO.File.Delete(filePath);
+                        MessageBox.Show("The image could not be downloaded.", "Chat", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
+                }
             }
             // Open the downloaded image using the default image viewer
             Process.Start(filePath);

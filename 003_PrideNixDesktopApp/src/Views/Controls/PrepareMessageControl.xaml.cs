@@ -47,6 +47,8 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         public Vm ViewModel { get; set; }
 
+        private int loadCount;
+
         public PrepareMessageControl()
         {
             InitializeComponent();
@@ -103,6 +105,7 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         public void SetPatient(PatientDto patient, string appointmentId = null)
         {
+            ++loadCount;
             ViewModel.Patient = patient;
             ViewModel.AppointmentId = appointmentId;
         }
@@ -115,6 +118,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 Name = "Loading ..."
             };
+            var load = ++loadCount;
 
             Task.Run(async () =>
             {
@@ -124,9 +128,13 @@ namespace PrideNix.DesktopApp.Views.Controls
                 if (patientResponse.Ok)
                 {
                     // The patient arrives on a pool thread, so the assignments go back through the
-                    // dispatcher for the bindings.
+                    // dispatcher for the bindings. A patient set since then is kept.
                     this.Dispatcher.Invoke(() =>
                     {
+                        if (load != loadCount)
+                        {
+                            return;
+                        }
                         ViewModel.Patient = patientResponse.Data;
                         ViewModel.AppointmentId = appointmentId;
                     });
@@ -191,7 +199,11 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 var replacementWindow = new PredefinedMessageHelper();
                 replacementWindow.AddReplacementItemRange(notFoundList);
-                replacementWindow.ShowDialog();
+                // Closing or cancelling the dialog sends nothing.
+                if (replacementWindow.ShowDialog() != true)
+                {
+                    return;
+                }
                 var replacementListResult = replacementWindow.ViewModel.ReplacementItems;
                 foreach (var item in replacementListResult)
                 {
@@ -285,9 +297,9 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 ViewModel.PredefinedMessages = new ObservableCollection<PredefinedMessage>();
             }
-            // If the name was changed in the dialog, this lookup may find a different template
-            // with that name and overwrite its text.
-            var existentItem = ViewModel.PredefinedMessages.ToList().Find(m => m.Name == predefindedMessage.Name);
+            // The entry edited in the dialog is looked up itself, so a renamed template never
+            // overwrites the text of another template that has the new name.
+            var existentItem = ViewModel.PredefinedMessages.ToList().Find(m => m == predefindedMessage);
             if (existentItem == null)
             {
                 ViewModel.PredefinedMessages.Add(predefindedMessage);
