@@ -262,7 +262,8 @@ namespace PrideNix.DesktopApp.Views.Controls
                 if (_shownComunication != null)
                 {
                     _shownComunication.PropertyChanged -= Comunication_PropertyChanged;
-                    _shownComunication.MessagesGroups.CollectionChanged -= MessagesGroups_CollectionChanged;
+                    if (_shownComunication.MessagesGroups != null)
+                        _shownComunication.MessagesGroups.CollectionChanged -= MessagesGroups_CollectionChanged;
                 }
                 _shownComunication = ViewModel.Comunication;
                 if (_shownComunication != null)
