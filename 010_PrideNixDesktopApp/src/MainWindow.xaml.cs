@@ -612,7 +612,7 @@ namespace PrideNix.DesktopApp
             finally
             {
                 // Cleared in finally so a thrown dialog or an early return never leaves later
-                // callers spinning forever.
+                // requests refused forever.
                 loginInProgress = false;
             }
         }
