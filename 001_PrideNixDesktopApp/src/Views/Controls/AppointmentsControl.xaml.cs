@@ -437,7 +437,8 @@ namespace PrideNix.DesktopApp.Views.Controls
             int days = goBackward ? -6 : 6;
             var task = api.GetAppointmentsForNDays(day, days);
             task.Wait();
-            // A newer page load has started since; its result fills the columns.
+            // A newer page load has started since; its result fills the columns, and each write below
+            // checks again on the UI thread, where the paging buttons start a load.
             if (load != loadCount) return;
             // Groups the results by calendar date. Keys are midnight values from .Date, which is
             // what the day walkers rely on.
@@ -464,6 +465,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 ApplicationController.Instance.CheckAndInvoke(() =>
                 {
+                    if (load != loadCount) return;
                     MetroWindow mw = TreeHelper.TryFindParent<MetroWindow>(this);
                     if (mw != null)
                     {
@@ -486,6 +488,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                     {
                         ApplicationController.Instance.CheckAndInvoke(() =>
                         {
+                            if (load != loadCount) return;
                             this.dates[gId].Dates.Clear();
                         });
                         if (dayAppointments.Count <= smallTileLimit)
@@ -500,6 +503,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                             {
                                 ApplicationController.Instance.CheckAndInvoke(() =>
                                 {
+                                    if (load != loadCount) return;
                                     this.dates[gId].Dates.Add(new AppointmentDateVM { Date = nextDay, Appointments = new ObservableCollection<AppointmentResume>(dayAppointments), DefaultHeadBackground = FindResource("AccentBaseColorBrush") });
                                     if (gId >= 1)
                                     {
@@ -517,6 +521,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                             {
                                 ApplicationController.Instance.CheckAndInvoke(() =>
                                 {
+                                    if (load != loadCount) return;
                                     if (dayAppointments1 != null)
                                     {
                                         this.dates[gId].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments1) });
@@ -530,6 +535,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                         {
                             ApplicationController.Instance.CheckAndInvoke(() =>
                             {
+                                if (load != loadCount) return;
                                 this.dates[gId].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
                             });
                         }
@@ -548,6 +554,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                     {
                         ApplicationController.Instance.CheckAndInvoke(() =>
                         {
+                            if (load != loadCount) return;
                             this.dates[gId].Dates.Clear();
                             this.dates[gId].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
 
@@ -562,6 +569,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                             {
                                 ApplicationController.Instance.CheckAndInvoke(() =>
                                 {
+                                    if (load != loadCount) return;
                                     if (dayAppointments.Count > smallTileLimit)
                                     {
                                         // A busy second day goes into the next column on its own.
