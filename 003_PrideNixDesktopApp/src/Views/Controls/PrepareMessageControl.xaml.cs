@@ -298,7 +298,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                 ViewModel.PredefinedMessages = new ObservableCollection<PredefinedMessage>();
             }
             // The entry edited in the dialog is looked up itself, so a renamed template never
-            // overwrites the text of another template that has the new name.
+            // writes its text into another template that has the new name.
             var existentItem = ViewModel.PredefinedMessages.ToList().Find(m => m == predefindedMessage);
             if (existentItem == null)
             {
@@ -307,6 +307,12 @@ namespace PrideNix.DesktopApp.Views.Controls
             else
             {
                 existentItem.Template = predefindedMessage.Template;
+            }
+            // As when a template is added, the name holds one template: an earlier one with the
+            // new name is replaced by the renamed one.
+            foreach (var other in ViewModel.PredefinedMessages.Where(m => m != predefindedMessage && m.Name == predefindedMessage.Name).ToList())
+            {
+                ViewModel.PredefinedMessages.Remove(other);
             }
             await Storage.StoreData("PredefinedMessages", ViewModel.PredefinedMessages);
         }
