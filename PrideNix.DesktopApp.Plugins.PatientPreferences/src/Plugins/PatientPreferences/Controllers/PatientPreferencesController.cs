@@ -21,7 +21,7 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Controllers
         /// Notification type key that the event filter on NotificationEvent_MessageReceived matches
         /// against.
         /// </summary>
-        public const string PatientPreferencesNotitycationType = "PreferencesChangeNotification";
+        public const string PatientPreferencesNotificationType = "PreferencesChangeNotification";
 
         private static PatientPreferencesController _patientPreferencesController = null;
         private static readonly object InstanceLocker = new object();
@@ -79,7 +79,7 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Controllers
 
         #endregion
 
-        [NotificationEventFilter(PatientPreferencesNotitycationType)]
+        [NotificationEventFilter(PatientPreferencesNotificationType)]
         void NotificationEvent_MessageReceived(Object sender, NotificationEventArgs args)
         {
             var notification = args.Notification;
