@@ -22,7 +22,7 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences
             // PatientPreferencesNotificationSettings.
             this.Settings.AddNotificationSettings("PatientPreferencesNotification", "Patient Preference");
 
-            // Subscribes to the application-wide event for the lifetime of the controller; the
+            // Subscribes to the application-wide event for the lifetime of the plugin; the
             // handler is filtered to "ApplicationTick" and currently does nothing.
             ApplicationController.Instance.ApplicationEvent += ( Instance_ApplicationTickEvent );
         }

@@ -53,7 +53,7 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Controllers
         {
         }
 
-        #region CoreController Instance
+        #region Instance
 
         /// <summary>
         /// Double-checked lock: the outer null test skips locking after creation, the inner test

@@ -140,7 +140,7 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Views.Controls
             this.ViewModel = new PluginSettingsControl.Vm(this);
             this.DataContext = ViewModel;
 
-            this.Loaded += CorePluginSettingsControl_Loaded;
+            this.Loaded += PluginSettingsControl_Loaded;
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Views.Controls
             win.AskForRestart();
         }
 
-        void CorePluginSettingsControl_Loaded(object sender, RoutedEventArgs e)
+        void PluginSettingsControl_Loaded(object sender, RoutedEventArgs e)
         {
            
         }
