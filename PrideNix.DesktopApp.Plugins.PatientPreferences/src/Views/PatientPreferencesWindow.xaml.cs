@@ -190,9 +190,9 @@ namespace PrideNix.DesktopApp.Views
                         }
                         // Spaces are dropped and case is ignored, so "Do Not Accept", "do not
                         // accept" and "DoNotAccept" all count as the accept/do-not-accept kind.
-                        var y = change.NewValue.Replace(" ", String.Empty);
-                        if (string.Equals(y, "Accept", StringComparison.InvariantCultureIgnoreCase)
-                          || string.Equals(y, "DoNotAccept", StringComparison.InvariantCultureIgnoreCase))
+                        var value = change.NewValue.Replace(" ", String.Empty);
+                        if (string.Equals(value, "Accept", StringComparison.InvariantCultureIgnoreCase)
+                          || string.Equals(value, "DoNotAccept", StringComparison.InvariantCultureIgnoreCase))
                         {
                             simple.Add(new SimplePatientPreferenceChangeData(change));
                             // Groups are keyed on the raw NewValue, not the normalised one, so
@@ -259,11 +259,11 @@ namespace PrideNix.DesktopApp.Views
         /// </summary>
         private async void btnClient_Click(object sender, RoutedEventArgs e)
         {
-            var s = ApplicationController.Instance.GetApi<AmProviderServicesApi>();
+            var api = ApplicationController.Instance.GetApi<AmProviderServicesApi>();
 
             if (!string.IsNullOrEmpty(ViewModel.PatientPreference.PersonId))
             {
-                var personRetTask = await s.GetPatientAsync(ViewModel.PatientPreference.PersonId);
+                var personRetTask = await api.GetPatientAsync(ViewModel.PatientPreference.PersonId);
                 var ret = personRetTask;
                 if (ret.Ok && ret.Data != null)
                 {
