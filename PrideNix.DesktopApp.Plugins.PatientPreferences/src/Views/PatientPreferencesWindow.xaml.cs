@@ -263,8 +263,7 @@ namespace PrideNix.DesktopApp.Views
 
             if (!string.IsNullOrEmpty(ViewModel.PatientPreference.PersonId))
             {
-                var personRetTask = await api.GetPatientAsync(ViewModel.PatientPreference.PersonId);
-                var ret = personRetTask;
+                var ret = await api.GetPatientAsync(ViewModel.PatientPreference.PersonId);
                 if (ret.Ok && ret.Data != null)
                 {
                     this.Close();
