@@ -46,8 +46,8 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Controllers
             var tilesController = ApplicationController.Instance.GetController<ApplicationTilesController>();
 
             // TabName ties the menu item and the tile to the same main-window tab.
-            var item4 = new ApplicationTabSelectMenuItem { Label = "Refills", TabName = "ClientRefillsTab", Icon = PackIconMaterialKind.MedicalBag, IconColor = Color.FromRgb(0x00, 0x5d, 0xff) };
-            menuController.AddMenuItem(item4);
+            var menuItem = new ApplicationTabSelectMenuItem { Label = "Refills", TabName = "ClientRefillsTab", Icon = PackIconMaterialKind.MedicalBag, IconColor = Color.FromRgb(0x00, 0x5d, 0xff) };
+            menuController.AddMenuItem(menuItem);
 
             PluginMainTile = new Tile { Background = Colors.Olive, HorizontalTitleAlignment = HorizontalAlignment.Center, VerticalTitleAlignment = VerticalAlignment.Top, Size = TileSize.Small, Icon = PackIconMaterialKind.MedicalBag, Title = "Refills", MainWindowTab = "ClientRefillsTab", PreferedPosition = 6 };
             tilesController.Items.Add(PluginMainTile);
@@ -159,11 +159,11 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Controllers
         /// </summary>
         private async void ToastClickAction(string refillId)
         {
-            var foda = await ApplicationController.Instance.GetApi<RefillsApi>().GetRefill(refillId);
+            var response = await ApplicationController.Instance.GetApi<RefillsApi>().GetRefill(refillId);
 
-            if (foda.Ok)
+            if (response.Ok)
             {
-                var refill = foda.Data;
+                var refill = response.Data;
                 var wnd = new RefillsDetailWindow();
 
                 wnd.SetRefill(refill);

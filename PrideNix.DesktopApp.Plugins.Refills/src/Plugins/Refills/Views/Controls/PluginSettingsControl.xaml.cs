@@ -66,8 +66,8 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
         /// </summary>
         private void AskForRestart()
         {
-            var mainwindow = this.TryFindParent<SettingsWindow>();
-            mainwindow.AskForRestart(null);
+            var settingsWindow = this.TryFindParent<SettingsWindow>();
+            settingsWindow.AskForRestart(null);
         }
 
         private void PluginSettingsControl_Loaded(object sender, RoutedEventArgs e)

@@ -187,10 +187,10 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
         {
             var refill = (sender as FrameworkElement).DataContext as Refill;
 
-            var nm = ApplicationController.Instance;
+            var applicationController = ApplicationController.Instance;
 
-            var refillsApi = nm.GetApi<RefillsApi>();
-            var machineName = nm.MachineName;
+            var refillsApi = applicationController.GetApi<RefillsApi>();
+            var machineName = applicationController.MachineName;
         }
 
         private void btnDetails_Click(object sender, EventArgs e)
