@@ -46,11 +46,11 @@ namespace PrideNix.DesktopApp.Views
             this.DataContext = this.ViewModel;
             // PreviewKeyDown tunnels from the window down, so Escape closes the window before a
             // focused control can handle the key.
-            this.PreviewKeyDown += AppointmentDetailWindow_PreviewKeyDown;
+            this.PreviewKeyDown += RefillsDetailWindow_PreviewKeyDown;
 
         }
 
-        private void AppointmentDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void RefillsDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {

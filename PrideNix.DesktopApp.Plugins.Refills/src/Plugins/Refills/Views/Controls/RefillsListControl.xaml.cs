@@ -37,7 +37,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             DataContext = ViewModel;
             LoadingData = false;
             _showingConfirmed = true;
-            Loaded += OlsAppointmentListControl_Loaded;
+            Loaded += RefillsListControl_Loaded;
 
             // Kept as the header brush for any date other than today; HeadBackground falls back to
             // it.
@@ -83,7 +83,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             GetRefillsBg();
         }
 
-        private void OlsAppointmentListControl_Loaded(object sender, RoutedEventArgs e)
+        private void RefillsListControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded can fire for a control that is not shown; fetching only when visible avoids a
             // request nobody sees.
