@@ -306,7 +306,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                 }
             }
 
-            public Visibility IsAppointmetVisible
+            public Visibility IsAppointmentVisible
             {
                 get
                 {
@@ -387,7 +387,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                 {
                     OnPropertyChanged("IsPatientVisible");
                     OnPropertyChanged("AreActionsVisible");
-                    OnPropertyChanged("IsAppointmetVisible");
+                    OnPropertyChanged("IsAppointmentVisible");
                 }
             }
 
