@@ -106,7 +106,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
 
         public PackIconMaterialKind Icon
         {
-            get { return (PackIconMaterialKind)192; }
+            get { return PackIconMaterialKind.Pill; }
         }
 
         #endregion

@@ -33,7 +33,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
 
         #region ITabView
 
-        public PackIconMaterialKind Icon { get { return (PackIconMaterialKind)192; } }
+        public PackIconMaterialKind Icon { get { return PackIconMaterialKind.Pill; } }
 
         public string ViewId { get { return "RefillsPluginSettings"; } }
 
