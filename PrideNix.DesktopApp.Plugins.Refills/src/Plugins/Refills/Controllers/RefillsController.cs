@@ -34,7 +34,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Controllers
         private RefillsController()
         {
             ApplicationController.Instance.NotificationEvent += Instance_NotificationEvent;
-            ApplicationController.Instance.ApplicationEvent += Instance_ApplicationEvent; ;
+            ApplicationController.Instance.ApplicationEvent += Instance_ApplicationEvent;
         }
 
         public override void Init()

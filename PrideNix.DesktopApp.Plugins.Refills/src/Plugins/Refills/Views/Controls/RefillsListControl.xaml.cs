@@ -145,9 +145,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             // shown.
             if (getRefillsResponse.Ok)
             {
-                ObservableCollection<Refill> refills = new ObservableCollection<Refill>(getRefillsResponse.Data);
-
-                ViewModel.Refills = refills;
+                ViewModel.Refills = new ObservableCollection<Refill>(getRefillsResponse.Data);
             }
 
             LoadingData = true;
