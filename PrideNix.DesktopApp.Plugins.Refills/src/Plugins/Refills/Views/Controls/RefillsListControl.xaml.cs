@@ -37,7 +37,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             DataContext = ViewModel;
             LoadingData = false;
             _showingConfirmed = true;
-            Loaded += OlsAppointmentListControl_Loaded;
+            Loaded += RefillsListControl_Loaded;
 
             // Kept as the header brush for any date other than today; HeadBackground falls back to
             // it.
@@ -83,7 +83,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             GetRefillsBg();
         }
 
-        private void OlsAppointmentListControl_Loaded(object sender, RoutedEventArgs e)
+        private void RefillsListControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded can fire for a control that is not shown; fetching only when visible avoids a
             // request nobody sees.
@@ -145,9 +145,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
             // shown.
             if (getRefillsResponse.Ok)
             {
-                ObservableCollection<Refill> refills = new ObservableCollection<Refill>(getRefillsResponse.Data);
-
-                ViewModel.Refills = refills;
+                ViewModel.Refills = new ObservableCollection<Refill>(getRefillsResponse.Data);
             }
 
             LoadingData = true;
@@ -187,10 +185,10 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
         {
             var refill = (sender as FrameworkElement).DataContext as Refill;
 
-            var nm = ApplicationController.Instance;
+            var applicationController = ApplicationController.Instance;
 
-            var refillsApi = nm.GetApi<RefillsApi>();
-            var machineName = nm.MachineName;
+            var refillsApi = applicationController.GetApi<RefillsApi>();
+            var machineName = applicationController.MachineName;
         }
 
         private void btnDetails_Click(object sender, EventArgs e)
@@ -306,7 +304,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                 }
             }
 
-            public Visibility IsAppointmetVisible
+            public Visibility IsAppointmentVisible
             {
                 get
                 {
@@ -387,7 +385,7 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Views.Controls
                 {
                     OnPropertyChanged("IsPatientVisible");
                     OnPropertyChanged("AreActionsVisible");
-                    OnPropertyChanged("IsAppointmetVisible");
+                    OnPropertyChanged("IsAppointmentVisible");
                 }
             }
 
