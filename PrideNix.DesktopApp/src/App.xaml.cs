@@ -280,7 +280,7 @@ namespace PrideNix.DesktopApp
         {
         }
 
-        private void TaskbarIcon_TrayMouseDoubleClick(object sender, RoutedEventArgs e)
+        private void TaskbarIcon_TrayLeftMouseUp(object sender, RoutedEventArgs e)
         {
             ApplicationController.Instance.CheckAndInvoke(delegate () {
                 this.MainWindow.Visibility = Visibility.Visible;
