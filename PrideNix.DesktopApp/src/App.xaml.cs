@@ -37,7 +37,7 @@ namespace PrideNix.DesktopApp
             }
         }
 
-        private TaskbarIcon tb;
+        private TaskbarIcon taskbarIcon;
         private async void Application_Startup(object sender, StartupEventArgs e)
         {
             Logger.EnableTraceForAllRules(ApplicationController.Instance.EnableTrace);
@@ -72,7 +72,7 @@ namespace PrideNix.DesktopApp
                 // init throws, this is skipped and the tray menu stays empty.
                 Dispatcher.InvokeAsync(() =>
                 {
-                    this.tb.ContextMenu.ItemsSource = ApplicationController.Instance.GetController<MainMenuController>().Items;
+                    this.taskbarIcon.ContextMenu.ItemsSource = ApplicationController.Instance.GetController<MainMenuController>().Items;
                 });
 
             }
@@ -88,29 +88,29 @@ namespace PrideNix.DesktopApp
             PresentationTraceSources.DataBindingSource.Listeners.Add(new DebugTraceListener());
             PresentationTraceSources.DataBindingSource.Switch.Level = SourceLevels.Warning;
 
-            MainWindow mw = new MainWindow();
+            MainWindow mainWindow = new MainWindow();
 
             // This switches from the explicit-shutdown mode set in OnStartup. Until now, no window
             // existed and the awaited initialisation must not end the app. From here on, closing
             // this window quits.
             Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
-            Current.MainWindow = mw;
+            Current.MainWindow = mainWindow;
             List<string> args = new List<string>(e.Args);
 
             if (args.Contains("--minimized"))
             {
                 _logger.Debug("Parameter '--minimized' detected. starting the Main Window minimized");
-                mw.WindowState = WindowState.Minimized;
+                mainWindow.WindowState = WindowState.Minimized;
                 // When minimize-to-tray is off, the window is also hidden from the taskbar,
                 // leaving the tray icon as the way back.
                 if (!ApplicationController.Instance.EnableMinimizeToTray)
                 {
-                    mw.ShowInTaskbar = false;
+                    mainWindow.ShowInTaskbar = false;
                 }
             }
 
-            mw.Show();
-            mw.SetTitle(ApplicationController.Instance.Title);
+            mainWindow.Show();
+            mainWindow.SetTitle(ApplicationController.Instance.Title);
         }
 
         private void Current_Exit(object sender, ExitEventArgs e)
@@ -121,8 +121,8 @@ namespace PrideNix.DesktopApp
         protected override void OnStartup(StartupEventArgs e)
         {
             _logger.Info(() => String.Format("Application Starting Version: {0}", Assembly.GetEntryAssembly().GetName().Version));
-            tb = (TaskbarIcon)FindResource("AppNotifyIcon");
-            tb.Visibility = Visibility.Visible;
+            taskbarIcon = (TaskbarIcon)FindResource("AppNotifyIcon");
+            taskbarIcon.Visibility = Visibility.Visible;
 
             ShutdownMode = ShutdownMode.OnExplicitShutdown; // the application will not shutdown until we explicitly ask it to
 
