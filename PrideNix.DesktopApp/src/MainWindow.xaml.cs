@@ -122,23 +122,23 @@ namespace PrideNix.DesktopApp
                     tabItem.Width = 60;
                     tabItem.Name = ((IView)mainView).ViewId;
                     var icon = PackIconMaterialKind.ImageMultiple;
-                    if (mainView is PrideNix.DesktopApp.Core.Views.ITabView tabFlyoutView)
+                    if (mainView is PrideNix.DesktopApp.Core.Views.ITabView tabView)
                     {
-                        icon = tabFlyoutView.Icon;
+                        icon = tabView.Icon;
                     }
-                    var g2 = new System.Windows.Controls.Grid();
-                    g2.Background = Brushes.White;
-                    if (mainView is PrideNix.DesktopApp.Core.Views.ITabView tabFlyoutView2)
+                    var header = new System.Windows.Controls.Grid();
+                    header.Background = Brushes.White;
+                    if (mainView is PrideNix.DesktopApp.Core.Views.ITabView toolTipTabView)
                     {
                         // The tooltip is bound to TabToolTip on the view itself, so the view can
                         // change it at runtime.
                         Binding binding = new Binding("TabToolTip");
-                        binding.Source = tabFlyoutView2;
-                        g2.SetBinding(Grid.ToolTipProperty, binding);
+                        binding.Source = toolTipTabView;
+                        header.SetBinding(Grid.ToolTipProperty, binding);
                     }
 
-                    g2.Children.Add(new PackIconMaterial() { Kind = icon, Foreground = (Brush)Application.Current.Resources["AccentColorBrush"], Width = 30, Height = 30, Margin = new Thickness(5), VerticalContentAlignment = VerticalAlignment.Center, HorizontalContentAlignment = HorizontalAlignment.Center });
-                    tabItem.Header = g2;
+                    header.Children.Add(new PackIconMaterial() { Kind = icon, Foreground = (Brush)Application.Current.Resources["AccentColorBrush"], Width = 30, Height = 30, Margin = new Thickness(5), VerticalContentAlignment = VerticalAlignment.Center, HorizontalContentAlignment = HorizontalAlignment.Center });
+                    tabItem.Header = header;
                     tabItem.Content = mainView;
                     MainTabControl.Items.Add(tabItem);
                 }
