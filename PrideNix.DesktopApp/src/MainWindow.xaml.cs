@@ -345,10 +345,10 @@ namespace PrideNix.DesktopApp
         /// </summary>
         private void ApplicationController_ChangeScreen(object sender, ChangeScreenEventArgs args)
         {
-            var url = args.Screen;
-            if (!string.IsNullOrEmpty(url))
+            var screen = args.Screen;
+            if (!string.IsNullOrEmpty(screen))
             {
-                var parts = url.Split('.');
+                var parts = screen.Split('.');
                 if (parts.Length > 1)
                 {
                     if (string.Equals(parts[0], "MainWindow", StringComparison.InvariantCultureIgnoreCase) || string.Equals(parts[0], "MainTabControl", StringComparison.InvariantCultureIgnoreCase))
