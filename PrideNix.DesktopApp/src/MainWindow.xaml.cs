@@ -78,7 +78,7 @@ namespace PrideNix.DesktopApp
             {
                 if (flyoutView is TabItem)
                 {
-                    PrepareActionTabControl.Items.Add((TabItem)flyoutView);
+                    PrepareActionTabControl.Items.Add(flyoutView);
                 }
                 else
                 {
@@ -113,7 +113,7 @@ namespace PrideNix.DesktopApp
             {
                 if (mainView is TabItem)
                 {
-                    MainTabControl.Items.Add((TabItem)mainView);
+                    MainTabControl.Items.Add(mainView);
                 }
                 else
                 {
@@ -176,7 +176,7 @@ namespace PrideNix.DesktopApp
             {
                 if (flyoutView is MahApps.Metro.Controls.Flyout)
                 {
-                    Flyouts.Items.Add((MahApps.Metro.Controls.Flyout)flyoutView);
+                    Flyouts.Items.Add(flyoutView);
                 }
                 else
                 {
@@ -198,7 +198,7 @@ namespace PrideNix.DesktopApp
                     if (flyoutView is IFlyout)
                     {
                         Binding binding = new Binding("FlyoutTitle");
-                        binding.Source = (IFlyout)flyoutView;
+                        binding.Source = flyoutView;
                         flyout.SetBinding(Flyout.HeaderProperty, binding);
                         flyout.Theme = ((IFlyout)flyoutView).Theme;
                     }
