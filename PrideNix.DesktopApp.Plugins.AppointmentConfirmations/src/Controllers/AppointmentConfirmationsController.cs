@@ -90,9 +90,9 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Controllers
         /// <summary>
         /// async void, because it is started from a mouse event; a failed response shows nothing.
         /// </summary>
-        private async void ToastClickAction(string appointmentId)
+        private async void ToastClickAction(string communicationId)
         {
-            var response = await ApplicationController.Instance.GetApi<AmAppointmentConfirmationsApi>().GetAppointmentFromCommunicationId(appointmentId);
+            var response = await ApplicationController.Instance.GetApi<AmAppointmentConfirmationsApi>().GetAppointmentFromCommunicationId(communicationId);
             if (response.Ok)
             {
 
