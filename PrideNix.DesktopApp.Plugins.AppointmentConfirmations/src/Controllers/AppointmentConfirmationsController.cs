@@ -59,16 +59,16 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Controllers
                 Color toastForeground = IdealTextColor.FindBestContrast(toastBackground);
 
 
-                var message = notification.GetDataAs<IAppointmentConfirmation>();
+                var confirmation = notification.GetDataAs<IAppointmentConfirmation>();
 
                 // Tile and toast are UI objects, so the update runs through CheckAndInvoke rather
                 // than on the notification thread.
                 ApplicationController.Instance.CheckAndInvoke(async () =>
                 {
-                    PluginMainTile.TileText = GetMessageForToastNotification(message);
+                    PluginMainTile.TileText = GetMessageForToastNotification(confirmation);
 
                     var customizedToast = await ApplicationController.Instance.ShowNotification(notification.NotificationId,
-                       GetMessageForToastNotification(message), ToastNotificationType.Success, foreground: toastForeground, background: toastBackground,
+                       GetMessageForToastNotification(confirmation), ToastNotificationType.Success, foreground: toastForeground, background: toastBackground,
                        icon: PackIconMaterialKind.Bell, settings: ApplicationController.Instance.GetPlugin<AppointmentConfirmationsPlugin>().GetConfimationNotificationSettings());
 
                     
@@ -80,7 +80,7 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Controllers
                         {
                             // The API method looks the confirmation up by its communication id
                             // in confirmations/{id}.
-                            ToastClickAction(message.CommunicationId);
+                            ToastClickAction(confirmation.CommunicationId);
                         };
                     }
                 });
@@ -108,22 +108,22 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Controllers
         /// "09:30 AM Doe, Jane CONFIRMED!", the 11th gives "Tomorrow …", the 12th to the 18th gives
         /// "Next FRIDAY …", and later or earlier dates give "MARCH 25, …".
         /// </summary>
-        private static string GetMessageForToastNotification(IAppointmentBase notification)
+        private static string GetMessageForToastNotification(IAppointmentBase appointment)
         {
-            if (notification.Date.Date == DateTime.Today)
+            if (appointment.Date.Date == DateTime.Today)
             {
-                return $"{notification.Date:hh:mm tt} {notification.LastName}, {notification.FirstName} CONFIRMED!";
+                return $"{appointment.Date:hh:mm tt} {appointment.LastName}, {appointment.FirstName} CONFIRMED!";
             }
-            if (notification.Date.Date == DateTime.Today.AddDays(1))
+            if (appointment.Date.Date == DateTime.Today.AddDays(1))
             {
-                return $"Tomorrow {notification.Date:hh:mm tt} {notification.LastName}, {notification.FirstName} CONFIRMED!";
+                return $"Tomorrow {appointment.Date:hh:mm tt} {appointment.LastName}, {appointment.FirstName} CONFIRMED!";
             }
             // This branch also catches any past date, because only the upper bound is checked.
-            if(notification.Date.Date <= DateTime.Today.AddDays(8))
+            if(appointment.Date.Date <= DateTime.Today.AddDays(8))
             {
-                return $"Next " + notification.Date.DayOfWeek.ToString().ToUpper() + " " + $"{notification.Date:hh:mm tt} " + notification.LastName + ", " + notification.FirstName + " CONFIRMED!";
+                return $"Next " + appointment.Date.DayOfWeek.ToString().ToUpper() + " " + $"{appointment.Date:hh:mm tt} " + appointment.LastName + ", " + appointment.FirstName + " CONFIRMED!";
             }
-            return notification.Date.ToString("MMMM").ToUpper() + " " + $"{notification.Date.Day}, {notification.Date:hh:mm tt} " + notification.LastName + ", " + notification.FirstName + " CONFIRMED!";
+            return appointment.Date.ToString("MMMM").ToUpper() + " " + $"{appointment.Date.Day}, {appointment.Date:hh:mm tt} " + appointment.LastName + ", " + appointment.FirstName + " CONFIRMED!";
         }
         #endregion
 
