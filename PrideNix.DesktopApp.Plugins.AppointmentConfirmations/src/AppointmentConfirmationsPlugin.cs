@@ -10,12 +10,12 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations
         public AppointmentConfirmationsPlugin()
         {
             // Registers under the key "ConfimationNotification".
-            // GetConfimationNotificationSettings reads the same key back, so both strings must
+            // GetConfirmationNotificationSettings reads the same key back, so both strings must
             // change together.
             Settings.AddNotificationSettings("ConfimationNotification", "Confirmation Notification", NotificationPosition.BottomRight);
         }
 
-        public NotificationSettings GetConfimationNotificationSettings()
+        public NotificationSettings GetConfirmationNotificationSettings()
         {
             return Settings.GetNotificationSettings("ConfimationNotification");
         }

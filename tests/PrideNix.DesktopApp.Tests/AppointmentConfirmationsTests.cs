@@ -140,7 +140,7 @@ namespace PrideNix.DesktopApp.Tests
 
             var settings = Assert.Single(plugin.Settings.GetNotificationSettings());
 
-            Assert.Same(plugin.GetConfimationNotificationSettings(), settings);
+            Assert.Same(plugin.GetConfirmationNotificationSettings(), settings);
             Assert.Equal("Confirmation Notification", settings.Label);
         }
 

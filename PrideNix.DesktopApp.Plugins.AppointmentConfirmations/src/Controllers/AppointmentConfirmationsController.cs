@@ -69,7 +69,7 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Controllers
 
                     var customizedToast = await ApplicationController.Instance.ShowNotification(notification.NotificationId,
                        GetMessageForToastNotification(confirmation), ToastNotificationType.Success, foreground: toastForeground, background: toastBackground,
-                       icon: PackIconMaterialKind.Bell, settings: ApplicationController.Instance.GetPlugin<AppointmentConfirmationsPlugin>().GetConfimationNotificationSettings());
+                       icon: PackIconMaterialKind.Bell, settings: ApplicationController.Instance.GetPlugin<AppointmentConfirmationsPlugin>().GetConfirmationNotificationSettings());
 
                     
                     // ShowNotification can return null, for example when no toast is shown; the
