@@ -480,13 +480,13 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
             }
             // The sender is the DataGridRow from the row style, and its DataContext is the
             // appointment.
-            var appoitment = (sender as FrameworkElement).DataContext as AppointmentDto;
-            if (appoitment != null)
+            var appointment = (sender as FrameworkElement).DataContext as AppointmentDto;
+            if (appointment != null)
             {
                 // The patient request is handed over unawaited; ShowPrepareAction receives the
                 // pending task together with the appointment id.
-                var patientRequest = ApplicationController.Instance.GetApi<AmProviderServicesApi>().GetPatientAsync(appoitment.PersonId, false);
-                mainWindow?.ShowPrepareAction(patientRequest, appoitment.Id);
+                var patientRequest = ApplicationController.Instance.GetApi<AmProviderServicesApi>().GetPatientAsync(appointment.PersonId, false);
+                mainWindow?.ShowPrepareAction(patientRequest, appointment.Id);
             }
         }
     }
