@@ -68,7 +68,7 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
             ViewModel = new Vm(this);
             this.DataContext = ViewModel;
 
-            this.Loaded += CorePluginSettingsControl_Loaded;
+            this.Loaded += PluginSettingsControl_Loaded;
 		}
 
         private void AskForRestart()
@@ -79,7 +79,7 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
             MahApps.Metro.Controls.TreeHelper.TryFindParent<DesktopApp.Views.SettingsWindow>(this).AskForRestart();
         }
 
-        private void CorePluginSettingsControl_Loaded(object sender, RoutedEventArgs e)
+        private void PluginSettingsControl_Loaded(object sender, RoutedEventArgs e)
 		{
 			
 
