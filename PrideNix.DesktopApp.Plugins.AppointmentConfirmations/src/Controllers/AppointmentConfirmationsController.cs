@@ -28,11 +28,11 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Controllers
     {
         public void AddRange(IEnumerable<Models.Appointment> range)
         {
-            foreach (var i in range)
+            foreach (var appointment in range)
             {
                 // Adds to Items directly to skip per-item notifications; the single Reset below
                 // tells bound views to reread everything. An empty range still raises Reset.
-                Items.Add(i);
+                Items.Add(appointment);
             }
 
             this.OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
