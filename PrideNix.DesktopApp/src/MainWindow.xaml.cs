@@ -78,7 +78,7 @@ namespace PrideNix.DesktopApp
             {
                 if (flyoutView is TabItem)
                 {
-                    PrepareActionTabControl.Items.Add((TabItem)flyoutView);
+                    PrepareActionTabControl.Items.Add(flyoutView);
                 }
                 else
                 {
@@ -113,7 +113,7 @@ namespace PrideNix.DesktopApp
             {
                 if (mainView is TabItem)
                 {
-                    MainTabControl.Items.Add((TabItem)mainView);
+                    MainTabControl.Items.Add(mainView);
                 }
                 else
                 {
@@ -122,23 +122,23 @@ namespace PrideNix.DesktopApp
                     tabItem.Width = 60;
                     tabItem.Name = ((IView)mainView).ViewId;
                     var icon = PackIconMaterialKind.ImageMultiple;
-                    if (mainView is PrideNix.DesktopApp.Core.Views.ITabView tabFlyoutView)
+                    if (mainView is PrideNix.DesktopApp.Core.Views.ITabView tabView)
                     {
-                        icon = tabFlyoutView.Icon;
+                        icon = tabView.Icon;
                     }
-                    var g2 = new System.Windows.Controls.Grid();
-                    g2.Background = Brushes.White;
-                    if (mainView is PrideNix.DesktopApp.Core.Views.ITabView tabFlyoutView2)
+                    var header = new System.Windows.Controls.Grid();
+                    header.Background = Brushes.White;
+                    if (mainView is PrideNix.DesktopApp.Core.Views.ITabView toolTipTabView)
                     {
                         // The tooltip is bound to TabToolTip on the view itself, so the view can
                         // change it at runtime.
                         Binding binding = new Binding("TabToolTip");
-                        binding.Source = tabFlyoutView2;
-                        g2.SetBinding(Grid.ToolTipProperty, binding);
+                        binding.Source = toolTipTabView;
+                        header.SetBinding(Grid.ToolTipProperty, binding);
                     }
 
-                    g2.Children.Add(new PackIconMaterial() { Kind = icon, Foreground = (Brush)Application.Current.Resources["AccentColorBrush"], Width = 30, Height = 30, Margin = new Thickness(5), VerticalContentAlignment = VerticalAlignment.Center, HorizontalContentAlignment = HorizontalAlignment.Center });
-                    tabItem.Header = g2;
+                    header.Children.Add(new PackIconMaterial() { Kind = icon, Foreground = (Brush)Application.Current.Resources["AccentColorBrush"], Width = 30, Height = 30, Margin = new Thickness(5), VerticalContentAlignment = VerticalAlignment.Center, HorizontalContentAlignment = HorizontalAlignment.Center });
+                    tabItem.Header = header;
                     tabItem.Content = mainView;
                     MainTabControl.Items.Add(tabItem);
                 }
@@ -176,7 +176,7 @@ namespace PrideNix.DesktopApp
             {
                 if (flyoutView is MahApps.Metro.Controls.Flyout)
                 {
-                    Flyouts.Items.Add((MahApps.Metro.Controls.Flyout)flyoutView);
+                    Flyouts.Items.Add(flyoutView);
                 }
                 else
                 {
@@ -198,7 +198,7 @@ namespace PrideNix.DesktopApp
                     if (flyoutView is IFlyout)
                     {
                         Binding binding = new Binding("FlyoutTitle");
-                        binding.Source = (IFlyout)flyoutView;
+                        binding.Source = flyoutView;
                         flyout.SetBinding(Flyout.HeaderProperty, binding);
                         flyout.Theme = ((IFlyout)flyoutView).Theme;
                     }
@@ -345,10 +345,10 @@ namespace PrideNix.DesktopApp
         /// </summary>
         private void ApplicationController_ChangeScreen(object sender, ChangeScreenEventArgs args)
         {
-            var url = args.Screen;
-            if (!string.IsNullOrEmpty(url))
+            var screen = args.Screen;
+            if (!string.IsNullOrEmpty(screen))
             {
-                var parts = url.Split('.');
+                var parts = screen.Split('.');
                 if (parts.Length > 1)
                 {
                     if (string.Equals(parts[0], "MainWindow", StringComparison.InvariantCultureIgnoreCase) || string.Equals(parts[0], "MainTabControl", StringComparison.InvariantCultureIgnoreCase))
