@@ -22,7 +22,7 @@ namespace PrideNix.DesktopApp.Update
 
         #region Instance Management
         /// <summary>
-        /// get instance, if not created, createis
+        /// get instance, if not created, creates it
         /// </summary>
         public static ApplicationUpdateManager Instance
         {
@@ -36,7 +36,7 @@ namespace PrideNix.DesktopApp.Update
                     lock (_instanceLocker)
                     {
                         // after locking check if some other thread created the instance
-                        // if yes, return it; othewise, create a new instance
+                        // if yes, return it; otherwise, create a new instance
                         if (_instance == null)
                         {
                             _instance = new ApplicationUpdateManager();
@@ -326,22 +326,22 @@ namespace PrideNix.DesktopApp.Update
             {
                 // Minimized is assumed if reading the window state throws, so the restart keeps
                 // the window hidden.
-                WindowState? wState = WindowState.Minimized;
+                WindowState? windowState = WindowState.Minimized;
                 try
                 {
                     ApplicationController.Instance.CheckAndInvoke(() =>
                     {
-                        wState = (Application.Current?.MainWindow?.WindowState);
+                        windowState = (Application.Current?.MainWindow?.WindowState);
                     });
                 }
                 catch(Exception ex)
                 {
                     logger.Error(ex);
-                    wState = WindowState.Minimized;
+                    windowState = WindowState.Minimized;
                 }
-                logger.Debug(() => $"Restarting the app: assuming '{wState}' as Main Window state");
+                logger.Debug(() => $"Restarting the app: assuming '{windowState}' as Main Window state");
                 // A null state, meaning no main window, also restarts without "--minimized".
-                if (wState != WindowState.Minimized)
+                if (windowState != WindowState.Minimized)
                 {
                     UpdateManager.RestartApp();
                 }
