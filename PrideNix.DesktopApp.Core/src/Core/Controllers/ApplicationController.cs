@@ -41,7 +41,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
         private bool requestingToken = false;
         private bool _onLine = true;
         private bool doingTick = false;
-        private bool refresingConnection = false;
+        private bool refreshingConnection = false;
         private object _notificationRetriggerListLocker = new object();
         private List<NotificationDescription> _notificationRetriggerList = new List<NotificationDescription>();
 
@@ -489,7 +489,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             this.ApplicationPropertyChanged?.Invoke(this, property);
         }
 
-        public event ApplicationOnlineStausEventHandler OnlineStatus;
+        public event ApplicationOnlineStatusEventHandler OnlineStatus;
         protected void OnOnLineStatus(bool online) {
             this.OnlineStatus?.Invoke(this, online);
         }
@@ -791,12 +791,12 @@ namespace PrideNix.DesktopApp.Core.Controllers {
         }
 
         private async System.Threading.Tasks.Task LoginTimerCallback() {
-            if(!this.refresingConnection) {
+            if(!this.refreshingConnection) {
                 // The status check is asynchronous, so Online here still reflects the previous
                 // check. A loss of connection is noticed only on the following run.
                 RefreshOnlineStatus();
                 if(Online) {
-                    this.refresingConnection = true;
+                    this.refreshingConnection = true;
                     try {
                         _logger.Debug(() => { return "Access Token timer fired, trying to refresh."; });
                         // A failed refresh falls back to an interactive login instead of retrying
@@ -808,7 +808,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                     }catch(Exception ex) {
                         _logger.Error(ex);
                     } finally {
-                        this.refresingConnection = false;
+                        this.refreshingConnection = false;
                     }
                 }
             }

@@ -13,5 +13,5 @@ namespace PrideNix.DesktopApp.Core.Controllers
     /// <summary>
     /// The bool is the new online state.
     /// </summary>
-    public delegate void ApplicationOnlineStausEventHandler(object sender, bool online);
+    public delegate void ApplicationOnlineStatusEventHandler(object sender, bool online);
 }
