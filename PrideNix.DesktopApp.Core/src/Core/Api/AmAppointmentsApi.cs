@@ -79,17 +79,17 @@ namespace PrideNix.DesktopApp.Core.Api
         public async Task<ApiResponse<System.Collections.ObjectModel.ObservableCollection<RecallsDto>>> GetListOfRecallsAsync(
             DateTime date, bool includeClientInfo = true)
         {
-            var d1 = date;
+            var dateFrom = date;
             // The range covers one day up to its last minute, e.g. 2024-05-10T00:00:00 to
             // 2024-05-10T23:59:00 when date is midnight; a time part shifts both ends.
-            var d2 = date.AddDays(1).AddMinutes(-1);
+            var dateTo = date.AddDays(1).AddMinutes(-1);
 
             var format = "yyyy-MM-ddTHH:mm:ss";
 
             var parameters = new ApiCallParameters();
             parameters.AccessToken = this.GetAutorizationToken();
-            parameters.AddParameter("dateFrom", d1.ToString(format), RestSharp.ParameterType.QueryString); // required
-            parameters.AddParameter("dateTo", d2.ToString(format), RestSharp.ParameterType.QueryString); // required
+            parameters.AddParameter("dateFrom", dateFrom.ToString(format), RestSharp.ParameterType.QueryString); // required
+            parameters.AddParameter("dateTo", dateTo.ToString(format), RestSharp.ParameterType.QueryString); // required
             parameters.AddParameter("withBlankProviders", "true", RestSharp.ParameterType.QueryString);
             parameters.AddParameter("withClientData", includeClientInfo, RestSharp.ParameterType.QueryString);
             // Flags are sent as literal "true" strings; withClientData sends the bool value.

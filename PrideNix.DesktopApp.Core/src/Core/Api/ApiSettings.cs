@@ -147,7 +147,7 @@ namespace PrideNix.DesktopApp.Core.Api
             string appFolderBase = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             string appFolder = "PrideNix/Data";
             string directory = $"{appFolderBase}/{appFolder}";
-            string filename1 = $"{directory}/{filename}";
+            string userFileName = $"{directory}/{filename}";
             string defaultFileName = $"{quickBooksPath}\\{filename}";
 
             if (!Directory.Exists(directory))
@@ -185,19 +185,19 @@ namespace PrideNix.DesktopApp.Core.Api
                 _logger.Info(() => $"Default api configuration file '{defaultFileInfo.FullName}' not found using hardcoded dev. settings");
             }
 
-            if (File.Exists(filename1))
+            if (File.Exists(userFileName))
             {
-                _logger.Info(() => $"loading configuration file {filename1}");
+                _logger.Info(() => $"loading configuration file {userFileName}");
                 _logger.Warn(() => $"loading a override config file may prevent future instalations to change default settings");
 
-                using (FileStream stream = File.OpenRead(filename1))
+                using (FileStream stream = File.OpenRead(userFileName))
                 {
                     using (StreamReader reader = new StreamReader(stream))
                     {
                         var data = reader.ReadToEnd();
                         try
                         {
-                            _logger.Info(() => "merging configuration from " + filename1);
+                            _logger.Info(() => "merging configuration from " + userFileName);
                             var jsonSettings = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(data);
                             if (settings == null)
                                 settings = new Dictionary<string, Dictionary<string, object>>();

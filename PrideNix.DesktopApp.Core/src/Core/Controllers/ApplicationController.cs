@@ -443,16 +443,16 @@ namespace PrideNix.DesktopApp.Core.Controllers {
         public void CheckAllowedPlugins() {
             foreach(var p in PluginController.Plugins) {
                 var attribute = (ExportPlugin)p.GetType().GetCustomAttribute(typeof(ExportPlugin));
-                bool flag = false;
+                bool allowed = false;
                 if(attribute != null) {
                     // A plugin is available only when it has an export name and the server
                     // connection allows that name. With no ConnectionData, every plugin is marked
                     // unavailable.
                     if(this.ConnectionData?.IsPluginAllowed(attribute.Name) ?? false) {
-                        flag = true;
+                        allowed = true;
                     }
                 }
-                p.Available = flag;
+                p.Available = allowed;
             }
         }
 
@@ -1075,11 +1075,11 @@ namespace PrideNix.DesktopApp.Core.Controllers {
 
         public async System.Threading.Tasks.Task ShowClientWindow(string clientId) {
             var pApi = Instance.GetApi<AmProviderServicesApi>();
-            var r = await pApi.GetPatientAsync(clientId, true);
-            if(r.Ok) {
+            var response = await pApi.GetPatientAsync(clientId, true);
+            if(response.Ok) {
                 new ClientContextWindow() {
                     ViewModel = {
-                        ClientContext = r.Data
+                        ClientContext = response.Data
                     },
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                     Owner = Instance.MainWindow as Window,
@@ -1165,14 +1165,14 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                 // screen.
                 return new DesktopAppNotification(notificationId, message, foreground, background, icon);
             }
-            var spant = IdleTimeFinder.GetIdleTime();
-            if(notificationId > 0 && !(reTriggered && spant.TotalMinutes >= 3 && settings.WillRetrigger)) {
+            var idleTime = IdleTimeFinder.GetIdleTime();
+            if(notificationId > 0 && !(reTriggered && idleTime.TotalMinutes >= 3 && settings.WillRetrigger)) {
                 try {
                     // The report sent back for an alert depends on idle time. Under 3 minutes it
                     // counts as Shown, otherwise as ShownOnIddle. Only ids above zero are
                     // reported, so zero or negative ids are local-only toasts. A replay that finds
                     // the user still idle is only queued again, and is not reported.
-                    if(spant.TotalMinutes < 3) {
+                    if(idleTime.TotalMinutes < 3) {
                         await rtapi.SendNotificationAction(notificationId, Models.NotificationAction.Shown);
                     } else {
                         await rtapi.SendNotificationAction(notificationId, Models.NotificationAction.ShownOnIddle);
@@ -1185,7 +1185,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             // for a replay, unless it is a centered dialog. When the replay itself finds the user
             // still idle, it returns null after re-queuing and skips the sound and display. The
             // user then sees it once they are back, not while they are away.
-            if(spant.TotalMinutes >= 3 && settings.WillRetrigger) {
+            if(idleTime.TotalMinutes >= 3 && settings.WillRetrigger) {
                 if(settings.WillRetrigger && settings.Position != NotificationPosition.Center) {
                     lock(_notificationRetriggerListLocker) {
                         /*
