@@ -67,12 +67,12 @@ namespace PrideNix.DesktopApp.Core.Api
             {
                 // Only host, scheme and port come from the discovered address; the path of the
                 // existing Uri is kept.
-                var uriRouter = new UriBuilder(baseUrl);
+                var discovered = new UriBuilder(baseUrl);
                 var newUri = new UriBuilder(Uri)
                 {
-                    Host = uriRouter.Host,
-                    Scheme = uriRouter.Scheme,
-                    Port = uriRouter.Port
+                    Host = discovered.Host,
+                    Scheme = discovered.Scheme,
+                    Port = discovered.Port
 
                 }.Uri.ToString();
 
@@ -88,9 +88,9 @@ namespace PrideNix.DesktopApp.Core.Api
 
                 var uriNotifications = new UriBuilder(_notificationsUrl)
                 {
-                    Host = uriRouter.Host,
-                    Scheme = uriRouter.Scheme,
-                    Port = uriRouter.Port
+                    Host = discovered.Host,
+                    Scheme = discovered.Scheme,
+                    Port = discovered.Port
                 };
 
                 var newRealtimeApiCoreUrl = uriNotifications.Uri.ToString();

@@ -51,11 +51,11 @@ namespace PrideNix.DesktopApp.Core.Api
             // a repeat call for the same user is ignored.
             if (!DiscoveryOk && !string.Equals(user, DiscoveryUser))
             {
-                UriBuilder config = new UriBuilder(baseUrl);
+                UriBuilder discovered = new UriBuilder(baseUrl);
                 UriBuilder current = new UriBuilder(Uri);
-                current.Host = config.Host;
-                current.Scheme = config.Scheme;
-                current.Port = config.Port;
+                current.Host = discovered.Host;
+                current.Scheme = discovered.Scheme;
+                current.Port = discovered.Port;
                 Uri newUri = current.Uri;
                 
                 // The client is rebuilt only when the address really changes, and the discovery

@@ -136,11 +136,11 @@ namespace PrideNix.DesktopApp.Core.Controllers
 			var url = AppSettings.Instance.GetSetting<string>(AppSettings.WebAppUrl);
 			// The account's admin URL wins over the saved setting. The setting is used when there
 			// is no connection data, no account, or no admin URL.
-			var apiUrl = ApplicationController.Instance.ConnectionData?.Account?.AdminPageUrl;
-			_logger.Debug(() => $"Going to admin web page at {apiUrl ?? url}");
+			var adminPageUrl = ApplicationController.Instance.ConnectionData?.Account?.AdminPageUrl;
+			_logger.Debug(() => $"Going to admin web page at {adminPageUrl ?? url}");
 			// Process.Start hands the URL to the shell's default handler. It throws if both URLs
 			// are null.
-			Process.Start(apiUrl ?? url);
+			Process.Start(adminPageUrl ?? url);
 		}
 
 		private void SettingsTile_Click(object sender, RoutedEventArgs e)

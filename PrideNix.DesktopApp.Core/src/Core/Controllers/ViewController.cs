@@ -15,7 +15,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
     public class ViewController : ControllerBase
     {
         [ImportMany]
-        private IEnumerable<Lazy<IController, IComponentDefinition>> apis;
+        private IEnumerable<Lazy<IController, IComponentDefinition>> controllers;
 
         /// <summary>
         /// MEF can use this protected constructor, since it does not require public constructors.
