@@ -54,9 +54,6 @@ namespace PrideNix.DesktopApp.Core.Api
         public async Task<ApiResponse<List<Appointment>>> GetAllConfirmationsAsync(
              int? pageSize, int? pageNumber, DateTime? startDate, DateTime? endDate, bool? unread)
         {
-            // This request object is never sent; the call goes through GetData below.
-            var request = new RestSharp.RestRequest("Schedule", RestSharp.Method.GET);
-
             var format = "yyyy-MM-ddTHH:mm:ss";
             // Missing bounds fall back to a 20-year window centred on today, e.g. from 2015-03-01
             // to 2035-03-01 when today is 2025-03-01.

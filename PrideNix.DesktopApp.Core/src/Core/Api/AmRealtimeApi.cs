@@ -433,10 +433,8 @@ namespace PrideNix.DesktopApp.Core.Api
                 parameters.AddParameter("fromId", fromId, ParameterType.QueryString);
             }
 
-            var result = await GetData<List<NotificationHistoryEntry>>("notifications/history",
+            return await GetData<List<NotificationHistoryEntry>>("notifications/history",
                 parameters);
-
-            return result;
         }
 
 

@@ -48,10 +48,8 @@ namespace PrideNix.DesktopApp.Core.Api
             parameters.AccessToken = GetAutorizationToken();
             parameters.RequiresAuthorization = true;
             parameters.Body = body;
-            var result = await PostData<object>("FeedBack/send",
+            return await PostData<object>("FeedBack/send",
                 parameters);
-
-            return result;
         }
 
     }

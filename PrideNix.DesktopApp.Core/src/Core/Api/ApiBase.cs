@@ -195,8 +195,7 @@ namespace PrideNix.DesktopApp.Core.Api
                     if (genericMethod.GetParameters().Length == parameterCount
                         && genericMethod.ReturnType == typeof(Task<ApiResponse<T>>))
                     {
-                        var response = await (Task<ApiResponse<T>>)genericMethod.Invoke(this, parameters);
-                        return response;
+                        return await (Task<ApiResponse<T>>)genericMethod.Invoke(this, parameters);
                     }
                 }
             }

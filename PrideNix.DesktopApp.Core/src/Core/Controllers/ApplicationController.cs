@@ -688,10 +688,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
 
         public string GetServerHostName() {
             var api = this.GetApi<AmProviderServicesApi>();
-            var _uri = new Uri(api.Uri);
-            var host = _uri.Host;
-            return host;
-
+            return new Uri(api.Uri).Host;
         }
 
         public string UIdBaseUrl {
