@@ -867,7 +867,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                         }
                     }
                     var prs = this.GetApi<AmProviderServicesApi>();
-                    var api = this.GetApi<AmDesktopAppApi>(); ;
+                    var api = this.GetApi<AmDesktopAppApi>();
                     this.RegisterNewDiscoveryBaseUrl();
                     var data = await api.MakeConnectionByUIdAsync(_uId);
                     if(data.Ok) {
@@ -896,7 +896,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
 
         public async System.Threading.Tasks.Task<bool> LoginAsync() {
             var prs = this.GetApi<AmProviderServicesApi>();
-            var api = this.GetApi<AmDesktopAppApi>(); ;
+            var api = this.GetApi<AmDesktopAppApi>();
             // A stored UId takes precedence over a stored username and password.
             if(!string.IsNullOrEmpty(this.UId)) {
                 return await LoginByUIdAsync(this.UId);
@@ -929,7 +929,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
 
         public async System.Threading.Tasks.Task<bool> LoginAsync(string username, string password) {
             var prs = this.GetApi<AmProviderServicesApi>();
-            var api = this.GetApi<AmDesktopAppApi>(); ;
+            var api = this.GetApi<AmDesktopAppApi>();
             if(this.ConnectionData?.Token?.AccessToken == null) {
                 // A credential login clears the stored UId, so later automatic logins use the
                 // username and password instead.
@@ -978,7 +978,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
         /// overrides are reapplied because the new data may carry a different list.
         /// </summary>
         public async System.Threading.Tasks.Task<bool> RefreshConnectionAsync() {
-            var api = this.GetApi<AmDesktopAppApi>(); ;
+            var api = this.GetApi<AmDesktopAppApi>();
             var token = this.ConnectionData?.Token?.AccessToken;
             if(token != null) {
                 _logger.Info(() => { return "Refreshing access tokens for the AM apis."; });
