@@ -425,7 +425,7 @@ namespace PrideNix.DesktopApp.Core.Api
                 parameters.AddParameter("fromDate", fromDate, ParameterType.QueryString);
                 // The window ends one day after the local current time so entries stamped slightly
                 // ahead are still included.
-                parameters.AddParameter("toDate", DateTime.Now.AddDays(1.0), ParameterType.QueryString);
+                parameters.AddParameter("toDate", DateTime.Now.AddDays(1), ParameterType.QueryString);
             }
 
             if (fromId.HasValue)

@@ -261,13 +261,13 @@ namespace PrideNix.DesktopApp.Core.Api
 
                     _notificationHub.Reconnecting += exception =>
                     {
-                        if (exception != null) s_logger.Error(exception, "RealtimeApiCore" + " Reconnecting");
+                        if (exception != null) s_logger.Error(exception, "RealtimeApiCore Reconnecting");
                         return Task.CompletedTask;
                     };
 
                     _notificationHub.Closed += async exception =>
                     {
-                        if (exception != null) s_logger.Error(exception, "RealtimeApiCore" + " signalR socket connection Closed!");
+                        if (exception != null) s_logger.Error(exception, "RealtimeApiCore signalR socket connection Closed!");
 
                         RealTimeApiConnected = false;
                     };
