@@ -81,14 +81,14 @@ namespace PrideNix.DesktopApp.Core.Api
             // discovered one; once DiscoveryOk is set, later calls do nothing.
             if (!DiscoveryOk && !string.Equals(user, DiscoveryUser))
             {
-                UriBuilder ub = new UriBuilder(baseUrl);
+                UriBuilder discovered = new UriBuilder(baseUrl);
                 // Keeps the path of the current Uri and takes only scheme, host and port from the
                 // discovered URL.
                 UriBuilder newBaseUrl = new UriBuilder(Uri)
                 {
-                    Host = ub.Host,
-                    Scheme = ub.Scheme,
-                    Port = ub.Port
+                    Host = discovered.Host,
+                    Scheme = discovered.Scheme,
+                    Port = discovered.Port
                 };
 
                 var newURI = newBaseUrl.Uri.ToString();
@@ -107,9 +107,9 @@ namespace PrideNix.DesktopApp.Core.Api
 
 
                 UriBuilder newNotificationsUrl = new UriBuilder(notificationsUrl);
-                newNotificationsUrl.Host = ub.Host;
-                newNotificationsUrl.Scheme = ub.Scheme;
-                newNotificationsUrl.Port = ub.Port;
+                newNotificationsUrl.Host = discovered.Host;
+                newNotificationsUrl.Scheme = discovered.Scheme;
+                newNotificationsUrl.Port = discovered.Port;
 
                 var newNotificationsUri = newNotificationsUrl.Uri.ToString();
 

@@ -361,16 +361,16 @@ namespace PrideNix.DesktopApp.Core.Api
                     if (responseObj.ContainsKey("message")) msg = responseObj["message"]?.ToString();
                     if (string.IsNullOrEmpty(msg)) msg = "Bad Request";
 
-                    object _validationErrors = null;
+                    object validationErrors = null;
 
-                    if (responseObj.ContainsKey("validationErrors")) _validationErrors = responseObj["validationErrors"];
-                    else if (responseObj.ContainsKey("ValidationErrors")) _validationErrors = responseObj["ValidationErrors"];
+                    if (responseObj.ContainsKey("validationErrors")) validationErrors = responseObj["validationErrors"];
+                    else if (responseObj.ContainsKey("ValidationErrors")) validationErrors = responseObj["ValidationErrors"];
 
                     // When validation errors are present, the first one's message replaces the
                     // top-level message.
-                    if (_validationErrors != null)
+                    if (validationErrors != null)
                     {
-                        var list = _validationErrors as IList;
+                        var list = validationErrors as IList;
                         if (list != null && list.Count > 0)
                         {
                             IDictionary<string, object> msgProperty = (IDictionary<string, object>)list[0];
