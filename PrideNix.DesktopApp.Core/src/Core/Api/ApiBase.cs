@@ -51,11 +51,11 @@ namespace PrideNix.DesktopApp.Core.Api
             // a repeat call for the same user is ignored.
             if (!DiscoveryOk && !string.Equals(user, DiscoveryUser))
             {
-                UriBuilder config = new UriBuilder(baseUrl);
+                UriBuilder discovered = new UriBuilder(baseUrl);
                 UriBuilder current = new UriBuilder(Uri);
-                current.Host = config.Host;
-                current.Scheme = config.Scheme;
-                current.Port = config.Port;
+                current.Host = discovered.Host;
+                current.Scheme = discovered.Scheme;
+                current.Port = discovered.Port;
                 Uri newUri = current.Uri;
                 
                 // The client is rebuilt only when the address really changes, and the discovery
@@ -195,8 +195,7 @@ namespace PrideNix.DesktopApp.Core.Api
                     if (genericMethod.GetParameters().Length == parameterCount
                         && genericMethod.ReturnType == typeof(Task<ApiResponse<T>>))
                     {
-                        var response = await (Task<ApiResponse<T>>)genericMethod.Invoke(this, parameters);
-                        return response;
+                        return await (Task<ApiResponse<T>>)genericMethod.Invoke(this, parameters);
                     }
                 }
             }
@@ -362,16 +361,16 @@ namespace PrideNix.DesktopApp.Core.Api
                     if (responseObj.ContainsKey("message")) msg = responseObj["message"]?.ToString();
                     if (string.IsNullOrEmpty(msg)) msg = "Bad Request";
 
-                    object _validationErrors = null;
+                    object validationErrors = null;
 
-                    if (responseObj.ContainsKey("validationErrors")) _validationErrors = responseObj["validationErrors"];
-                    else if (responseObj.ContainsKey("ValidationErrors")) _validationErrors = responseObj["ValidationErrors"];
+                    if (responseObj.ContainsKey("validationErrors")) validationErrors = responseObj["validationErrors"];
+                    else if (responseObj.ContainsKey("ValidationErrors")) validationErrors = responseObj["ValidationErrors"];
 
                     // When validation errors are present, the first one's message replaces the
                     // top-level message.
-                    if (_validationErrors != null)
+                    if (validationErrors != null)
                     {
-                        var list = _validationErrors as IList;
+                        var list = validationErrors as IList;
                         if (list != null && list.Count > 0)
                         {
                             IDictionary<string, object> msgProperty = (IDictionary<string, object>)list[0];

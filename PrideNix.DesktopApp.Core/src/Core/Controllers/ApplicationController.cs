@@ -41,7 +41,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
         private bool requestingToken = false;
         private bool _onLine = true;
         private bool doingTick = false;
-        private bool refresingConnection = false;
+        private bool refreshingConnection = false;
         private object _notificationRetriggerListLocker = new object();
         private List<NotificationDescription> _notificationRetriggerList = new List<NotificationDescription>();
 
@@ -443,16 +443,16 @@ namespace PrideNix.DesktopApp.Core.Controllers {
         public void CheckAllowedPlugins() {
             foreach(var p in PluginController.Plugins) {
                 var attribute = (ExportPlugin)p.GetType().GetCustomAttribute(typeof(ExportPlugin));
-                bool flag = false;
+                bool allowed = false;
                 if(attribute != null) {
                     // A plugin is available only when it has an export name and the server
                     // connection allows that name. With no ConnectionData, every plugin is marked
                     // unavailable.
                     if(this.ConnectionData?.IsPluginAllowed(attribute.Name) ?? false) {
-                        flag = true;
+                        allowed = true;
                     }
                 }
-                p.Available = flag;
+                p.Available = allowed;
             }
         }
 
@@ -489,7 +489,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             this.ApplicationPropertyChanged?.Invoke(this, property);
         }
 
-        public event ApplicationOnlineStausEventHandler OnlineStatus;
+        public event ApplicationOnlineStatusEventHandler OnlineStatus;
         protected void OnOnLineStatus(bool online) {
             this.OnlineStatus?.Invoke(this, online);
         }
@@ -688,10 +688,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
 
         public string GetServerHostName() {
             var api = this.GetApi<AmProviderServicesApi>();
-            var _uri = new Uri(api.Uri);
-            var host = _uri.Host;
-            return host;
-
+            return new Uri(api.Uri).Host;
         }
 
         public string UIdBaseUrl {
@@ -791,12 +788,12 @@ namespace PrideNix.DesktopApp.Core.Controllers {
         }
 
         private async System.Threading.Tasks.Task LoginTimerCallback() {
-            if(!this.refresingConnection) {
+            if(!this.refreshingConnection) {
                 // The status check is asynchronous, so Online here still reflects the previous
                 // check. A loss of connection is noticed only on the following run.
                 RefreshOnlineStatus();
                 if(Online) {
-                    this.refresingConnection = true;
+                    this.refreshingConnection = true;
                     try {
                         _logger.Debug(() => { return "Access Token timer fired, trying to refresh."; });
                         // A failed refresh falls back to an interactive login instead of retrying
@@ -808,7 +805,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                     }catch(Exception ex) {
                         _logger.Error(ex);
                     } finally {
-                        this.refresingConnection = false;
+                        this.refreshingConnection = false;
                     }
                 }
             }
@@ -870,7 +867,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                         }
                     }
                     var prs = this.GetApi<AmProviderServicesApi>();
-                    var api = this.GetApi<AmDesktopAppApi>(); ;
+                    var api = this.GetApi<AmDesktopAppApi>();
                     this.RegisterNewDiscoveryBaseUrl();
                     var data = await api.MakeConnectionByUIdAsync(_uId);
                     if(data.Ok) {
@@ -899,7 +896,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
 
         public async System.Threading.Tasks.Task<bool> LoginAsync() {
             var prs = this.GetApi<AmProviderServicesApi>();
-            var api = this.GetApi<AmDesktopAppApi>(); ;
+            var api = this.GetApi<AmDesktopAppApi>();
             // A stored UId takes precedence over a stored username and password.
             if(!string.IsNullOrEmpty(this.UId)) {
                 return await LoginByUIdAsync(this.UId);
@@ -932,7 +929,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
 
         public async System.Threading.Tasks.Task<bool> LoginAsync(string username, string password) {
             var prs = this.GetApi<AmProviderServicesApi>();
-            var api = this.GetApi<AmDesktopAppApi>(); ;
+            var api = this.GetApi<AmDesktopAppApi>();
             if(this.ConnectionData?.Token?.AccessToken == null) {
                 // A credential login clears the stored UId, so later automatic logins use the
                 // username and password instead.
@@ -981,7 +978,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
         /// overrides are reapplied because the new data may carry a different list.
         /// </summary>
         public async System.Threading.Tasks.Task<bool> RefreshConnectionAsync() {
-            var api = this.GetApi<AmDesktopAppApi>(); ;
+            var api = this.GetApi<AmDesktopAppApi>();
             var token = this.ConnectionData?.Token?.AccessToken;
             if(token != null) {
                 _logger.Info(() => { return "Refreshing access tokens for the AM apis."; });
@@ -1075,11 +1072,11 @@ namespace PrideNix.DesktopApp.Core.Controllers {
 
         public async System.Threading.Tasks.Task ShowClientWindow(string clientId) {
             var pApi = Instance.GetApi<AmProviderServicesApi>();
-            var r = await pApi.GetPatientAsync(clientId, true);
-            if(r.Ok) {
+            var response = await pApi.GetPatientAsync(clientId, true);
+            if(response.Ok) {
                 new ClientContextWindow() {
                     ViewModel = {
-                        ClientContext = r.Data
+                        ClientContext = response.Data
                     },
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                     Owner = Instance.MainWindow as Window,
@@ -1165,14 +1162,14 @@ namespace PrideNix.DesktopApp.Core.Controllers {
                 // screen.
                 return new DesktopAppNotification(notificationId, message, foreground, background, icon);
             }
-            var spant = IdleTimeFinder.GetIdleTime();
-            if(notificationId > 0 && !(reTriggered && spant.TotalMinutes >= 3 && settings.WillRetrigger)) {
+            var idleTime = IdleTimeFinder.GetIdleTime();
+            if(notificationId > 0 && !(reTriggered && idleTime.TotalMinutes >= 3 && settings.WillRetrigger)) {
                 try {
                     // The report sent back for an alert depends on idle time. Under 3 minutes it
                     // counts as Shown, otherwise as ShownOnIddle. Only ids above zero are
                     // reported, so zero or negative ids are local-only toasts. A replay that finds
                     // the user still idle is only queued again, and is not reported.
-                    if(spant.TotalMinutes < 3) {
+                    if(idleTime.TotalMinutes < 3) {
                         await rtapi.SendNotificationAction(notificationId, Models.NotificationAction.Shown);
                     } else {
                         await rtapi.SendNotificationAction(notificationId, Models.NotificationAction.ShownOnIddle);
@@ -1185,7 +1182,7 @@ namespace PrideNix.DesktopApp.Core.Controllers {
             // for a replay, unless it is a centered dialog. When the replay itself finds the user
             // still idle, it returns null after re-queuing and skips the sound and display. The
             // user then sees it once they are back, not while they are away.
-            if(spant.TotalMinutes >= 3 && settings.WillRetrigger) {
+            if(idleTime.TotalMinutes >= 3 && settings.WillRetrigger) {
                 if(settings.WillRetrigger && settings.Position != NotificationPosition.Center) {
                     lock(_notificationRetriggerListLocker) {
                         /*
