@@ -143,12 +143,12 @@ namespace PrideNix.DesktopApp.Core.Api
         private void Load()
         {
             string filename = "DesktopApp_ApiSettings.json";
-            string quickBooksPath = new System.IO.FileInfo(Assembly.GetExecutingAssembly().Location).Directory.FullName;
+            string startUpPath = new System.IO.FileInfo(Assembly.GetExecutingAssembly().Location).Directory.FullName;
             string appFolderBase = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             string appFolder = "PrideNix/Data";
             string directory = $"{appFolderBase}/{appFolder}";
             string userFileName = $"{directory}/{filename}";
-            string defaultFileName = $"{quickBooksPath}\\{filename}";
+            string defaultFileName = $"{startUpPath}\\{filename}";
 
             if (!Directory.Exists(directory))
             {
