@@ -3,12 +3,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
-namespace PrideNix.DesktopApp.Core.Views.Controls.Ratting
+namespace PrideNix.DesktopApp.Core.Views.Controls.Rating
 {
     /// <summary>
-    /// Interaction logic for FeedbackRatting.xaml
+    /// Interaction logic for FeedbackRating.xaml
     /// </summary>
-    public partial class FeedbackRatting : UserControl
+    public partial class FeedbackRating : UserControl
     {
         /// <summary>
         /// Upper bound of the rating; values are clamped to 0..5 by the Value setter.
@@ -21,7 +21,7 @@ namespace PrideNix.DesktopApp.Core.Views.Controls.Ratting
         = DependencyProperty.Register(
             "Value",
             typeof(int),
-            typeof(FeedbackRatting),
+            typeof(FeedbackRating),
             new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(RatingChanged)));
 
         public int Value
@@ -48,7 +48,7 @@ namespace PrideNix.DesktopApp.Core.Views.Controls.Ratting
 
         private static void RatingChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var instance = sender as FeedbackRatting;
+            var instance = sender as FeedbackRating;
             int rating = (int)e.NewValue;
 
             // Assumes the content is a Grid whose children are the star toggles in order; other
@@ -80,7 +80,7 @@ namespace PrideNix.DesktopApp.Core.Views.Controls.Ratting
         }
 
 
-        public FeedbackRatting()
+        public FeedbackRating()
         {
             InitializeComponent();
         }
