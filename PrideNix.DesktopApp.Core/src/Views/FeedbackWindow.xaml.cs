@@ -56,13 +56,13 @@ namespace PrideNix.DesktopApp.Views
         private async void btnFeedback_Click(object sender, RoutedEventArgs e)
         {
             // The star value is sent as read, with no range check.
-            int raiting = this.FeedBackStars.Value; 
+            int rating = this.FeedBackStars.Value; 
             string message = this.txtFeedback.Text;
             var api = ApplicationController.Instance.GetApi<Core.Api.AmSendFeedbackApi>();
             // Without the feedback API nothing is sent and the window stays open.
             if (api != null)
             {
-                var ret = await api.SendFeedBack("Application", message, raiting);
+                var ret = await api.SendFeedBack("Application", message, rating);
                 // The window closes only on success; on failure it stays open with the text kept
                 // so the user can send again.
                 if (ret.Ok)
