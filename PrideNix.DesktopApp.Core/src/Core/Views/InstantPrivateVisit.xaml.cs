@@ -37,7 +37,7 @@ namespace PrideNix.DesktopApp.Core.Views
         {
             var client = ViewModel?.ClientContext;
 
-            var successfull = false;
+            var successful = false;
             // Disabling the whole window blocks a second Create while the call is pending; the
             // finally turns it back on.
             IsEnabled = false;
@@ -47,7 +47,7 @@ namespace PrideNix.DesktopApp.Core.Views
                 if (client != null)
                 {
                     var api = ApplicationController.Instance.GetApi<AmProviderServicesApi>();
-                    var clinicId = client.Id;
+                    var clientId = client.Id;
                     // Defaults to the first pet; a pet id picked in the combo box replaces it when
                     // it matches.
                     var pet = client.Pets.FirstOrDefault();
@@ -59,7 +59,7 @@ namespace PrideNix.DesktopApp.Core.Views
                     }
 
                     var payload = new VistualVisitPayload();
-                    payload.id = clinicId;
+                    payload.id = clientId;
                     payload.name = client.Name;
                     payload.firstName = client.FirstName;
                     payload.email = client.Email;
@@ -70,8 +70,8 @@ namespace PrideNix.DesktopApp.Core.Views
                     {
                         payload.petInfo.id = pet.Id;
                         payload.petInfo.Name = pet.Name;
-                        // The client's Id is sent both as the clinic id and as payload.id.
-                        var response = await api.BuildInstantVirtualVisit(clinicId, pet.Id, payload);
+                        // The client's Id is sent both as the clientId query value and as payload.id.
+                        var response = await api.BuildInstantVirtualVisit(clientId, pet.Id, payload);
                         if (response.Ok)
                         {
                             // Success needs data.result.virtualVisitUrl to be a non-empty string;
@@ -88,7 +88,7 @@ namespace PrideNix.DesktopApp.Core.Views
                                         // Opens the link with the shell, that is, in the default
                                         // browser.
                                         Process.Start(url);
-                                        successfull = true;
+                                        successful = true;
                                     }
                                 }
                             }
@@ -96,7 +96,7 @@ namespace PrideNix.DesktopApp.Core.Views
                     }
                 }
 
-                if (!successfull)
+                if (!successful)
                 {
                     MessageBox.Show("Error creating virtual private visit");
                 }
