@@ -34,7 +34,7 @@ namespace PrideNix.DesktopApp.Core.Views.Converters
             if (value == null)
                 return null;
 
-            string formated = "No Preview Available";
+            string formatted = "No Preview Available";
             // An exact type match is used, so a subclass of NotificationHistoryEntry falls through
             // to "No Preview Available".
             if (value.GetType() == typeof(NotificationHistoryEntry))
@@ -60,38 +60,38 @@ namespace PrideNix.DesktopApp.Core.Views.Converters
                             {
                                 displayName = Encode(ExpandoObjectUtils.TryGetValue<string>(data, "Name")) ?? "";
                             }
-                            formated = "<b>" + displayName + "</b><br/>changed his preferences";
+                            formatted = "<b>" + displayName + "</b><br/>changed his preferences";
                             break;
                         case "AppointmentConfirmation":
                             var appointmentConfirmation = notification.GetDataAs<IAppointmentConfirmation>();
-                            formated = "<b>" + Encode(appointmentConfirmation.LastName) + ", " + Encode(appointmentConfirmation.FirstName) + "</b><br/>confirmed the appointment for <br/>" + appointmentConfirmation.Date.ToShortDateString() + " " + appointmentConfirmation.Date.ToShortTimeString();
+                            formatted = "<b>" + Encode(appointmentConfirmation.LastName) + ", " + Encode(appointmentConfirmation.FirstName) + "</b><br/>confirmed the appointment for <br/>" + appointmentConfirmation.Date.ToShortDateString() + " " + appointmentConfirmation.Date.ToShortTimeString();
                             break;
                         case "ChatMessage":
                             var chatMessage = notification.GetDataAs<ITextMessage>();
                             // Any chat text containing "[attach]" is replaced by the attachment
                             // message instead of being shown.
-                            formated = "Message from <b>" + Encode(chatMessage.LastName) + ", " + Encode(chatMessage.FirstName) + "</b><br/>" + ((chatMessage.Message?.IndexOf("[attach]") >= 0) ? SentAttachmentMessage : Encode(chatMessage.Message));
+                            formatted = "Message from <b>" + Encode(chatMessage.LastName) + ", " + Encode(chatMessage.FirstName) + "</b><br/>" + ((chatMessage.Message?.IndexOf("[attach]") >= 0) ? SentAttachmentMessage : Encode(chatMessage.Message));
                             break;
                         case "MultiMediaMessage":
                             var multimediaMessage = notification.GetDataAs<ITextMessage>();
-                            formated = "Message from <b>" + Encode(multimediaMessage.LastName) + ", " + Encode(multimediaMessage.FirstName) + "</b><br/>" + SentAttachmentMessage;
+                            formatted = "Message from <b>" + Encode(multimediaMessage.LastName) + ", " + Encode(multimediaMessage.FirstName) + "</b><br/>" + SentAttachmentMessage;
                             break;
                         case "TextMessage":
                             var textMessage = notification.GetDataAs<ITextMessage>();
-                            formated = "Message from <b>" + Encode(textMessage.LastName) + ", " + Encode(textMessage.FirstName) + "</b><br/>" + Encode(textMessage.Message);
+                            formatted = "Message from <b>" + Encode(textMessage.LastName) + ", " + Encode(textMessage.FirstName) + "</b><br/>" + Encode(textMessage.Message);
                             break;
                         case "NewOlsAppointment":
                             var newOlsAppointment = notification.GetDataAs<INewOlsAppointment>();
-                            formated = "<b>" + Encode(newOlsAppointment.LastName) + ", " + Encode(newOlsAppointment.FirstName) + "</b><br/>Submited a Appointment for <br/>" + newOlsAppointment.Date.ToShortDateString() + " " + newOlsAppointment.Date.ToShortTimeString();
+                            formatted = "<b>" + Encode(newOlsAppointment.LastName) + ", " + Encode(newOlsAppointment.FirstName) + "</b><br/>Submited a Appointment for <br/>" + newOlsAppointment.Date.ToShortDateString() + " " + newOlsAppointment.Date.ToShortTimeString();
                             break;
                         case "CallNotification":
-                            var telefoniEvent = notification.GetDataAs<IPhoneEvent>();
+                            var phoneEvent = notification.GetDataAs<IPhoneEvent>();
                             // Intent goes through System.Convert.ToString so a null or non-string
                             // intent still yields text to escape.
-                            formated = "Call from <b>" + Encode(telefoniEvent.CallId) + "</b><br/>Detected intent: <br/>" + Encode(System.Convert.ToString(telefoniEvent.Intent));
+                            formatted = "Call from <b>" + Encode(phoneEvent.CallId) + "</b><br/>Detected intent: <br/>" + Encode(System.Convert.ToString(phoneEvent.Intent));
                             break;
                         case "MeldaniaEligibleAppointmentNotification":
-                            formated = Encode(ExpandoObjectUtils.TryGetValue<string>(data, "PetName")) +  " (" + Encode(ExpandoObjectUtils.TryGetValue<string>(data, "FirstName")) + " " + Encode(ExpandoObjectUtils.TryGetValue<string>(data, "LastName")) + ") is eligible for a Meldania Exam Day Offer";
+                            formatted = Encode(ExpandoObjectUtils.TryGetValue<string>(data, "PetName")) +  " (" + Encode(ExpandoObjectUtils.TryGetValue<string>(data, "FirstName")) + " " + Encode(ExpandoObjectUtils.TryGetValue<string>(data, "LastName")) + ") is eligible for a Meldania Exam Day Offer";
                             break;
                         case "BotCallForwarded":
                             displayName = string.Empty;
@@ -106,7 +106,7 @@ namespace PrideNix.DesktopApp.Core.Views.Converters
                                 displayName = "unidentified person/client";
                             }
                             textContent = ExpandoObjectUtils.HasProperty(data, "CallReason") ? Encode(ExpandoObjectUtils.TryGetValue<string>(data, "CallReason")) : string.Empty;
-                            formated = "<b>AVA</b> forward call from <b>" + displayName + "</b><br/>Reason: " + textContent;
+                            formatted = "<b>AVA</b> forward call from <b>" + displayName + "</b><br/>Reason: " + textContent;
                             break;
                         case "RxRefill":
                             // The refill preview always shows "--" here, because timeRequested is
@@ -116,21 +116,21 @@ namespace PrideNix.DesktopApp.Core.Views.Converters
                             {
                                 displayName = Encode(ExpandoObjectUtils.TryGetValue<string>(data, "PetName")) ?? "";
                             }
-                            formated = "New refill request from " + displayName + " pet: " + timeRequested + " ";
+                            formatted = "New refill request from " + displayName + " pet: " + timeRequested + " ";
                             break;
                         default:
                             // The type is escaped too, since it is inserted into the markup like
                             // the data values.
-                            formated = "unknown notification of type: " + Encode(notification.Type);
+                            formatted = "unknown notification of type: " + Encode(notification.Type);
                             break;
                     }
                 }
             }
             // The single root element is required so the fragment, which mixes text and tags,
             // parses as one XML document.
-            formated = "<root>" + formated + "</root>";
+            formatted = "<root>" + formatted + "</root>";
 
-            return new TextBlock(FormatedTextBehaviour.Process(formated))
+            return new TextBlock(FormatedTextBehaviour.Process(formatted))
             { TextWrapping = TextWrapping.Wrap };
         }
 
