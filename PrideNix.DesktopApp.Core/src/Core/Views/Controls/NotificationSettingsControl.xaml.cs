@@ -16,7 +16,7 @@ namespace PrideNix.DesktopApp.Core.Views.Controls
         /// A new settings object is pushed into the view model, not used as the data context
         /// itself.
         /// </summary>
-        public static readonly DependencyProperty NotificationSettingsProperty = DependencyProperty.Register("NotificationSettings", typeof(NotificationSettings), typeof(NotificationSettingsControl), new PropertyMetadata(null, new PropertyChangedCallback(OnNotificationSettingsPropertyPropertyChanged)));
+        public static readonly DependencyProperty NotificationSettingsProperty = DependencyProperty.Register("NotificationSettings", typeof(NotificationSettings), typeof(NotificationSettingsControl), new PropertyMetadata(null, new PropertyChangedCallback(OnNotificationSettingsPropertyChanged)));
 
         public NotificationSettingsControl.Vm ViewModel { get; set; }
 
@@ -26,7 +26,7 @@ namespace PrideNix.DesktopApp.Core.Views.Controls
             set { SetValue(NotificationSettingsProperty, value); }
         }
 
-        private static void OnNotificationSettingsPropertyPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnNotificationSettingsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var instance = d as NotificationSettingsControl;
             // Null values are ignored, so the view model keeps its previous settings object.
