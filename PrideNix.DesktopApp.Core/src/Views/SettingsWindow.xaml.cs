@@ -64,7 +64,7 @@ namespace PrideNix.DesktopApp.Views
 
         private void SettingsWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            BuildSettingsTags();
+            BuildSettingsTabs();
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace PrideNix.DesktopApp.Views
             return false;
         }
 
-        private void BuildSettingsTags()
+        private void BuildSettingsTabs()
         {
             foreach (ContentControl view in ApplicationController.Instance.GetViews("SettingsWindow", true))
             {
