@@ -74,10 +74,10 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private void Instance_Login(object sender, ApplicationLoginEventArgs args)
         {
-            var colleciton = TilesItemsControl.ItemsSource as ObservableCollection<Tile>;
-            if (colleciton != null)
+            var collection = TilesItemsControl.ItemsSource as ObservableCollection<Tile>;
+            if (collection != null)
             {
-                colleciton.Sort((tile1, tile2) => { return tile1.PreferedPosition - tile2.PreferedPosition; });
+                collection.Sort((tile1, tile2) => { return tile1.PreferedPosition - tile2.PreferedPosition; });
             }
         }
 
