@@ -194,7 +194,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                     {
                         if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
-                        AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
+                        RecallsGrid.Visibility = Visibility.Visible;
                     });
                 }
             });
