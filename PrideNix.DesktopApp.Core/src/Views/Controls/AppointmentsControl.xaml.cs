@@ -320,7 +320,7 @@ namespace PrideNix.DesktopApp.Views.Controls
 
             dates = new ObservableCollection<AppointmentDateGroupVM>();
 
-            Loaded += AppointmentsController_Loaded;
+            Loaded += AppointmentsControl_Loaded;
 
             dates.Add(g1);
             dates.Add(g2);
@@ -605,7 +605,7 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         private int loadCount;
 
-        private async void AppointmentsController_Loaded(object sender, RoutedEventArgs e)
+        private async void AppointmentsControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Loads today only on the first visible load. After that, the paging buttons drive
             // reloads.

@@ -72,7 +72,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             ViewModel = new Vm();
             this.DataContext = ViewModel;
 
-            this.Loaded += RecallsController_Loaded;
+            this.Loaded += RecallsControl_Loaded;
 
             LoadingData = false;
 
@@ -154,7 +154,7 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// Loaded can fire while the tab is hidden; the first fetch waits until the control is
         /// visible.
         /// </summary>
-        private void RecallsController_Loaded(object sender, RoutedEventArgs e)
+        private void RecallsControl_Loaded(object sender, RoutedEventArgs e)
         {
             if (IsVisible)
             {
