@@ -209,9 +209,9 @@ namespace PrideNix.DesktopApp.Views.Controls
                 ViewModel.Recalls = new ObservableCollection<RecallsDto>();
             }
 
-            var apiGetPatientServices = ApplicationController.Instance.GetApi<AmAppointmentsApi>();
+            var appointmentsApi = ApplicationController.Instance.GetApi<AmAppointmentsApi>();
 
-            var apiResp = await apiGetPatientServices.GetListOfRecallsAsync(from, true);
+            var apiResp = await appointmentsApi.GetListOfRecallsAsync(from, true);
             // A newer fetch has started since; its day fills the grid.
             if (load != loadCount) return;
 
