@@ -61,8 +61,8 @@ namespace PrideNix.DesktopApp.Views.Controls
                 // are not checked.
                 for (int i = 0; i < 3; i++)
                 {
-                    AppointmentDateGroupVM date1 = dates[i];
-                    if (date1.Dates.Count > 0) return date1.Dates[0].Date;
+                    AppointmentDateGroupVM column = dates[i];
+                    if (column.Dates.Count > 0) return column.Dates[0].Date;
                 }
                 return null;
             }
@@ -77,8 +77,8 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 for (int i = 2; i >= 0; i--)
                 {
-                    AppointmentDateGroupVM date1 = dates[i];
-                    if (date1.Dates.Count > 0) return date1.Dates.Last().Date;
+                    AppointmentDateGroupVM column = dates[i];
+                    if (column.Dates.Count > 0) return column.Dates.Last().Date;
                 }
                 return null;
             }
