@@ -116,11 +116,11 @@ namespace PrideNix.DesktopApp.Views
                     // Closed before the main window shows the client.
                     Close();
 
-                    var p = (Application.Current.MainWindow as Core.Views.IMainWindow);
+                    var mainWindow = (Application.Current.MainWindow as Core.Views.IMainWindow);
                     // ShowPrepareAction is given a task here, so the already-fetched result is
                     // wrapped in one.
-                    var faultWrapper = System.Threading.Tasks.Task.Run(() => ret);
-                    p.ShowPrepareAction(faultWrapper, null);
+                    var patientCall = System.Threading.Tasks.Task.Run(() => ret);
+                    mainWindow.ShowPrepareAction(patientCall, null);
                 }
                 else
                 {
