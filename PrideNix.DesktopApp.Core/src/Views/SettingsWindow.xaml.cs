@@ -132,7 +132,7 @@ namespace PrideNix.DesktopApp.Views
                 // A view that is already a TabItem is added as is; any other view is wrapped in a
                 // 50 wide icon tab.
                 if (view is TabItem)
-                    SettingsTabControl.Items.Add((TabItem)view); //tab items are used individual made by the view
+                    SettingsTabControl.Items.Add(view); //tab items are used individual made by the view
                 else
                 {
                     // Every non-TabItem view must implement IView, or this cast throws.

@@ -124,7 +124,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                 window.ViewModel.ClientContext = response.Data;
                 window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // Owner must be set for CenterOwner to place the window over the main window.
-                window.Owner = (Window)(object)ApplicationController.Instance.MainWindow;
+                window.Owner = (Window)ApplicationController.Instance.MainWindow;
                 window.ShowDialog();
             }
         }
