@@ -94,7 +94,7 @@ namespace PrideNix.DesktopApp.Views.Controls
         {
             var load = ++loadCount;
             this.ViewModel.Patient = new PatientDto() { Name = "Loading ..." };
-            var task = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 var patientResponse = await patientTask;
                 if (patientResponse.Ok)

@@ -218,8 +218,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             if (apiResp.Ok)
             {
                 // Sorted client-side by due date, earliest first.
-                var results = new ObservableCollection<RecallsDto>(apiResp.Data.OrderBy(a => a.DueDate));
-                ViewModel.Recalls = results;
+                ViewModel.Recalls = new ObservableCollection<RecallsDto>(apiResp.Data.OrderBy(a => a.DueDate));
             }
 
             LoadingData = true;

@@ -75,8 +75,7 @@ namespace PrideNix.DesktopApp.Core.Views.Controls.Rating
         private void ClickEventHandler(object sender, RoutedEventArgs args)
         {
             // Each star's Tag carries its rating number; a missing or non-numeric Tag throws here.
-            int val = int.Parse((sender as ToggleButton).Tag.ToString());
-            this.Value = val;
+            this.Value = int.Parse((sender as ToggleButton).Tag.ToString());
         }
 
 
