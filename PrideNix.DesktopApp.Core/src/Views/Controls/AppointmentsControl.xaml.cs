@@ -469,7 +469,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                     MetroWindow mw = TreeHelper.TryFindParent<MetroWindow>(this);
                     if (mw != null)
                     {
-                        mw.ShowMessageAsync("No appointments", string.Format("No appointments were found"));
+                        mw.ShowMessageAsync("No appointments", "No appointments were found");
                     }
                 });
             }
