@@ -64,7 +64,7 @@ namespace PrideNix.DesktopApp.Views
 
         private void SettingsWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            BuildSettingsTags();
+            BuildSettingsTabs();
         }
 
         /// <summary>
@@ -125,14 +125,14 @@ namespace PrideNix.DesktopApp.Views
             return false;
         }
 
-        private void BuildSettingsTags()
+        private void BuildSettingsTabs()
         {
             foreach (ContentControl view in ApplicationController.Instance.GetViews("SettingsWindow", true))
             {
                 // A view that is already a TabItem is added as is; any other view is wrapped in a
                 // 50 wide icon tab.
                 if (view is TabItem)
-                    SettingsTabControl.Items.Add((TabItem)view); //tab items are used individual made by the view
+                    SettingsTabControl.Items.Add(view); //tab items are used individual made by the view
                 else
                 {
                     // Every non-TabItem view must implement IView, or this cast throws.

@@ -61,8 +61,8 @@ namespace PrideNix.DesktopApp.Views.Controls
                 // are not checked.
                 for (int i = 0; i < 3; i++)
                 {
-                    AppointmentDateGroupVM date1 = dates[i];
-                    if (date1.Dates.Count > 0) return date1.Dates[0].Date;
+                    AppointmentDateGroupVM column = dates[i];
+                    if (column.Dates.Count > 0) return column.Dates[0].Date;
                 }
                 return null;
             }
@@ -77,8 +77,8 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 for (int i = 2; i >= 0; i--)
                 {
-                    AppointmentDateGroupVM date1 = dates[i];
-                    if (date1.Dates.Count > 0) return date1.Dates.Last().Date;
+                    AppointmentDateGroupVM column = dates[i];
+                    if (column.Dates.Count > 0) return column.Dates.Last().Date;
                 }
                 return null;
             }
@@ -320,7 +320,7 @@ namespace PrideNix.DesktopApp.Views.Controls
 
             dates = new ObservableCollection<AppointmentDateGroupVM>();
 
-            Loaded += AppointmentsController_Loaded;
+            Loaded += AppointmentsControl_Loaded;
 
             dates.Add(g1);
             dates.Add(g2);
@@ -469,7 +469,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                     MetroWindow mw = TreeHelper.TryFindParent<MetroWindow>(this);
                     if (mw != null)
                     {
-                        mw.ShowMessageAsync("No appointments", string.Format("No appointments were found"));
+                        mw.ShowMessageAsync("No appointments", "No appointments were found");
                     }
                 });
             }
@@ -605,7 +605,7 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         private int loadCount;
 
-        private async void AppointmentsController_Loaded(object sender, RoutedEventArgs e)
+        private async void AppointmentsControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Loads today only on the first visible load. After that, the paging buttons drive
             // reloads.

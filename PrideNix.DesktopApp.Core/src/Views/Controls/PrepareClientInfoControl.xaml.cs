@@ -94,7 +94,7 @@ namespace PrideNix.DesktopApp.Views.Controls
         {
             var load = ++loadCount;
             this.ViewModel.Patient = new PatientDto() { Name = "Loading ..." };
-            var task = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 var patientResponse = await patientTask;
                 if (patientResponse.Ok)
@@ -124,7 +124,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                 window.ViewModel.ClientContext = response.Data;
                 window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // Owner must be set for CenterOwner to place the window over the main window.
-                window.Owner = (Window)(object)ApplicationController.Instance.MainWindow;
+                window.Owner = (Window)ApplicationController.Instance.MainWindow;
                 window.ShowDialog();
             }
         }

@@ -72,7 +72,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             ViewModel = new Vm();
             this.DataContext = ViewModel;
 
-            this.Loaded += RecallsController_Loaded;
+            this.Loaded += RecallsControl_Loaded;
 
             LoadingData = false;
 
@@ -154,7 +154,7 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// Loaded can fire while the tab is hidden; the first fetch waits until the control is
         /// visible.
         /// </summary>
-        private void RecallsController_Loaded(object sender, RoutedEventArgs e)
+        private void RecallsControl_Loaded(object sender, RoutedEventArgs e)
         {
             if (IsVisible)
             {
@@ -194,7 +194,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                     {
                         if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
-                        AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
+                        RecallsGrid.Visibility = Visibility.Visible;
                     });
                 }
             });
@@ -209,17 +209,16 @@ namespace PrideNix.DesktopApp.Views.Controls
                 ViewModel.Recalls = new ObservableCollection<RecallsDto>();
             }
 
-            var apiGetPatientServices = ApplicationController.Instance.GetApi<AmAppointmentsApi>();
+            var appointmentsApi = ApplicationController.Instance.GetApi<AmAppointmentsApi>();
 
-            var apiResp = await apiGetPatientServices.GetListOfRecallsAsync(from, true);
+            var apiResp = await appointmentsApi.GetListOfRecallsAsync(from, true);
             // A newer fetch has started since; its day fills the grid.
             if (load != loadCount) return;
 
             if (apiResp.Ok)
             {
                 // Sorted client-side by due date, earliest first.
-                var results = new ObservableCollection<RecallsDto>(apiResp.Data.OrderBy(a => a.DueDate));
-                ViewModel.Recalls = results;
+                ViewModel.Recalls = new ObservableCollection<RecallsDto>(apiResp.Data.OrderBy(a => a.DueDate));
             }
 
             LoadingData = true;
