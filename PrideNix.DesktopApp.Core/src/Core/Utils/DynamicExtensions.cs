@@ -5,7 +5,7 @@ using System.Reflection;
 
 namespace PrideNix.DesktopApp.Core.Utils {
 
-    public static class DynamicExtentions {
+    public static class DynamicExtensions {
         public static T CastToInterface<T>(this System.Dynamic.ExpandoObject obj) {
             return ObjectCaster.As<T>(obj);
         }
