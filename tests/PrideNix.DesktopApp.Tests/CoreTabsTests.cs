@@ -270,7 +270,7 @@ namespace PrideNix.DesktopApp.Tests
             using (var server = Start(new AmProviderServicesApi()))
             {
                 server.On("POST", "instantVirtualVisits", 200, "{\"result\":{\"virtualVisitUrl\":\"https://visit.example/v-1\"}}");
-                var payload = new VistualVisitPayload() { id = "c-1", name = "Lee", petInfo = new VistualVisitPetInfo() { id = "p-2", Name = "Rex" } };
+                var payload = new VirtualVisitPayload() { id = "c-1", name = "Lee", petInfo = new VirtualVisitPetInfo() { id = "p-2", Name = "Rex" } };
 
                 var response = await Seam.App.GetApi<AmProviderServicesApi>().BuildInstantVirtualVisit("c-1", "p-2", payload);
 

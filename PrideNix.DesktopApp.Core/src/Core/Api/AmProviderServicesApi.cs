@@ -294,7 +294,7 @@ namespace PrideNix.DesktopApp.Core.Api
         /// <summary>
         /// Build vitual visit
         /// </summary>
-        public async Task<ApiResponse<ExpandoObject>> BuildInstantVirtualVisit(string clientId, string petId, VistualVisitPayload payload)
+        public async Task<ApiResponse<ExpandoObject>> BuildInstantVirtualVisit(string clientId, string petId, VirtualVisitPayload payload)
         {
             var parameters = new ApiCallParameters();
             // Client and pet ids go in the query string while the visit details go in the body.

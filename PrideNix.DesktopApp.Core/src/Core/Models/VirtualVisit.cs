@@ -4,7 +4,7 @@ namespace PrideNix.DesktopApp.Core.Models
     /// <summary>
     /// Pet reference inside a virtual visit payload; mapped by property name.
     /// </summary>
-    public class VistualVisitPetInfo
+    public class VirtualVisitPetInfo
     {
         public string id { get; set; }
         public string Name { get; set; }
@@ -13,10 +13,10 @@ namespace PrideNix.DesktopApp.Core.Models
     /// <summary>
     /// Properties map by their own name, so the lowercase names are the JSON keys when written.
     /// </summary>
-    public class VistualVisitPayload
+    public class VirtualVisitPayload
     {
         public string id { get; set; }
-        public VistualVisitPetInfo petInfo { get; set; }
+        public VirtualVisitPetInfo petInfo { get; set; }
         public string name { get; set; }
         public string firstName { get; set; }
         public string cellPhone { get; set; }

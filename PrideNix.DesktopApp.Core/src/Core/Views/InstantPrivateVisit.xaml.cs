@@ -58,13 +58,13 @@ namespace PrideNix.DesktopApp.Core.Views
                         pet = client.Pets.FirstOrDefault(p => p.Id == ViewModel?.SelectedPetId);
                     }
 
-                    var payload = new VistualVisitPayload();
+                    var payload = new VirtualVisitPayload();
                     payload.id = clinicId;
                     payload.name = client.Name;
                     payload.firstName = client.FirstName;
                     payload.email = client.Email;
                     payload.cellPhone = client.CellPhone;
-                    payload.petInfo = new VistualVisitPetInfo();
+                    payload.petInfo = new VirtualVisitPetInfo();
 
                     if (pet != null)
                     {
