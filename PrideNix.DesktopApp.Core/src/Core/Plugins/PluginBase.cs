@@ -52,13 +52,13 @@ namespace PrideNix.DesktopApp.Core.Plugins
             // throw.
             if (Apis != null)
             {
-                foreach (IApi controller in Apis)
+                foreach (IApi api in Apis)
                 {
                     // The match is on the exact runtime type, so asking for a base class or
                     // interface of a registered api returns null.
-                    if (controller.GetType() == typeof(T))
+                    if (api.GetType() == typeof(T))
                     {
-                        return controller as T;
+                        return api as T;
                     }
                 }
             }
@@ -73,11 +73,11 @@ namespace PrideNix.DesktopApp.Core.Plugins
         {
             if (Apis != null)
             {
-                foreach (IApi controller in Apis)
+                foreach (IApi api in Apis)
                 {
-                    if (String.Equals(controller.GetType().Name, name, StringComparison.InvariantCultureIgnoreCase))
+                    if (String.Equals(api.GetType().Name, name, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        return controller.As<T>();
+                        return api.As<T>();
                     }
                 }
             }
