@@ -42,9 +42,9 @@ namespace PrideNix.DesktopApp.Core.Plugins
         public List<ApplicationViewDefinition> Views { get; set; } = null;
 
         /// <summary>
-        /// This method will return an instance of a controller given its type
+        /// This method will return an instance of an api given its type
         /// </summary>
-        /// <typeparam name="T">The controller type</typeparam>
+        /// <typeparam name="T">The api type</typeparam>
         /// <returns>Instance of abstract class T</returns>
         public T GetApi<T>() where T : class, IApi
         {
