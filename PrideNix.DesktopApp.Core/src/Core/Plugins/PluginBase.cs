@@ -461,14 +461,14 @@ namespace PrideNix.DesktopApp.Core.Plugins
         {
             get
             {
-                InsureNotificationSettings();
+                EnsureNotificationSettings();
                 // After a reload from the file this entry starts as a JObject and is converted and
                 // written back on first read, so later reads share one instance.
                 return PluginSettingsStore.Instance.GetPluginSetting<Dictionary<String, NotificationSettings>>(pluginType, "NotificationSettings");
             }
         }
 
-        private void InsureNotificationSettings()
+        private void EnsureNotificationSettings()
         {
             PluginSettingsStore.Instance.AddDefaultSetting(pluginType, "NotificationSettings", new Dictionary<String, NotificationSettings>());
         }
