@@ -125,7 +125,7 @@ namespace PrideNix.DesktopApp.Core.Local
 			}
 			else
 			{
-				this.settings[setting] = (T)value;
+				this.settings[setting] = value;
 			}
 			this.Save();
 		}
