@@ -163,8 +163,7 @@ namespace PrideNix.DesktopApp.Core.Local
                         // Any conversion failure is swallowed, and the caller gets default(T) just
                         // as if the key were missing. For example, asking for an int when the
                         // stored value is the string "abc" returns 0.
-                        var sValue = Convert.ChangeType(settingValue, typeof(T));
-                        return (T)sValue;
+                        return (T)Convert.ChangeType(settingValue, typeof(T));
 					}
 					catch { }
 				}
