@@ -233,9 +233,9 @@ namespace PrideNix.DesktopApp.Core.Local
 
 						try
 						{
-							var apiConfig = JsonConvert.DeserializeObject<Dictionary<string, object>>(str);
+							var fileSettings = JsonConvert.DeserializeObject<Dictionary<string, object>>(str);
 							// A defaults file containing only "null" keeps the empty settings.
-							this.settings = apiConfig ?? this.settings;
+							this.settings = fileSettings ?? this.settings;
 						}
 						catch (Exception ex)
 						{
@@ -262,18 +262,18 @@ namespace PrideNix.DesktopApp.Core.Local
 						{
 							_logger.Info(()=>"merging configuration from " + filename);
 
-							Dictionary<string, object> apiConfig = JsonConvert.DeserializeObject<Dictionary<string, object>>(str);
+							Dictionary<string, object> fileSettings = JsonConvert.DeserializeObject<Dictionary<string, object>>(str);
 							// This covers a null result from the defaults pass. A per-user file
 							// that deserializes to null makes the loop below throw, and the catch
 							// then logs the error.
 							if (this.settings == null)
 								this.settings = new Dictionary<string, object>();
-							foreach (var k in apiConfig.Keys)
+							foreach (var k in fileSettings.Keys)
 							{
 								if (!this.settings.ContainsKey(k))
-									this.settings.Add(k, apiConfig[k]);
+									this.settings.Add(k, fileSettings[k]);
 								else
-									this.settings[k] = apiConfig[k];
+									this.settings[k] = fileSettings[k];
 							}
 						}
 						catch (Exception ex)
