@@ -52,7 +52,7 @@ namespace PrideNix.DesktopApp.Core.Utils {
             
 
             // TTL of 128, with the don't-fragment flag set.
-            var pingable = new PingOptions(128, true);
+            var pingOptions = new PingOptions(128, true);
             using (Ping pinger = new Ping()) {
                 var buffer = new byte[32];
                 if (HasConnection()) {
@@ -63,7 +63,7 @@ namespace PrideNix.DesktopApp.Core.Utils {
                             var reply = pinger.Send(addr,
                                 1000,
                                 buffer,
-                                pingable);
+                                pingOptions);
 
                             if (reply != null) {
                                 switch (reply?.Status) {
