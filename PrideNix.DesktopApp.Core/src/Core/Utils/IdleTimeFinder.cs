@@ -24,24 +24,24 @@ namespace PrideNix.DesktopApp.Core.Utils
         /// </summary>
         public static TimeSpan GetIdleTime()
         {
-            LASTINPUTINFO lastInPut = new LASTINPUTINFO();
+            LASTINPUTINFO lastInput = new LASTINPUTINFO();
             // GetLastInputInfo needs cbSize set to the struct size, here 8 bytes, before the call.
-            lastInPut.cbSize = (uint)System.Runtime.InteropServices.Marshal.SizeOf(lastInPut);
-            GetLastInputInfo(ref lastInPut);
+            lastInput.cbSize = (uint)System.Runtime.InteropServices.Marshal.SizeOf(lastInput);
+            GetLastInputInfo(ref lastInput);
 
             // Both values are unsigned millisecond tick counts, so the subtraction still gives the
             // right gap after TickCount wraps around (about every 49.7 days): 5 - 4294967291 wraps
             // to 10 ms.
-            return TimeSpan.FromMilliseconds((uint)Environment.TickCount - lastInPut.dwTime);
+            return TimeSpan.FromMilliseconds((uint)Environment.TickCount - lastInput.dwTime);
         }
         /// <summary>
         /// get the Last Input time in milli seconds
         /// </summary>
         public static TimeSpan GetLastInputTime()
         {
-            LASTINPUTINFO lastInPut = new LASTINPUTINFO();
-            lastInPut.cbSize = (uint)System.Runtime.InteropServices.Marshal.SizeOf(lastInPut);
-            if (!GetLastInputInfo(ref lastInPut))
+            LASTINPUTINFO lastInput = new LASTINPUTINFO();
+            lastInput.cbSize = (uint)System.Runtime.InteropServices.Marshal.SizeOf(lastInput);
+            if (!GetLastInputInfo(ref lastInput))
             {
                 // The exception message holds only the numeric Win32 error code.
                 throw new Exception(GetLastError().ToString());
@@ -50,7 +50,7 @@ namespace PrideNix.DesktopApp.Core.Utils
             {
                 // dwTime is the tick count at the last input, measured from system start, not an
                 // idle duration.
-                return TimeSpan.FromMilliseconds(lastInPut.dwTime);
+                return TimeSpan.FromMilliseconds(lastInput.dwTime);
             }
         }
     }
