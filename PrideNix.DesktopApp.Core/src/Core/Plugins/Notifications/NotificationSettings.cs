@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using PrideNix.DesktopApp.Core.Utils;
 
 namespace PrideNix.DesktopApp.Core.Plugins.Notifications
 {
@@ -11,7 +12,7 @@ namespace PrideNix.DesktopApp.Core.Plugins.Notifications
     public class NotificationSettings: INotifyPropertyChanged
     {
         private string _label = "My Notification";
-        private string _sound = "N";
+        private string _sound = PlaySound.None;
         private int _retrigger = 5;
         private Boolean _willRetrigger = true;
         private bool _active = true;
