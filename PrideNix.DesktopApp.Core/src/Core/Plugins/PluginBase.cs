@@ -782,7 +782,7 @@ namespace PrideNix.DesktopApp.Core.Plugins
             // values, then the per-user file in application data overrides them key by key.
             string filename = "DesktopApp_PluginSettings.json";
             string AppDataString = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string defaultSettingsFile = new FileInfo(Assembly.GetExecutingAssembly().Location).Directory.FullName;
+            string defaultSettingsDirectory = new FileInfo(Assembly.GetExecutingAssembly().Location).Directory.FullName;
 
             var folder = "PrideNix/Data";
             var directory = string.Format("{0}/{1}", AppDataString, folder);
@@ -790,7 +790,7 @@ namespace PrideNix.DesktopApp.Core.Plugins
 
 
             // The default file path is built with a backslash, which assumes Windows paths.
-            var defaultFile = string.Format("{0}\\{1}", defaultSettingsFile, filename);
+            var defaultFile = string.Format("{0}\\{1}", defaultSettingsDirectory, filename);
 
             if (!System.IO.Directory.Exists(directory))
             {
