@@ -125,7 +125,7 @@ namespace PrideNix.DesktopApp.Core.Local
 			}
 			else
 			{
-				this.settings[setting] = (T)value;
+				this.settings[setting] = value;
 			}
 			this.Save();
 		}
@@ -163,8 +163,7 @@ namespace PrideNix.DesktopApp.Core.Local
                         // Any conversion failure is swallowed, and the caller gets default(T) just
                         // as if the key were missing. For example, asking for an int when the
                         // stored value is the string "abc" returns 0.
-                        var sValue = Convert.ChangeType(settingValue, typeof(T));
-                        return (T)sValue;
+                        return (T)Convert.ChangeType(settingValue, typeof(T));
 					}
 					catch { }
 				}
@@ -234,9 +233,9 @@ namespace PrideNix.DesktopApp.Core.Local
 
 						try
 						{
-							var apiConfig = JsonConvert.DeserializeObject<Dictionary<string, object>>(str);
+							var fileSettings = JsonConvert.DeserializeObject<Dictionary<string, object>>(str);
 							// A defaults file containing only "null" keeps the empty settings.
-							this.settings = apiConfig ?? this.settings;
+							this.settings = fileSettings ?? this.settings;
 						}
 						catch (Exception ex)
 						{
@@ -263,18 +262,18 @@ namespace PrideNix.DesktopApp.Core.Local
 						{
 							_logger.Info(()=>"merging configuration from " + filename);
 
-							Dictionary<string, object> apiConfig = JsonConvert.DeserializeObject<Dictionary<string, object>>(str);
+							Dictionary<string, object> fileSettings = JsonConvert.DeserializeObject<Dictionary<string, object>>(str);
 							// This covers a null result from the defaults pass. A per-user file
 							// that deserializes to null makes the loop below throw, and the catch
 							// then logs the error.
 							if (this.settings == null)
 								this.settings = new Dictionary<string, object>();
-							foreach (var k in apiConfig.Keys)
+							foreach (var k in fileSettings.Keys)
 							{
 								if (!this.settings.ContainsKey(k))
-									this.settings.Add(k, apiConfig[k]);
+									this.settings.Add(k, fileSettings[k]);
 								else
-									this.settings[k] = apiConfig[k];
+									this.settings[k] = fileSettings[k];
 							}
 						}
 						catch (Exception ex)

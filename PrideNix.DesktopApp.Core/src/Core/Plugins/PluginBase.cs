@@ -42,9 +42,9 @@ namespace PrideNix.DesktopApp.Core.Plugins
         public List<ApplicationViewDefinition> Views { get; set; } = null;
 
         /// <summary>
-        /// This method will return an instance of a controller given its type
+        /// This method will return an instance of an api given its type
         /// </summary>
-        /// <typeparam name="T">The controller type</typeparam>
+        /// <typeparam name="T">The api type</typeparam>
         /// <returns>Instance of abstract class T</returns>
         public T GetApi<T>() where T : class, IApi
         {
@@ -52,13 +52,13 @@ namespace PrideNix.DesktopApp.Core.Plugins
             // throw.
             if (Apis != null)
             {
-                foreach (IApi controller in Apis)
+                foreach (IApi api in Apis)
                 {
                     // The match is on the exact runtime type, so asking for a base class or
                     // interface of a registered api returns null.
-                    if (controller.GetType() == typeof(T))
+                    if (api.GetType() == typeof(T))
                     {
-                        return controller as T;
+                        return api as T;
                     }
                 }
             }
@@ -73,11 +73,11 @@ namespace PrideNix.DesktopApp.Core.Plugins
         {
             if (Apis != null)
             {
-                foreach (IApi controller in Apis)
+                foreach (IApi api in Apis)
                 {
-                    if (String.Equals(controller.GetType().Name, name, StringComparison.InvariantCultureIgnoreCase))
+                    if (String.Equals(api.GetType().Name, name, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        return controller.As<T>();
+                        return api.As<T>();
                     }
                 }
             }
@@ -461,14 +461,14 @@ namespace PrideNix.DesktopApp.Core.Plugins
         {
             get
             {
-                InsureNotificationSettings();
+                EnsureNotificationSettings();
                 // After a reload from the file this entry starts as a JObject and is converted and
                 // written back on first read, so later reads share one instance.
                 return PluginSettingsStore.Instance.GetPluginSetting<Dictionary<String, NotificationSettings>>(pluginType, "NotificationSettings");
             }
         }
 
-        private void InsureNotificationSettings()
+        private void EnsureNotificationSettings()
         {
             PluginSettingsStore.Instance.AddDefaultSetting(pluginType, "NotificationSettings", new Dictionary<String, NotificationSettings>());
         }
@@ -782,7 +782,7 @@ namespace PrideNix.DesktopApp.Core.Plugins
             // values, then the per-user file in application data overrides them key by key.
             string filename = "DesktopApp_PluginSettings.json";
             string AppDataString = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string defaultSettingsFile = new FileInfo(Assembly.GetExecutingAssembly().Location).Directory.FullName;
+            string defaultSettingsDirectory = new FileInfo(Assembly.GetExecutingAssembly().Location).Directory.FullName;
 
             var folder = "PrideNix/Data";
             var directory = string.Format("{0}/{1}", AppDataString, folder);
@@ -790,7 +790,7 @@ namespace PrideNix.DesktopApp.Core.Plugins
 
 
             // The default file path is built with a backslash, which assumes Windows paths.
-            var defaultFile = string.Format("{0}\\{1}", defaultSettingsFile, filename);
+            var defaultFile = string.Format("{0}\\{1}", defaultSettingsDirectory, filename);
 
             if (!System.IO.Directory.Exists(directory))
             {
