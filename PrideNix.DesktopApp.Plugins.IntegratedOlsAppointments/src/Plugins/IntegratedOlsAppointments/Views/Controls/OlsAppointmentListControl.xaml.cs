@@ -17,7 +17,7 @@ using PrideNix.DesktopApp.Views;
 namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
 {
     /// <summary>
-    /// Interaction logic for IntegratedOlsAppointmentListControl.xaml
+    /// Interaction logic for OlsAppointmentListControl.xaml
     /// </summary>
     /// 
 
