@@ -122,7 +122,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
                     {
                         if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
-                        AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
+                        OlsAppointmentsGrid.Visibility = Visibility.Visible;
                     });
                 }
             });
@@ -212,7 +212,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
             }
         }
 
-        private void AppointmentConfirmationsGrid_Error(object sender, ValidationErrorEventArgs e)
+        private void OlsAppointmentsGrid_Error(object sender, ValidationErrorEventArgs e)
         {
             System.Console.Write(e.ToString());
         }
@@ -390,7 +390,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
                 { FetchNext(this, new EventArgs()); }
             }
 
-            public AppointmentDto SelectedAppointmentConfirmation { get; set; }
+            public AppointmentDto SelectedAppointment { get; set; }
             #region Implementation of INotifyPropertyChanged
 
             public event PropertyChangedEventHandler PropertyChanged;
