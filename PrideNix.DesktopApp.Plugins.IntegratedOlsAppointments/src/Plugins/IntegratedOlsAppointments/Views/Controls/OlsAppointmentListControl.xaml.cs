@@ -322,7 +322,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
 
 
             }
-            public Visibility IsAppointmetVisible {
+            public Visibility IsAppointmentVisible {
                 get {
                     return ApplicationController.Instance.Market == "VET" ? Visibility.Visible : Visibility.Collapsed;
                 }
@@ -345,7 +345,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
                 {
                     OnPropertyChanged("IsPatientVisible");
                     OnPropertyChanged("AreActionsVisible");
-                    OnPropertyChanged("IsAppointmetVisible");
+                    OnPropertyChanged("IsAppointmentVisible");
                 }
             }
 
