@@ -46,29 +46,29 @@ namespace PrideNix.DesktopApp.Views
         {
             // Only an OlsAppointment carries client data and a separate DateTime. Any other
             // appointment gets a stub holding just its id, so OlsAppointment is never left null.
-            if (appointment is OlsAppointment dcAppt)
+            if (appointment is OlsAppointment olsAppointment)
             {
-                this.OlsAppointment = dcAppt;
+                this.OlsAppointment = olsAppointment;
                 // DateTime.MinValue means no combined date and time was given, so the date-only
                 // value is used. Both branches write to the caller's object, because appointment
-                // and dcAppt are the same instance.
-                if (dcAppt.DateTime != DateTime.MinValue)
+                // and olsAppointment are the same instance.
+                if (olsAppointment.DateTime != DateTime.MinValue)
                 {
-                    appointment.Date = dcAppt.DateTime;
+                    appointment.Date = olsAppointment.DateTime;
                 }
                 else
                 {
-                    appointment.Date = dcAppt.Date;
+                    appointment.Date = olsAppointment.Date;
                 }
 
                 // Without client data, the name, city and PersonId stay as they came. An empty
                 // PersonId then hides the Client button and blocks both lookups.
-                if (dcAppt.ClientData != null)
+                if (olsAppointment.ClientData != null)
                 {
-                    appointment.FirstName = dcAppt.ClientData.FirstName;
-                    appointment.LastName = dcAppt.ClientData.Name;
-                    appointment.City = dcAppt.ClientData.City;
-                    appointment.PersonId = dcAppt.ClientData.Id;
+                    appointment.FirstName = olsAppointment.ClientData.FirstName;
+                    appointment.LastName = olsAppointment.ClientData.Name;
+                    appointment.City = olsAppointment.ClientData.City;
+                    appointment.PersonId = olsAppointment.ClientData.Id;
                 }
 
 
@@ -292,7 +292,7 @@ namespace PrideNix.DesktopApp.Views
                     // Non-Ols appointments always allow actions. An OlsAppointment allows them
                     // only while ReplyAction is null or empty, meaning no reply has been recorded
                     // yet.
-                    return !(Appointment is OlsAppointment dc) || string.IsNullOrEmpty(dc.ReplyAction);
+                    return !(Appointment is OlsAppointment olsAppointment) || string.IsNullOrEmpty(olsAppointment.ReplyAction);
                 }
             }
 

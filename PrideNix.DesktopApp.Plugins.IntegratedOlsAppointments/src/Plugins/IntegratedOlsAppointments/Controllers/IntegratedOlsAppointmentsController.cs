@@ -125,10 +125,10 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Controllers {
       });
     }
 
-    private static string GetMessageForToastNotification(IAppointmentBase notification) {
+    private static string GetMessageForToastNotification(IAppointmentBase appointment) {
       // "hh" with "tt" gives a 12-hour clock, for example 14:30 on 2024-03-05 shows as "2024/03/05
       // 02:30 PM".
-      return $"New Ols Appointment for {notification.Date.ToString("yyyy/MM/dd hh:mm tt")}";
+      return $"New Ols Appointment for {appointment.Date.ToString("yyyy/MM/dd hh:mm tt")}";
     }
 
     private async void ToastClickAction(string appointmentRequestId) {

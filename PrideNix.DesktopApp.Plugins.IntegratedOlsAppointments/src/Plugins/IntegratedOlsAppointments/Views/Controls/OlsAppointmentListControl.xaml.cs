@@ -199,16 +199,16 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
         private void DataGridRow_MouseUp(object sender, MouseButtonEventArgs e)
         {
             // Rows without an OlsAppointment context are ignored.
-            var task = ((FrameworkElement)sender).DataContext as OlsAppointment;
-            if (task != null)
+            var appointment = ((FrameworkElement)sender).DataContext as OlsAppointment;
+            if (appointment != null)
             {
-                var taskDetailWindow = new IntegratedOlsAppointmentDetailWindow();
+                var detailWindow = new IntegratedOlsAppointmentDetailWindow();
 
-                taskDetailWindow.SetAppointment(task, "", true);
-                taskDetailWindow.Owner = ApplicationController.Instance.MainWindow as Window;
-                taskDetailWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                detailWindow.SetAppointment(appointment, "", true);
+                detailWindow.Owner = ApplicationController.Instance.MainWindow as Window;
+                detailWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // Modal: the list stays blocked until the detail window closes.
-                taskDetailWindow.ShowDialog();
+                detailWindow.ShowDialog();
             }
         }
 
