@@ -51,7 +51,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
             InitializeComponent();
             ViewModel = new Vm(this);
             DataContext = ViewModel;
-            Loaded += CorePluginSettingsControl_Loaded;
+            Loaded += PluginSettingsControl_Loaded;
         }
 
         void AskForRestart()
@@ -61,7 +61,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
             parent.AskForRestart(null);
         }
 
-        void CorePluginSettingsControl_Loaded(object sender, RoutedEventArgs e)
+        void PluginSettingsControl_Loaded(object sender, RoutedEventArgs e)
         {
         }
 
