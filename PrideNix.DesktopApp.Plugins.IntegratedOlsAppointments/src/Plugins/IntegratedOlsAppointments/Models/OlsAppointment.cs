@@ -87,21 +87,21 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Models
 
 
 
-        private DateTime? __replyDate;
+        private DateTime? _replyDate;
         [JsonProperty("replyDate")]
         public DateTime? ReplyDate
         {
-            get { return __replyDate;  }
+            get { return _replyDate;  }
             set {
                 // Dates before 1970 are stored as null, so a zero or placeholder date from the
                 // server reads as no reply.
                 if(value.HasValue && value.Value.Year < 1970)
                 {
-                    __replyDate = null;
+                    _replyDate = null;
                 }
                 else
                 {
-                    __replyDate = value;
+                    _replyDate = value;
                 }
                     
                
