@@ -133,7 +133,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
                     {
                         if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
-                        AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
+                        OlsAppointmentsGrid.Visibility = Visibility.Visible;
                     });
                 }
             });
@@ -264,7 +264,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
             }
         }
 
-        private void AppointmentConfirmationsGrid_Error(object sender, ValidationErrorEventArgs e)
+        private void OlsAppointmentsGrid_Error(object sender, ValidationErrorEventArgs e)
         {
             Console.Write(e.ToString());
         }
@@ -506,7 +506,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
                 }
             }
 
-            public AppointmentDto SelectedAppointmentConfirmation { get; set; }
+            public AppointmentDto SelectedAppointment { get; set; }
 
             public event FetchNextEventHandler FetchNext;
 
