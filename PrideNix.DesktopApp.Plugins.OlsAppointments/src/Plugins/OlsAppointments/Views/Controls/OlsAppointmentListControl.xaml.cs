@@ -292,7 +292,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
                 {
                     OnPropertyChanged("IsPatientVisible");
                     OnPropertyChanged("AreActionsVisible");
-                    OnPropertyChanged("IsAppointmetVisible");
+                    OnPropertyChanged("IsAppointmentVisible");
                 }
             }
 
@@ -358,7 +358,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
                 }
             }
 
-            public Visibility IsAppointmetVisible
+            public Visibility IsAppointmentVisible
             {
                 get
                 {
