@@ -27,24 +27,24 @@ namespace PrideNix.DesktopApp.Views
         /// </summary>
         public void SetAppointment(IAppointment appointment, string windowHeader, bool showActionButtons = false)
         {
-            var olsPatient = appointment as OlsAppointment;
-            if (olsPatient != null)
+            var olsAppointment = appointment as OlsAppointment;
+            if (olsAppointment != null)
             {
-                OlsAppointment = olsPatient;
+                OlsAppointment = olsAppointment;
                 // MinValue means DateTime was never filled, so Date is used instead.
-                if (olsPatient.DateTime != DateTime.MinValue)
-                    appointment.Date = olsPatient.DateTime;
+                if (olsAppointment.DateTime != DateTime.MinValue)
+                    appointment.Date = olsAppointment.DateTime;
                 else
-                    appointment.Date = olsPatient.Date;
+                    appointment.Date = olsAppointment.Date;
 
                 // Client data, when present, overrides the names, city and person id on the
                 // appointment.
-                if (olsPatient.ClientData != null)
+                if (olsAppointment.ClientData != null)
                 {
-                    appointment.FirstName = olsPatient.ClientData.FirstName;
-                    appointment.LastName = olsPatient.ClientData.Name;
-                    appointment.City = olsPatient.ClientData.City;
-                    appointment.PersonId = olsPatient.ClientData.Id;
+                    appointment.FirstName = olsAppointment.ClientData.FirstName;
+                    appointment.LastName = olsAppointment.ClientData.Name;
+                    appointment.City = olsAppointment.ClientData.City;
+                    appointment.PersonId = olsAppointment.ClientData.Id;
                 }
             }
             else
@@ -299,8 +299,8 @@ namespace PrideNix.DesktopApp.Views
                 {
                     // Actions stay enabled for non-request appointments and for requests with no
                     // ReplyAction. Once a reply action is recorded they are disabled.
-                    var app = Appointment as OlsAppointment;
-                    if (app == null || string.IsNullOrEmpty(app.ReplyAction))
+                    var olsAppointment = Appointment as OlsAppointment;
+                    if (olsAppointment == null || string.IsNullOrEmpty(olsAppointment.ReplyAction))
                         return true;
 
                     return false;

@@ -150,17 +150,17 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
             // Later checks win, so Pending beats Confirmed and Confirmed beats All. The toggles
             // keep exactly one flag set, so normally one branch applies. If none is set,
             // NotActedUpon is used.
-            var outcome = AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon;
-            if (ViewModel.ShowAllApointments) outcome = AmIntegratedAppointmentRequestsApi.EventFilter.All;
-            if (ViewModel.ShowConfirmedApointments) outcome = AmIntegratedAppointmentRequestsApi.EventFilter.ActedUpon;
-            if (ViewModel.ShowUnconfirmedApointments) outcome = AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon;
+            var filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon;
+            if (ViewModel.ShowAllApointments) filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.All;
+            if (ViewModel.ShowConfirmedApointments) filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.ActedUpon;
+            if (ViewModel.ShowUnconfirmedApointments) filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon;
             // Pages are 1-based, with 100 rows per page.
-            var confirmations = await api.GetAppointmentRequests(ViewModel.PageNumber, outcome, true, 100);
+            var appointmentsResults = await api.GetAppointmentRequests(ViewModel.PageNumber, filterOption, true, 100);
             // A newer fetch has started since: its result is the one shown.
             if (load != loadCount) return;
-            if (confirmations.Ok)
+            if (appointmentsResults.Ok)
             {
-                var data = new ObservableCollection<OlsAppointment>(confirmations.Data) ;
+                var data = new ObservableCollection<OlsAppointment>(appointmentsResults.Data) ;
                 ViewModel.OlsAppointments = data;
             }
 
@@ -200,25 +200,25 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
         private async void btnConfirm_Click(object sender, System.EventArgs e)
         {
             // In the cell template the button's DataContext is the row item.
-            var app = ((FrameworkElement)sender).DataContext as OlsAppointment;
+            var appointment = ((FrameworkElement)sender).DataContext as OlsAppointment;
             var controller = ApplicationController.Instance;
             var api = controller.GetApi<AmIntegratedAppointmentRequestsApi>();
-            var statement = controller.MachineName;
+            var machineName = controller.MachineName;
             string message = null;
-            var winner = new MessageWindow
+            var messageWindow = new MessageWindow
             {
                 Owner = ApplicationController.Instance.MainWindow as Window,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner
             };
-            var result = winner.ShowDialog();
+            var result = messageWindow.ShowDialog();
             // Nothing is sent unless the dialog returns true. The machine name goes with the
             // message to Confirm.
             if (result.GetValueOrDefault())
             {
-                message = winner.ViewModel.Message;
-                if (app != null)
+                message = messageWindow.ViewModel.Message;
+                if (appointment != null)
                 {
-                    var response = await api.Confirm(app.AppointmentRequestId, message, statement);
+                    var response = await api.Confirm(appointment.AppointmentRequestId, message, machineName);
                     if (response.Ok)
                     {
                         // The list is reloaded so the confirmed request leaves or changes its
@@ -248,15 +248,15 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
 
         private void DataGridRow_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            var app = ((FrameworkElement)sender).DataContext as OlsAppointment;
-            if (app != null)
+            var appointment = ((FrameworkElement)sender).DataContext as OlsAppointment;
+            if (appointment != null)
             {
-                var winner = new OlsAppointmentDetailWindow();
-                winner.SetAppointment(app,"",true);
-                winner.Owner = (Window)ApplicationController.Instance.MainWindow;
-                winner.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                var detailWindow = new OlsAppointmentDetailWindow();
+                detailWindow.SetAppointment(appointment,"",true);
+                detailWindow.Owner = (Window)ApplicationController.Instance.MainWindow;
+                detailWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // The list is reloaded only when the details dialog returns true.
-                var result = winner.ShowDialog();
+                var result = detailWindow.ShowDialog();
                 if (result.GetValueOrDefault())
                 {
                     GetOlsAppointmentBg();
