@@ -43,14 +43,14 @@ namespace PrideNix.DesktopApp.Views
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             ViewModel = new Vm();
             DataContext = ViewModel;
-            PreviewKeyDown += AppointmentDetailWindow_PreviewKeyDown;
+            PreviewKeyDown += DatePickWindow_PreviewKeyDown;
         }
 
         /// <summary>
         /// Escape closes without setting DialogResult, so ShowDialog does not return true and
         /// callers treat it as cancelled.
         /// </summary>
-        private void AppointmentDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void DatePickWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
                 Close();

@@ -22,13 +22,13 @@ namespace PrideNix.DesktopApp.Views
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             ViewModel = new Vm();
             DataContext = ViewModel;
-            PreviewKeyDown += AppointmentDetailWindow_PreviewKeyDown;
+            PreviewKeyDown += MessageWindow_PreviewKeyDown;
         }
 
         /// <summary>
         /// Escape closes without a DialogResult, so callers read it as Cancel and send nothing.
         /// </summary>
-        private void AppointmentDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void MessageWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
                 Close();
