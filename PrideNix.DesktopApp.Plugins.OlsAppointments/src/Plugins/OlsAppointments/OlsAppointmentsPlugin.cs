@@ -77,7 +77,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments
                                     type: ToastNotificationType.Warning,
                                     foreground: toastForeground,
                                     background: toastBackground,
-                                    icon: (PackIconMaterialKind)242,
+                                    icon: PackIconMaterialKind.AlphaAboxRed,
                                     settings: GetOlsAppointmentNotificationSettings());
 
                                 if(popup != null)
