@@ -17,7 +17,7 @@ using PrideNix.DesktopApp.Views;
 namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
 {
     /// <summary>
-    /// Interaction logic for IntegratedOlsAppointmentListControl.xaml
+    /// Interaction logic for OlsAppointmentListControl.xaml
     /// </summary>
     /// 
 
@@ -122,7 +122,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
                     {
                         if (load != loadCount) return;
                         ControlProgressRing.IsActive = false;
-                        AppointmentConfirmationsGrid.Visibility = Visibility.Visible;
+                        OlsAppointmentsGrid.Visibility = Visibility.Visible;
                     });
                 }
             });
@@ -199,20 +199,20 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
         private void DataGridRow_MouseUp(object sender, MouseButtonEventArgs e)
         {
             // Rows without an OlsAppointment context are ignored.
-            var task = ((FrameworkElement)sender).DataContext as OlsAppointment;
-            if (task != null)
+            var appointment = ((FrameworkElement)sender).DataContext as OlsAppointment;
+            if (appointment != null)
             {
-                var taskDetailWindow = new IntegratedOlsAppointmentDetailWindow();
+                var detailWindow = new IntegratedOlsAppointmentDetailWindow();
 
-                taskDetailWindow.SetAppointment(task, "", true);
-                taskDetailWindow.Owner = ApplicationController.Instance.MainWindow as Window;
-                taskDetailWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                detailWindow.SetAppointment(appointment, "", true);
+                detailWindow.Owner = ApplicationController.Instance.MainWindow as Window;
+                detailWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // Modal: the list stays blocked until the detail window closes.
-                taskDetailWindow.ShowDialog();
+                detailWindow.ShowDialog();
             }
         }
 
-        private void AppointmentConfirmationsGrid_Error(object sender, ValidationErrorEventArgs e)
+        private void OlsAppointmentsGrid_Error(object sender, ValidationErrorEventArgs e)
         {
             System.Console.Write(e.ToString());
         }
@@ -322,7 +322,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
 
 
             }
-            public Visibility IsAppointmetVisible {
+            public Visibility IsAppointmentVisible {
                 get {
                     return ApplicationController.Instance.Market == "VET" ? Visibility.Visible : Visibility.Collapsed;
                 }
@@ -345,7 +345,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
                 {
                     OnPropertyChanged("IsPatientVisible");
                     OnPropertyChanged("AreActionsVisible");
-                    OnPropertyChanged("IsAppointmetVisible");
+                    OnPropertyChanged("IsAppointmentVisible");
                 }
             }
 
@@ -390,7 +390,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
                 { FetchNext(this, new EventArgs()); }
             }
 
-            public AppointmentDto SelectedAppointmentConfirmation { get; set; }
+            public AppointmentDto SelectedAppointment { get; set; }
             #region Implementation of INotifyPropertyChanged
 
             public event PropertyChangedEventHandler PropertyChanged;
