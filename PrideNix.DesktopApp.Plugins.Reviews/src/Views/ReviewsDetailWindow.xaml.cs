@@ -42,10 +42,10 @@ namespace PrideNix.DesktopApp.Views
 
             // PreviewKeyDown tunnels before focused controls see the key, so Escape closes the
             // window whichever control has focus.
-            this.PreviewKeyDown += this.AppointmentDetailWindow_PreviewKeyDown;
+            this.PreviewKeyDown += this.ReviewsDetailWindow_PreviewKeyDown;
         }
 
-        private void AppointmentDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void ReviewsDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {

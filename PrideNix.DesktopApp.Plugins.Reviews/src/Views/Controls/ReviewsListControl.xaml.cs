@@ -42,7 +42,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
 
             // Loading is deferred to the Loaded event so the first fetch only runs once the
             // control is shown.
-            this.Loaded += OlsAppointmentListControl_Loaded;
+            this.Loaded += ReviewsListControl_Loaded;
 
             // Read once here; HeadBackground falls back to this brush for any date other than
             // today.
@@ -103,7 +103,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
 
 
 
-        private void OlsAppointmentListControl_Loaded(object sender, RoutedEventArgs e)
+        private void ReviewsListControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded can fire for a control that is not visible; in that case no fetch is started.
             if (this.IsVisible)
