@@ -296,7 +296,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             {
                 get
                 {
-                    // IsPatientVisible and IsAppointmetVisible are shown only for the "VET"
+                    // IsPatientVisible and IsAppointmentVisible are shown only for the "VET"
                     // market; AreActionsVisible is the opposite.
                     if (ApplicationController.Instance.Market == "VET")
                         return Visibility.Visible;
@@ -332,7 +332,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             }
 
 
-            public Visibility IsAppointmetVisible
+            public Visibility IsAppointmentVisible
             {
                 get
                 {
@@ -540,7 +540,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 {
                     OnPropertyChanged("IsPatientVisible");
                     OnPropertyChanged("AreActionsVisible");
-                    OnPropertyChanged("IsAppointmetVisible");
+                    OnPropertyChanged("IsAppointmentVisible");
                 }
             }
         }
