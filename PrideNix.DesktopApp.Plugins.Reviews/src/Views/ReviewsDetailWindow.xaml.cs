@@ -76,8 +76,7 @@ namespace PrideNix.DesktopApp.Views
                     IMainWindow mainWindow = Application.Current.MainWindow as IMainWindow;
                     // Wraps the response already fetched in a Task so that ShowPrepareAction does
                     // not fetch the patient again.
-                    var t = Task.Run(() => patient);
-                    mainWindow.ShowPrepareAction(t);
+                    mainWindow.ShowPrepareAction(Task.Run(() => patient));
                 }
                 else
                 {

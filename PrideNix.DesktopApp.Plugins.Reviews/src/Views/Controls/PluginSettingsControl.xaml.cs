@@ -73,8 +73,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 get
                 {
                     // Reads this plugin assembly's version, not the host application's version.
-                    var version = Assembly.GetAssembly(typeof(PluginSettingsControl)).GetName().Version;
-                    return $"{version.ToString()}";
+                    return Assembly.GetAssembly(typeof(PluginSettingsControl)).GetName().Version.ToString();
                 }
             }
 

@@ -167,8 +167,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             // an empty or null list.
             if (response.Ok)
             {              
-                var reviews = new ObservableCollection<Review>(response.Data);
-                ViewModel.Reviews = reviews;
+                ViewModel.Reviews = new ObservableCollection<Review>(response.Data);
             }
             LoadingData = true;
             _dataLoaded = true;
