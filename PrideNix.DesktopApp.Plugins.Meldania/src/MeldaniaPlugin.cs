@@ -14,13 +14,13 @@ namespace PrideNix.DesktopApp.Plugins.Meldania
     {
         public MeldaniaPlugin()
         {
-            // The key passed here must match the one GetReviewNotificationSettings reads, or the
+            // The key passed here must match the one GetMeldaniaNotificationSettings reads, or the
             // toast falls back to whatever the host returns for an unknown key.
             Settings.AddNotificationSettings("MeldaniaNotification", "Meldania Notification", NotificationPosition.TopRight);
             ApplicationController.Instance.ApplicationEvent += Instance_ApplicationTickEvent;
         }
 
-        public NotificationSettings GetReviewNotificationSettings()
+        public NotificationSettings GetMeldaniaNotificationSettings()
         {
             // Same key as registered in the constructor.
             return Settings.GetNotificationSettings("MeldaniaNotification");

@@ -38,7 +38,7 @@ namespace PrideNix.DesktopApp.Tests
                 var request = server.Last("clients/p-3");
                 Assert.Equal("Bearer t-9", request.Authorization);
                 Assert.Contains("includePets=true", request.Query);
-                Assert.Equal(NotificationPosition.TopRight, Seam.App.GetPlugin<MeldaniaPlugin>().GetReviewNotificationSettings().Position);
+                Assert.Equal(NotificationPosition.TopRight, Seam.App.GetPlugin<MeldaniaPlugin>().GetMeldaniaNotificationSettings().Position);
                 Assert.Equal("Meldania Notification", Assert.Single(new PluginSettingsControl.Vm(null).NotificationSettings).Label);
             }
         }

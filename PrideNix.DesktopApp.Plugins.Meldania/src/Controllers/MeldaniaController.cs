@@ -86,7 +86,7 @@ namespace PrideNix.DesktopApp.Plugins.Meldania.Controllers
                     ToastNotificationType.Custom,
                     toastForeground, toastBackground,
                     PackIconMaterialKind.Translate,
-                    ApplicationController.Instance.GetPlugin<MeldaniaPlugin>().GetReviewNotificationSettings());
+                    ApplicationController.Instance.GetPlugin<MeldaniaPlugin>().GetMeldaniaNotificationSettings());
 
                 // ShowNotification may return null, in which case no click handler is attached.
                 if (toast != null)
