@@ -42,7 +42,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
 
             // Loading is deferred to the Loaded event so the first fetch only runs once the
             // control is shown.
-            this.Loaded += OlsAppointmentListControl_Loaded;
+            this.Loaded += ReviewsListControl_Loaded;
 
             // Read once here; HeadBackground falls back to this brush for any date other than
             // today.
@@ -103,7 +103,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
 
 
 
-        private void OlsAppointmentListControl_Loaded(object sender, RoutedEventArgs e)
+        private void ReviewsListControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded can fire for a control that is not visible; in that case no fetch is started.
             if (this.IsVisible)
@@ -167,8 +167,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             // an empty or null list.
             if (response.Ok)
             {              
-                var reviews = new ObservableCollection<Review>(response.Data);
-                ViewModel.Reviews = reviews;
+                ViewModel.Reviews = new ObservableCollection<Review>(response.Data);
             }
             LoadingData = true;
             _dataLoaded = true;
@@ -296,7 +295,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             {
                 get
                 {
-                    // IsPatientVisible and IsAppointmetVisible are shown only for the "VET"
+                    // IsPatientVisible and IsAppointmentVisible are shown only for the "VET"
                     // market; AreActionsVisible is the opposite.
                     if (ApplicationController.Instance.Market == "VET")
                         return Visibility.Visible;
@@ -332,7 +331,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
             }
 
 
-            public Visibility IsAppointmetVisible
+            public Visibility IsAppointmentVisible
             {
                 get
                 {
@@ -540,7 +539,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Views.Controls
                 {
                     OnPropertyChanged("IsPatientVisible");
                     OnPropertyChanged("AreActionsVisible");
-                    OnPropertyChanged("IsAppointmetVisible");
+                    OnPropertyChanged("IsAppointmentVisible");
                 }
             }
         }

@@ -42,10 +42,10 @@ namespace PrideNix.DesktopApp.Views
 
             // PreviewKeyDown tunnels before focused controls see the key, so Escape closes the
             // window whichever control has focus.
-            this.PreviewKeyDown += this.AppointmentDetailWindow_PreviewKeyDown;
+            this.PreviewKeyDown += this.ReviewsDetailWindow_PreviewKeyDown;
         }
 
-        private void AppointmentDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void ReviewsDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {
@@ -76,8 +76,7 @@ namespace PrideNix.DesktopApp.Views
                     IMainWindow mainWindow = Application.Current.MainWindow as IMainWindow;
                     // Wraps the response already fetched in a Task so that ShowPrepareAction does
                     // not fetch the patient again.
-                    var t = Task.Run(() => patient);
-                    mainWindow.ShowPrepareAction(t);
+                    mainWindow.ShowPrepareAction(Task.Run(() => patient));
                 }
                 else
                 {
