@@ -1,6 +1,5 @@
 // Stand-in for the MahApps.Metro.IconPacks library (not served by any package registry here):
-// only the Material icon kinds that this program names. The numbers are this stand-in's own, except
-// that AlphaAboxRed is 242 and Pill is 192, because callers cast those raw numbers to the enum.
+// only the Material icon kinds that this program names, by name. The numbers are this stand-in's own.
 namespace MahApps.Metro.IconPacks
 {
     public enum PackIconMaterialKind
