@@ -54,11 +54,11 @@ namespace PrideNix.DesktopApp.Tests
                 var filter = typeof(AppointmentConfirmationsListControl.Vm).GetMethod("Filter", BindingFlags.Instance | BindingFlags.NonPublic);
                 Func<string> shown = () => string.Join(",", vm.AppointmentConfirmations.Where(a => (bool)filter.Invoke(vm, new object[] { a })).Select(a => a.Id));
                 Assert.Equal("a1,a2", shown());
-                vm.ShowConfirmedApointments = true;
+                vm.ShowConfirmedAppointments = true;
                 Assert.Equal("a1", shown());
-                vm.ShowConfirmedApointments = false;
+                vm.ShowConfirmedAppointments = false;
                 Assert.Equal("a2", shown());
-                vm.ShowAllApointments = false;
+                vm.ShowAllAppointments = false;
                 Assert.Equal("a1", shown());
             }
         }

@@ -27,12 +27,12 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
         /// </summary>
         public class Vm : INotifyPropertyChanged
         {
-            private bool _showConfirmedApointments;
-            private bool _showUnconfirmedApointments;
+            private bool _showConfirmedAppointments;
+            private bool _showUnconfirmedAppointments;
             private DateTime _currentDateTime = DateTime.Today;
             private ObservableCollection<AppointmentDto> _appointmentConfirmations;
             private ICollectionView _appointmentConfirmationsFiltered;
-            private bool _showAllApointments = true;
+            private bool _showAllAppointments = true;
 
             public Vm()
             {
@@ -57,28 +57,28 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
             /// The backing fields are written directly so the other setters don't run in turn.
             /// Turning All off falls back to Confirmed.
             /// </summary>
-            public bool ShowAllApointments
+            public bool ShowAllAppointments
             {
-                get { return _showAllApointments; }
+                get { return _showAllAppointments; }
                 set
                 {
-                    _showAllApointments = value;
+                    _showAllAppointments = value;
                     if (value)
                     {
-                        _showConfirmedApointments = false;
-                        _showUnconfirmedApointments = false;
+                        _showConfirmedAppointments = false;
+                        _showUnconfirmedAppointments = false;
                     }
                     else
                     {
-                        _showConfirmedApointments = true;
-                        _showUnconfirmedApointments = false;
+                        _showConfirmedAppointments = true;
+                        _showUnconfirmedAppointments = false;
                     }
 
                     // All three flags are raised because each toggle is bound TwoWay and must
                     // reflect the changes made here.
-                    OnPropertyChanged("ShowAllApointments");
-                    OnPropertyChanged("ShowConfirmedApointments");
-                    OnPropertyChanged("ShowUnconfirmedApointments");
+                    OnPropertyChanged("ShowAllAppointments");
+                    OnPropertyChanged("ShowConfirmedAppointments");
+                    OnPropertyChanged("ShowUnconfirmedAppointments");
                     // Re-runs Filter over the current view. The view is null until the first load,
                     // hence the null check.
                     AppointmentConfirmationsFiltered?.Refresh();
@@ -89,25 +89,25 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
             /// Turning Confirmed off switches to Unconfirmed, so unchecking a toggle never leaves
             /// all three off.
             /// </summary>
-            public bool ShowConfirmedApointments
+            public bool ShowConfirmedAppointments
             {
-                get { return _showConfirmedApointments; }
+                get { return _showConfirmedAppointments; }
                 set
                 {
-                    _showConfirmedApointments = value;
+                    _showConfirmedAppointments = value;
                     if (value)
                     {
-                        _showAllApointments = false;
-                        _showUnconfirmedApointments = false;
+                        _showAllAppointments = false;
+                        _showUnconfirmedAppointments = false;
                     }
                     else
                     {
-                        _showAllApointments = false;
-                        _showUnconfirmedApointments = true;
+                        _showAllAppointments = false;
+                        _showUnconfirmedAppointments = true;
                     }
-                    OnPropertyChanged("ShowAllApointments");
-                    OnPropertyChanged("ShowConfirmedApointments");
-                    OnPropertyChanged("ShowUnconfirmedApointments");
+                    OnPropertyChanged("ShowAllAppointments");
+                    OnPropertyChanged("ShowConfirmedAppointments");
+                    OnPropertyChanged("ShowUnconfirmedAppointments");
                     AppointmentConfirmationsFiltered?.Refresh();
                 }
             }
@@ -115,25 +115,25 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
             /// <summary>
             /// Turning Unconfirmed off switches to Confirmed.
             /// </summary>
-            public bool ShowUnconfirmedApointments
+            public bool ShowUnconfirmedAppointments
             {
-                get { return _showUnconfirmedApointments; }
+                get { return _showUnconfirmedAppointments; }
                 set
                 {
-                    _showUnconfirmedApointments = value;
+                    _showUnconfirmedAppointments = value;
                     if (value)
                     {
-                        _showAllApointments = false;
-                        _showConfirmedApointments = false;
+                        _showAllAppointments = false;
+                        _showConfirmedAppointments = false;
                     }
                     else
                     {
-                        _showAllApointments = false;
-                        _showConfirmedApointments = true;
+                        _showAllAppointments = false;
+                        _showConfirmedAppointments = true;
                     }
-                    OnPropertyChanged("ShowAllApointments");
-                    OnPropertyChanged("ShowConfirmedApointments");
-                    OnPropertyChanged("ShowUnconfirmedApointments");
+                    OnPropertyChanged("ShowAllAppointments");
+                    OnPropertyChanged("ShowConfirmedAppointments");
+                    OnPropertyChanged("ShowUnconfirmedAppointments");
                     AppointmentConfirmationsFiltered?.Refresh();
                 }
             }
@@ -205,15 +205,15 @@ namespace PrideNix.DesktopApp.Plugins.AppointmentConfirmations.Views.Controls
             /// </summary>
             private bool Filter(AppointmentDto appt)
             {
-                if (_showAllApointments)
+                if (_showAllAppointments)
                 {
                     return true;
                 }
-                if (_showConfirmedApointments)
+                if (_showConfirmedAppointments)
                 {
                     return appt.Confirmed;
                 }
-                if (_showUnconfirmedApointments)
+                if (_showUnconfirmedAppointments)
                 {
                     return !appt.Confirmed;
                 }
