@@ -158,12 +158,12 @@ namespace PrideNix.DesktopApp.Tests
             var reloads = 0;
             vm.FetchNext += (s, e) => reloads++;
 
-            vm.ShowAllApointments = true;
-            Assert.Equal((true, false, false, 1), (vm.ShowAllApointments, vm.ShowConfirmedApointments, vm.ShowUnconfirmedApointments, vm.PageNumber));
-            vm.ShowAllApointments = false;
-            Assert.Equal((false, true, false), (vm.ShowAllApointments, vm.ShowConfirmedApointments, vm.ShowUnconfirmedApointments));
-            vm.ShowConfirmedApointments = false;
-            Assert.Equal((false, false, true), (vm.ShowAllApointments, vm.ShowConfirmedApointments, vm.ShowUnconfirmedApointments));
+            vm.ShowAllAppointments = true;
+            Assert.Equal((true, false, false, 1), (vm.ShowAllAppointments, vm.ShowConfirmedAppointments, vm.ShowUnconfirmedAppointments, vm.PageNumber));
+            vm.ShowAllAppointments = false;
+            Assert.Equal((false, true, false), (vm.ShowAllAppointments, vm.ShowConfirmedAppointments, vm.ShowUnconfirmedAppointments));
+            vm.ShowConfirmedAppointments = false;
+            Assert.Equal((false, false, true), (vm.ShowAllAppointments, vm.ShowConfirmedAppointments, vm.ShowUnconfirmedAppointments));
             Assert.Equal(3, reloads);
         }
 

@@ -151,9 +151,9 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
             // keep exactly one flag set, so normally one branch applies. If none is set,
             // NotActedUpon is used.
             var filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon;
-            if (ViewModel.ShowAllApointments) filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.All;
-            if (ViewModel.ShowConfirmedApointments) filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.ActedUpon;
-            if (ViewModel.ShowUnconfirmedApointments) filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon;
+            if (ViewModel.ShowAllAppointments) filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.All;
+            if (ViewModel.ShowConfirmedAppointments) filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.ActedUpon;
+            if (ViewModel.ShowUnconfirmedAppointments) filterOption = AmIntegratedAppointmentRequestsApi.EventFilter.NotActedUpon;
             // Pages are 1-based, with 100 rows per page.
             var appointmentsResults = await api.GetAppointmentRequests(ViewModel.PageNumber, filterOption, true, 100);
             // A newer fetch has started since: its result is the one shown.
@@ -273,9 +273,9 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
         {
             private int _pageNumber = 1;
             private ObservableCollection<OlsAppointment> _olsAppointments;
-            private bool _showUnconfirmedApointments = true;
-            private bool _showAllApointments = false;
-            private bool _showConfirmedApointments = false;
+            private bool _showUnconfirmedAppointments = true;
+            private bool _showAllAppointments = false;
+            private bool _showConfirmedAppointments = false;
 
             public Vm()
             {
@@ -379,7 +379,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
             {
                 get
                 {
-                    if (_showUnconfirmedApointments) return "Pending Online Scheduled Appointments";
+                    if (_showUnconfirmedAppointments) return "Pending Online Scheduled Appointments";
                     return "Online Scheduled Appointments";
                 }
             }
@@ -419,29 +419,29 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
 
             public bool BtnPreviousEnable => _pageNumber > 1;
 
-            public bool ShowAllApointments
+            public bool ShowAllAppointments
             {
-                get => _showAllApointments;
+                get => _showAllAppointments;
                 // The three toggles are mutually exclusive. The backing fields are written
                 // directly so the sibling setters don't recurse or fetch twice. Turning All off
                 // falls back to Confirmed.
                 set
                 {
-                    if (_showAllApointments == value) return;
-                    _showAllApointments = value;
+                    if (_showAllAppointments == value) return;
+                    _showAllAppointments = value;
                     if (value)
                     {
-                        _showConfirmedApointments = false;
-                        _showUnconfirmedApointments = false;
+                        _showConfirmedAppointments = false;
+                        _showUnconfirmedAppointments = false;
                     }
                     else
                     { 
-                        _showConfirmedApointments = true;
-                        _showUnconfirmedApointments = false;
+                        _showConfirmedAppointments = true;
+                        _showUnconfirmedAppointments = false;
                     }
-                    OnPropertyChanged("ShowAllApointments");
-                    OnPropertyChanged("ShowConfirmedApointments");
-                    OnPropertyChanged("ShowUnconfirmedApointments");
+                    OnPropertyChanged("ShowAllAppointments");
+                    OnPropertyChanged("ShowConfirmedAppointments");
+                    OnPropertyChanged("ShowUnconfirmedAppointments");
                     OnPropertyChanged("Title");
 
                     // The page is reset before FetchNext fires, so the new filter loads from page
@@ -451,27 +451,27 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
                 }
             }
             
-            public bool ShowConfirmedApointments
+            public bool ShowConfirmedAppointments
             {
-                get => _showConfirmedApointments;
+                get => _showConfirmedAppointments;
                 // Turning Confirmed off falls back to Pending, so one filter is always on.
                 set
                 {
-                    if (_showConfirmedApointments == value) return;
-                    _showConfirmedApointments = value;
+                    if (_showConfirmedAppointments == value) return;
+                    _showConfirmedAppointments = value;
                     if (value)
                     {
-                        _showAllApointments = false;
-                        _showUnconfirmedApointments = false;
+                        _showAllAppointments = false;
+                        _showUnconfirmedAppointments = false;
                     }
                     else
                     { 
-                        _showAllApointments = false;
-                        _showUnconfirmedApointments = true;
+                        _showAllAppointments = false;
+                        _showUnconfirmedAppointments = true;
                     }
-                    OnPropertyChanged("ShowAllApointments");
-                    OnPropertyChanged("ShowConfirmedApointments");
-                    OnPropertyChanged("ShowUnconfirmedApointments");
+                    OnPropertyChanged("ShowAllAppointments");
+                    OnPropertyChanged("ShowConfirmedAppointments");
+                    OnPropertyChanged("ShowUnconfirmedAppointments");
                     OnPropertyChanged("Title");
 
                     PageNumber = 1;
@@ -479,27 +479,27 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
                 }
             }
             
-            public bool ShowUnconfirmedApointments
+            public bool ShowUnconfirmedAppointments
             {
-                get => _showUnconfirmedApointments;
+                get => _showUnconfirmedAppointments;
                 // Turning Pending off falls back to Confirmed.
                 set
                 {
-                    if (_showUnconfirmedApointments == value) return;
-                    _showUnconfirmedApointments = value;
+                    if (_showUnconfirmedAppointments == value) return;
+                    _showUnconfirmedAppointments = value;
                     if (value)
                     {
-                        _showAllApointments = false;
-                        _showConfirmedApointments = false;
+                        _showAllAppointments = false;
+                        _showConfirmedAppointments = false;
                     }
                     else
                     { 
-                        _showAllApointments = false;
-                        _showConfirmedApointments = true;
+                        _showAllAppointments = false;
+                        _showConfirmedAppointments = true;
                     }
-                    OnPropertyChanged("ShowAllApointments");
-                    OnPropertyChanged("ShowConfirmedApointments");
-                    OnPropertyChanged("ShowUnconfirmedApointments");
+                    OnPropertyChanged("ShowAllAppointments");
+                    OnPropertyChanged("ShowConfirmedAppointments");
+                    OnPropertyChanged("ShowUnconfirmedAppointments");
                     OnPropertyChanged("Title");
                     PageNumber = 1;
                     OnFetchNext();
