@@ -22,7 +22,7 @@ namespace PrideNix.DesktopApp.Core.Views.Converters
             // Null input returns an empty block instead of null, so the bound content area stays a
             // TextBlock.
             if (value == null)
-                return new TextBlock(FormatedTextBehaviour.Process("<root></root>"))
+                return new TextBlock(FormattedTextBehaviour.Process("<root></root>"))
                 { TextWrapping = TextWrapping.Wrap };
 
 
@@ -56,20 +56,20 @@ namespace PrideNix.DesktopApp.Core.Views.Converters
                 // "Not shown".
                 if (actionDescription == null )
                 {
-                    return new TextBlock(FormatedTextBehaviour.Process("<root><b>Not shown</b></root>"))
+                    return new TextBlock(FormattedTextBehaviour.Process("<root><b>Not shown</b></root>"))
                     { TextWrapping = TextWrapping.Wrap };
                 }
                 else if (destinationDevice == null)
-                    return new TextBlock(FormatedTextBehaviour.Process("<root>" + actionDescription + "</root>"))
+                    return new TextBlock(FormattedTextBehaviour.Process("<root>" + actionDescription + "</root>"))
                     { TextWrapping = TextWrapping.Wrap };
 
                 // Example: State Shown on host "DESK-2" renders "Shown on DESK-2", with the host
                 // in italics.
-                return new TextBlock(FormatedTextBehaviour.Process("<root>" + actionDescription + " on <i>" + destinationDevice + "</i></root>"))
+                return new TextBlock(FormattedTextBehaviour.Process("<root>" + actionDescription + " on <i>" + destinationDevice + "</i></root>"))
                 { TextWrapping = TextWrapping.Wrap };
             }
 
-            return new TextBlock(FormatedTextBehaviour.Process("<root></root>"))
+            return new TextBlock(FormattedTextBehaviour.Process("<root></root>"))
             { TextWrapping = TextWrapping.Wrap };
         }
 

@@ -12,7 +12,7 @@ namespace PrideNix.DesktopApp.Core.Views.Converters
 {
     /// <summary>
     /// Builds a small markup preview for a notification history entry; the string is wrapped in a
-    /// root element and handed to FormatedTextBehaviour.Process, so every value from notification
+    /// root element and handed to FormattedTextBehaviour.Process, so every value from notification
     /// data is escaped before it is concatenated.
     /// </summary>
     public class NotificationToPreviewConverter : IValueConverter
@@ -130,7 +130,7 @@ namespace PrideNix.DesktopApp.Core.Views.Converters
             // parses as one XML document.
             formatted = "<root>" + formatted + "</root>";
 
-            return new TextBlock(FormatedTextBehaviour.Process(formatted))
+            return new TextBlock(FormattedTextBehaviour.Process(formatted))
             { TextWrapping = TextWrapping.Wrap };
         }
 

@@ -9,7 +9,7 @@ namespace PrideNix.DesktopApp.Core.Views.Notifications
 {
     /// <summary>
     /// A notification shown in a NotificationDialog: its icon and its markup message (one root
-    /// element, see FormatedTextBehaviour). A click on the message reaches MouseUp.
+    /// element, see FormattedTextBehaviour). A click on the message reaches MouseUp.
     /// </summary>
     public class DesktopAppNotificationForDialog : IDesktopAppNotification
     {
@@ -36,7 +36,7 @@ namespace PrideNix.DesktopApp.Core.Views.Notifications
             var icon = new PackIconMaterial() { Kind = Icon, Width = 32, Height = 32, Foreground = brush, Margin = new Thickness(0, 0, 10, 0), VerticalAlignment = VerticalAlignment.Center };
             DockPanel.SetDock(icon, Dock.Left);
             panel.Children.Add(icon);
-            panel.Children.Add(new TextBlock(FormatedTextBehaviour.Process(Message)) { Foreground = brush, TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center });
+            panel.Children.Add(new TextBlock(FormattedTextBehaviour.Process(Message)) { Foreground = brush, TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center });
             var view = new Border() { Background = new SolidColorBrush(background), Child = panel, Cursor = Cursors.Hand };
             view.MouseUp += (sender, e) => MouseUp?.Invoke(this, e);
             return view;

@@ -34,7 +34,7 @@ namespace PrideNix.DesktopApp.Core.Views.Tiles
         public TextAlignment TextAlignment { get => _textAlignment; set { _textAlignment = value; OnPropertyChanged(); } }
 
         /// <summary>
-        /// Markup as FormatedTextBehaviour reads it, without the root element.
+        /// Markup as FormattedTextBehaviour reads it, without the root element.
         /// </summary>
         public string TileText
         {

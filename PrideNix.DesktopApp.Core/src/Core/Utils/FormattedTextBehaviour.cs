@@ -11,10 +11,10 @@ namespace PrideNix.DesktopApp.Core.Utils
     /// &lt;span size='N'&gt;. Set on a TextBlock, the attached Markup (without the root element)
     /// replaces its inlines.
     /// </summary>
-    public static class FormatedTextBehaviour
+    public static class FormattedTextBehaviour
     {
         public static readonly DependencyProperty MarkupProperty = DependencyProperty.RegisterAttached(
-            "Markup", typeof(string), typeof(FormatedTextBehaviour), new PropertyMetadata(null, (d, e) =>
+            "Markup", typeof(string), typeof(FormattedTextBehaviour), new PropertyMetadata(null, (d, e) =>
             {
                 var textBlock = (TextBlock)d;
                 textBlock.Inlines.Clear();
