@@ -9,17 +9,6 @@ using System.Windows.Controls.Primitives;
 namespace PrideNix.DesktopApp.Views.Controls
 {
     /// <summary>
-    /// Empty placeholder types.
-    /// </summary>
-    internal class Bitmap
-    {
-
-    }
-    public class ImageFormat
-    {
-
-    }
-    /// <summary>
     /// Interaction logic for ChatListControl.xaml
     /// </summary>
     public partial class ChatListControl : System.Windows.Controls.UserControl
