@@ -79,7 +79,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
         /// </summary>
         private async void btnAvailability_Click(object sender, RoutedEventArgs e)
         {
-            CharPreferences win = new CharPreferences();
+            ChatPreferencesWindow win = new ChatPreferencesWindow();
             GeneralPreferences preferences = null;
 
             AmProviderServicesApi providerApi = ApplicationController.Instance.GetApi<AmProviderServicesApi>();

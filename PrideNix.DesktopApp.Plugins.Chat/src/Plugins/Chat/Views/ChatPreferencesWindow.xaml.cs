@@ -8,9 +8,9 @@ using PrideNix.DesktopApp.Core.Models;
 namespace PrideNix.DesktopApp.Plugins.Chat.Views
 {
     /// <summary>
-    /// Interaction logic for CharPreferences.xaml
+    /// Interaction logic for ChatPreferencesWindow.xaml
     /// </summary>
-    public partial class CharPreferences : MahApps.Metro.Controls.MetroWindow
+    public partial class ChatPreferencesWindow : MahApps.Metro.Controls.MetroWindow
     {
         public void SetChatPreferences(ChatPreferences pref, GeneralPreferences generalPreferences)
         {
@@ -24,7 +24,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
         private VM ViewModel { get; set; }
         #endregion
 
-        public CharPreferences()
+        public ChatPreferencesWindow()
         {
             InitializeComponent();
 
