@@ -48,7 +48,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
             ViewModel = new Vm(this);
             this.DataContext = ViewModel;
 
-            this.Loaded += CorePluginSettingsControl_Loaded;
+            this.Loaded += PluginSettingsControl_Loaded;
         }
 
         #endregion
@@ -68,7 +68,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
 
         #endregion
 
-        private void CorePluginSettingsControl_Loaded(object sender, RoutedEventArgs e)
+        private void PluginSettingsControl_Loaded(object sender, RoutedEventArgs e)
         {
         }
 
