@@ -68,7 +68,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
       {
          base.Init();
          var mainMenu = ApplicationController.Instance.GetController<MainMenuController>();
-         var controller = ApplicationController.Instance.GetController<ApplicationTilesController>();
+         var tilesController = ApplicationController.Instance.GetController<ApplicationTilesController>();
 
          mainMenu.AddMenuItem(new ApplicationTabSelectMenuItem()
          {
@@ -91,7 +91,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
             PreferedPosition = 4
          };
 
-         controller.Items.Add(PluginMainTile);
+         tilesController.Items.Add(PluginMainTile);
 
          // Server settings sync and conversation restore run in the background, so Init returns
          // before either finishes. The unread check runs only after restore, so people already
@@ -115,15 +115,15 @@ namespace PrideNix.DesktopApp.Core.Controllers
          var api = ApplicationController.Instance.GetApi<AmProviderServicesApi>();
          if (api != null)
          {
-            var generalPreferencesTask = await api.GetGeneralPreferences();
+            var generalPreferences = await api.GetGeneralPreferences();
             // ShowTextMessages is only overwritten when the server answers with notification
             // settings; otherwise the local value stays.
-            if (generalPreferencesTask.Ok)
+            if (generalPreferences.Ok)
             {
-               if (generalPreferencesTask?.Data?.notificationSettings != null)
+               if (generalPreferences?.Data?.notificationSettings != null)
                {
-                  _logger.Info($"Server showTextMessageNotifications {generalPreferencesTask.Data.notificationSettings.showTextMessageNotifications}");
-                  ApplicationController.Instance.GetPlugin<ChatPlugin>().Settings.ShowTextMessages = generalPreferencesTask.Data.notificationSettings.showTextMessageNotifications;
+                  _logger.Info($"Server showTextMessageNotifications {generalPreferences.Data.notificationSettings.showTextMessageNotifications}");
+                  ApplicationController.Instance.GetPlugin<ChatPlugin>().Settings.ShowTextMessages = generalPreferences.Data.notificationSettings.showTextMessageNotifications;
                   _logger.Info($"Server chat settings applied");
                }
             }
@@ -272,8 +272,8 @@ namespace PrideNix.DesktopApp.Core.Controllers
 
                if (count > 0)
                {
-                  var existingComcunications = Comunications.Where(obj => obj.Person.Id == c.PersonId);
-                  var comm = existingComcunications.FirstOrDefault();
+                  var existingCommunications = Comunications.Where(communication => communication.Person.Id == c.PersonId);
+                  var comm = existingCommunications.FirstOrDefault();
                   if (comm != null)
                   {
                      comm.UnreadCount = count;
@@ -347,14 +347,14 @@ namespace PrideNix.DesktopApp.Core.Controllers
 
       public bool HasComunication(string personId)
       {
-         var existingComcunications = Comunications.Where(obj => obj.Person.Id == personId);
-         return (existingComcunications.FirstOrDefault() != null);
+         var existingCommunications = Comunications.Where(communication => communication.Person.Id == personId);
+         return (existingCommunications.FirstOrDefault() != null);
       }
 
       public Communication GetComunicationByPersonId(string personId)
       {
-         var existingComcunications = Comunications.Where(obj => obj.Person.Id == personId);
-         return existingComcunications.FirstOrDefault();
+         var existingCommunications = Comunications.Where(communication => communication.Person.Id == personId);
+         return existingCommunications.FirstOrDefault();
       }
 
       public async Task<string> GetPersonIdFromCommunicationId(string commId)
@@ -611,11 +611,11 @@ namespace PrideNix.DesktopApp.Core.Controllers
             // notifications for one person cannot both find no conversation and both add one.
             await wait;
 
-            var existingComcunications = Comunications.Where(obj => obj.Person.Id == personId);
+            var existingCommunications = Comunications.Where(communication => communication.Person.Id == personId);
             var api = ApplicationController.Instance.GetApi<AmChatApi>();
 
-            var existingComunication = existingComcunications.FirstOrDefault();
-            if (existingComunication == null)
+            var existingCommunication = existingCommunications.FirstOrDefault();
+            if (existingCommunication == null)
             {
                var comm = new Communication()
                {
@@ -669,7 +669,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
             }
             else
             {
-               var comm = existingComunication;
+               var comm = existingCommunication;
 
                // An existing conversation with no message groups, for example one restored from
                // local data, is filled from the server here. Conversations that already have
@@ -706,7 +706,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                comm.UpdateMessageDisplayProperties();
             }
 
-            return existingComunication;
+            return existingCommunication;
          }
          finally
          {
