@@ -310,7 +310,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                // included, only when the server's list of people with new messages no longer
                // contains it. This only happens when checkStartedComms is set, as the 5-minute
                // timer does.
-               foreach (var comm in Comunications.Where(c => c.UnreadCount > 0).Where((Communication c) => !data.Data.Exists(d => c.Person.Id == d.PersonId)))
+               foreach (var comm in Comunications.Where(c => c.UnreadCount > 0).Where(c => !data.Data.Exists(d => c.Person.Id == d.PersonId)))
                {
                   comm.UnreadCount = 0;
                   foreach (var group in comm.MessagesGroups)
@@ -387,7 +387,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                   // ChatMessage notifications carry the communication id in "data > Id", possibly without the "M." prefix
                   if (notification.Type == "ChatMessage")
                   {
-                     var notificationId = ExpandoObjectUtils.TryGetValue<string>((IDictionary<string, object>)notification.Data, "Id");
+                     var notificationId = ExpandoObjectUtils.TryGetValue<string>(notification.Data, "Id");
                      if (notificationId != null)
                      {
                         // Normalises the id to carry the "M." prefix so that GetMessage receives
@@ -422,7 +422,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
 
                   Communication comm = null;
                   // Add the message as long as the notification is not hidden or hidden but there are already communications with this party (we just want to snap latest messages in the list not actually show a notification)
-                  if ((!notification.Hidden) | hasComms)
+                  if (!notification.Hidden || hasComms)
                   {
                      comm = await TryStartComunication(message.Data.PersonId);
                      await comm.AddMessage(chatMessage);

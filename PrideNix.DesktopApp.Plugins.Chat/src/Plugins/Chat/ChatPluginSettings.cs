@@ -28,7 +28,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat
             {
                 // The store is updated and PropertyChanged raised only when the int value actually
                 // differs.
-                if ((int)PluginSettingsStore.Instance.GetPluginSetting<int>(PluginType, nameof(ShowTextMessages)) != (int)value)
+                if (PluginSettingsStore.Instance.GetPluginSetting<int>(PluginType, nameof(ShowTextMessages)) != (int)value)
                 {
                     PluginSettingsStore.Instance.SetPluginSetting(PluginType, nameof(ShowTextMessages), (int)value);
                     OnPropertyChanged(nameof(ShowTextMessages));

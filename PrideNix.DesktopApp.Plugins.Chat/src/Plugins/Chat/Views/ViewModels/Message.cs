@@ -43,7 +43,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
         /// <summary>
         /// null means not yet computed; HasImage fills it from _content on the next read.
         /// </summary>
-        private System.Nullable<bool> _hasImage = false;
+        private bool? _hasImage = false;
         private string _imageUrl;
         private string _content = string.Empty;
         private string _text = string.Empty;
@@ -199,8 +199,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
                 {
                     // A null _content gives a null comparison, which is false, so there is no
                     // image.
-                    bool imageAttached = _content?.IndexOf("[attach]") > -1;
-                    _hasImage = imageAttached;
+                    _hasImage = _content?.IndexOf("[attach]") > -1;
                 }
                 return _hasImage.Value;
             }
