@@ -82,7 +82,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
                 for (int i = 0; i < messages.Count; i++)
                 {
                     messages[i].ShowDateTime = i == 0 || messages[i - 1].Timestamp.Date != messages[i].Timestamp.Date;
-                    messages[i].ShowBallonPointer = i == messages.Count - 1 || messages[i + 1].Side != messages[i].Side;
+                    messages[i].ShowBalloonPointer = i == messages.Count - 1 || messages[i + 1].Side != messages[i].Side;
                 }
                 group.Unread = group.UnreadMessages.Count();
             }

@@ -39,7 +39,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
         private string _recipientAddress;
         private string _locationId;
         private bool _showDateTime = false;
-        private bool _showBallonPointer = false;
+        private bool _showBalloonPointer = false;
         /// <summary>
         /// null means not yet computed; HasImage fills it from _content on the next read.
         /// </summary>
@@ -81,7 +81,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
             {
                 // Status values are ordered, so Dispatched and Read also show the sent mark, and an
                 // Error shows none; marks appear only on messages that show the balloon pointer.
-                return (Status >= MessageStatus.Sent && Status != MessageStatus.Error && ShowBallonPointer) ? Visibility.Visible : Visibility.Collapsed;
+                return (Status >= MessageStatus.Sent && Status != MessageStatus.Error && ShowBalloonPointer) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -89,7 +89,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
         {
             get
             {
-                return (Status >= MessageStatus.Dispatched && Status != MessageStatus.Error && ShowBallonPointer) ? Visibility.Visible : Visibility.Collapsed;
+                return (Status >= MessageStatus.Dispatched && Status != MessageStatus.Error && ShowBalloonPointer) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -148,12 +148,12 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
             }
         }
 
-        public bool ShowBallonPointer
+        public bool ShowBalloonPointer
         {
-            get { return _showBallonPointer; }
+            get { return _showBalloonPointer; }
             set
             {
-                _showBallonPointer = value;
+                _showBalloonPointer = value;
                 this.OnPropertyChanged();
                 this.OnPropertyChanged("SentStatusVisible");
                 this.OnPropertyChanged("DispatchedStatusVisible");
