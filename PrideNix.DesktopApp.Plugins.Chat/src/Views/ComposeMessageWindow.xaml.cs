@@ -317,15 +317,15 @@ namespace PrideNix.DesktopApp.Views
             async Task ComposeMessage()
             {
                 var load = ++loadCount;
-                var viewModelResponse = await ContextMain.Instance.GetApi<AmProviderServicesApi>().BuildMessageText(SelectedMessageTemplate.Id, AppointmentId, patient.Id);
+                var messageTextResponse = await ContextMain.Instance.GetApi<AmProviderServicesApi>().BuildMessageText(SelectedMessageTemplate.Id, AppointmentId, patient.Id);
                 // The text of a template chosen since then is the one kept.
                 if (load != loadCount)
                 {
                     return;
                 }
-                if (viewModelResponse.Ok)
+                if (messageTextResponse.Ok)
                 {
-                    MessageText = viewModelResponse.Data?.Content ?? viewModelResponse.Data?.Message ?? string.Empty;
+                    MessageText = messageTextResponse.Data?.Content ?? messageTextResponse.Data?.Message ?? string.Empty;
                 }
             }
 

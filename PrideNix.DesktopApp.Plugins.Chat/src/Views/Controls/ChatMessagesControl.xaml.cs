@@ -470,8 +470,8 @@ namespace PrideNix.DesktopApp.Views.Controls
         private void btnSendTextMessage_Click(object sender, RoutedEventArgs e)
         {
             var composeWindow = new ComposeMessageWindow();
-            var testPati = ApplicationController.Instance.GetApi<PrideNix.DesktopApp.Core.Api.AmProviderServicesApi>().GetPatientAsync(ViewModel.Comunication.Person.Id, false);
-            composeWindow.SetPatient(testPati, null);
+            var patientTask = ApplicationController.Instance.GetApi<PrideNix.DesktopApp.Core.Api.AmProviderServicesApi>().GetPatientAsync(ViewModel.Comunication.Person.Id, false);
+            composeWindow.SetPatient(patientTask, null);
             composeWindow.ShowDialog();
         }
 
