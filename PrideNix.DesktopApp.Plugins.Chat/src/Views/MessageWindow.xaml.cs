@@ -42,9 +42,9 @@ namespace PrideNix.DesktopApp.Views
 
         }
 
-        public void SetComunication(Communication comunication)
+        public void SetComunication(Communication communication)
         {
-            MessagesControl.SetComunication(comunication);
+            MessagesControl.SetComunication(communication);
 
         }
     }
