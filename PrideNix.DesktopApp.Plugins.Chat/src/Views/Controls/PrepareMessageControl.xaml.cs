@@ -244,12 +244,12 @@ namespace PrideNix.DesktopApp.Views.Controls
         {
             var addMessageWindow = new AddPredefinedMessageWindow();
             addMessageWindow.ShowDialog();
-            var predefindedMessage = addMessageWindow.ViewModel;
-            if (string.IsNullOrEmpty(predefindedMessage.Name))
+            var predefinedMessage = addMessageWindow.ViewModel;
+            if (string.IsNullOrEmpty(predefinedMessage.Name))
             {
                 return;
             }
-            if (string.IsNullOrEmpty(predefindedMessage.Template))
+            if (string.IsNullOrEmpty(predefinedMessage.Template))
             {
                 return;
             }
@@ -259,14 +259,14 @@ namespace PrideNix.DesktopApp.Views.Controls
             }
             // Templates are matched by name, so saving under an existing name only replaces that
             // entry's template text.
-            var existentItem = ViewModel.PredefinedMessages.ToList().Find(m => m.Name == predefindedMessage.Name);
+            var existentItem = ViewModel.PredefinedMessages.ToList().Find(m => m.Name == predefinedMessage.Name);
             if (existentItem == null)
             {
-                ViewModel.PredefinedMessages.Add(predefindedMessage);
+                ViewModel.PredefinedMessages.Add(predefinedMessage);
             }
             else
             {
-                existentItem.Template = predefindedMessage.Template;
+                existentItem.Template = predefinedMessage.Template;
             }
             // The whole collection is written back under the same key that the Loaded handler
             // reads.
@@ -276,20 +276,20 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         private async void menuEditPredefinedMessage_Click(object sender, RoutedEventArgs e)
         {
-            var predefindedMessage = (sender as Control).DataContext as PredefinedMessage;
+            var predefinedMessage = (sender as Control).DataContext as PredefinedMessage;
             // The dialog edits this instance directly, so any changes are already in the list
             // before the checks below run.
             new AddPredefinedMessageWindow
             {
-                ViewModel = predefindedMessage
+                ViewModel = predefinedMessage
             }.ShowDialog();
             // Returning here skips persisting, but edits already made to the shared instance stay
             // in memory.
-            if (string.IsNullOrEmpty(predefindedMessage.Name))
+            if (string.IsNullOrEmpty(predefinedMessage.Name))
             {
                 return;
             }
-            if (string.IsNullOrEmpty(predefindedMessage.Template))
+            if (string.IsNullOrEmpty(predefinedMessage.Template))
             {
                 return;
             }
@@ -299,18 +299,18 @@ namespace PrideNix.DesktopApp.Views.Controls
             }
             // The entry edited in the dialog is looked up itself, so a renamed template never
             // writes its text into another template that has the new name.
-            var existentItem = ViewModel.PredefinedMessages.ToList().Find(m => m == predefindedMessage);
+            var existentItem = ViewModel.PredefinedMessages.ToList().Find(m => m == predefinedMessage);
             if (existentItem == null)
             {
-                ViewModel.PredefinedMessages.Add(predefindedMessage);
+                ViewModel.PredefinedMessages.Add(predefinedMessage);
             }
             else
             {
-                existentItem.Template = predefindedMessage.Template;
+                existentItem.Template = predefinedMessage.Template;
             }
             // As when a template is added, the name holds one template: an earlier one with the
             // new name is replaced by the renamed one.
-            foreach (var other in ViewModel.PredefinedMessages.Where(m => m != predefindedMessage && m.Name == predefindedMessage.Name).ToList())
+            foreach (var other in ViewModel.PredefinedMessages.Where(m => m != predefinedMessage && m.Name == predefinedMessage.Name).ToList())
             {
                 ViewModel.PredefinedMessages.Remove(other);
             }
