@@ -216,7 +216,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
                 // through a PropertyChanged event.
                 if (_imageUrl == null && HasImage)
                 {
-                    GetImageUrl();
+                    LoadImageUrl();
                 }
 
                 return _imageUrl;
@@ -396,7 +396,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
             return null;
         }
 
-        public void GetImageUrl()
+        public void LoadImageUrl()
         {
             Match attachMatch = s_attachRegex.Match(_content);
             if (attachMatch != null && attachMatch.Success)
