@@ -109,15 +109,15 @@ namespace PrideNix.DesktopApp.Views
         /// </summary>
         private async void btnSendTextMessage_Click(object sender, RoutedEventArgs e)
         {
-            var comunication = await ContextMain.Instance.GetController<ChatController>().TryStartComunication(ViewModel.Patient.Id, true);
+            var communication = await ContextMain.Instance.GetController<ChatController>().TryStartComunication(ViewModel.Patient.Id, true);
             // Not awaited, so the window closes and the event fires while the send may still be
             // running.
-            comunication.SendMessageAsync(ViewModel.MessageText, ViewModel.SelectedPhone.RecipientAddressRaw, "SMS", ViewModel.ImagePath, ContextMain.Instance.Office?.Id);
+            communication.SendMessageAsync(ViewModel.MessageText, ViewModel.SelectedPhone.RecipientAddressRaw, "SMS", ViewModel.ImagePath, ContextMain.Instance.Office?.Id);
             // Other views listen for "SelectedComunicationChanged" so the new or reused
             // conversation becomes the active one.
             ContextMain.Instance.FireApplicationEvent(this, new ApplicationEventArgs<Plugins.Chat.Views.ViewModels.Communication>("SelectedComunicationChanged")
             {
-                Data = comunication
+                Data = communication
             });
             this.Close();
         }
@@ -317,15 +317,15 @@ namespace PrideNix.DesktopApp.Views
             async Task ComposeMessage()
             {
                 var load = ++loadCount;
-                var viewModelResponse = await ContextMain.Instance.GetApi<AmProviderServicesApi>().BuildMessageText(SelectedMessageTemplate.Id, AppointmentId, patient.Id);
+                var messageTextResponse = await ContextMain.Instance.GetApi<AmProviderServicesApi>().BuildMessageText(SelectedMessageTemplate.Id, AppointmentId, patient.Id);
                 // The text of a template chosen since then is the one kept.
                 if (load != loadCount)
                 {
                     return;
                 }
-                if (viewModelResponse.Ok)
+                if (messageTextResponse.Ok)
                 {
-                    MessageText = viewModelResponse.Data?.Content ?? viewModelResponse.Data?.Message ?? string.Empty;
+                    MessageText = messageTextResponse.Data?.Content ?? messageTextResponse.Data?.Message ?? string.Empty;
                 }
             }
 

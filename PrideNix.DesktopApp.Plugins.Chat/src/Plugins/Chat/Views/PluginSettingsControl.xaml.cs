@@ -48,7 +48,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
             ViewModel = new Vm(this);
             this.DataContext = ViewModel;
 
-            this.Loaded += CorePluginSettingsControl_Loaded;
+            this.Loaded += PluginSettingsControl_Loaded;
         }
 
         #endregion
@@ -68,7 +68,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
 
         #endregion
 
-        private void CorePluginSettingsControl_Loaded(object sender, RoutedEventArgs e)
+        private void PluginSettingsControl_Loaded(object sender, RoutedEventArgs e)
         {
         }
 
@@ -79,7 +79,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views
         /// </summary>
         private async void btnAvailability_Click(object sender, RoutedEventArgs e)
         {
-            CharPreferences win = new CharPreferences();
+            ChatPreferencesWindow win = new ChatPreferencesWindow();
             GeneralPreferences preferences = null;
 
             AmProviderServicesApi providerApi = ApplicationController.Instance.GetApi<AmProviderServicesApi>();

@@ -39,11 +39,11 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
         private string _recipientAddress;
         private string _locationId;
         private bool _showDateTime = false;
-        private bool _showBallonPointer = false;
+        private bool _showBalloonPointer = false;
         /// <summary>
         /// null means not yet computed; HasImage fills it from _content on the next read.
         /// </summary>
-        private System.Nullable<bool> _hasImage = false;
+        private bool? _hasImage = false;
         private string _imageUrl;
         private string _content = string.Empty;
         private string _text = string.Empty;
@@ -81,7 +81,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
             {
                 // Status values are ordered, so Dispatched and Read also show the sent mark, and an
                 // Error shows none; marks appear only on messages that show the balloon pointer.
-                return (Status >= MessageStatus.Sent && Status != MessageStatus.Error && ShowBallonPointer) ? Visibility.Visible : Visibility.Collapsed;
+                return (Status >= MessageStatus.Sent && Status != MessageStatus.Error && ShowBalloonPointer) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -89,7 +89,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
         {
             get
             {
-                return (Status >= MessageStatus.Dispatched && Status != MessageStatus.Error && ShowBallonPointer) ? Visibility.Visible : Visibility.Collapsed;
+                return (Status >= MessageStatus.Dispatched && Status != MessageStatus.Error && ShowBalloonPointer) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -148,12 +148,12 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
             }
         }
 
-        public bool ShowBallonPointer
+        public bool ShowBalloonPointer
         {
-            get { return _showBallonPointer; }
+            get { return _showBalloonPointer; }
             set
             {
-                _showBallonPointer = value;
+                _showBalloonPointer = value;
                 this.OnPropertyChanged();
                 this.OnPropertyChanged("SentStatusVisible");
                 this.OnPropertyChanged("DispatchedStatusVisible");
@@ -199,8 +199,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
                 {
                     // A null _content gives a null comparison, which is false, so there is no
                     // image.
-                    bool imageAttached = _content?.IndexOf("[attach]") > -1;
-                    _hasImage = imageAttached;
+                    _hasImage = _content?.IndexOf("[attach]") > -1;
                 }
                 return _hasImage.Value;
             }
@@ -217,7 +216,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
                 // through a PropertyChanged event.
                 if (_imageUrl == null && HasImage)
                 {
-                    GetImageUrl();
+                    LoadImageUrl();
                 }
 
                 return _imageUrl;
@@ -397,7 +396,7 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
             return null;
         }
 
-        public void GetImageUrl()
+        public void LoadImageUrl()
         {
             Match attachMatch = s_attachRegex.Match(_content);
             if (attachMatch != null && attachMatch.Success)
