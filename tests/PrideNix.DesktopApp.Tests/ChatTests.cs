@@ -29,14 +29,14 @@ namespace PrideNix.DesktopApp.Tests
             var api = new AmChatApi().At(server);
             Seam.Register<ChatPlugin>(new IApi[] { api }, new IController[] { ChatController.Instance });
             Seam.SignIn("tok");
-            ChatController.Instance.Comunications.Clear();
+            ChatController.Instance.Communications.Clear();
             return api;
         }
 
         private static Communication Conversation(string personId, int? unread = null)
         {
             var comm = new Communication() { Person = new Person() { Id = personId, LastName = "Lee" }, UnreadCount = unread };
-            ChatController.Instance.Comunications.Add(comm);
+            ChatController.Instance.Communications.Add(comm);
             return comm;
         }
 
@@ -196,7 +196,7 @@ namespace PrideNix.DesktopApp.Tests
                 {
                     for (int i = 0; i < 20000; i++)
                     {
-                        Assert.Same(comm, await ChatController.Instance.TryStartComunication("p1", false));
+                        Assert.Same(comm, await ChatController.Instance.TryStartCommunication("p1", false));
                     }
                 })));
 
@@ -208,9 +208,9 @@ namespace PrideNix.DesktopApp.Tests
         [Fact]
         public void ClearingTheShownConversationLeavesNoRecipients()
         {
-            var vm = new PrideNix.DesktopApp.Views.Controls.ChatMessagesControl.Vm() { Comunication = new Communication() { Person = new Person() { Id = "p1" } } };
+            var vm = new PrideNix.DesktopApp.Views.Controls.ChatMessagesControl.Vm() { Communication = new Communication() { Person = new Person() { Id = "p1" } } };
 
-            vm.Comunication = null;
+            vm.Communication = null;
 
             Assert.True(vm.NoRecipients);
             Assert.Null(vm.SelectedMessageGroup);

@@ -109,13 +109,13 @@ namespace PrideNix.DesktopApp.Views
         /// </summary>
         private async void btnSendTextMessage_Click(object sender, RoutedEventArgs e)
         {
-            var communication = await ContextMain.Instance.GetController<ChatController>().TryStartComunication(ViewModel.Patient.Id, true);
+            var communication = await ContextMain.Instance.GetController<ChatController>().TryStartCommunication(ViewModel.Patient.Id, true);
             // Not awaited, so the window closes and the event fires while the send may still be
             // running.
             communication.SendMessageAsync(ViewModel.MessageText, ViewModel.SelectedPhone.RecipientAddressRaw, "SMS", ViewModel.ImagePath, ContextMain.Instance.Office?.Id);
-            // Other views listen for "SelectedComunicationChanged" so the new or reused
+            // Other views listen for "SelectedCommunicationChanged" so the new or reused
             // conversation becomes the active one.
-            ContextMain.Instance.FireApplicationEvent(this, new ApplicationEventArgs<Plugins.Chat.Views.ViewModels.Communication>("SelectedComunicationChanged")
+            ContextMain.Instance.FireApplicationEvent(this, new ApplicationEventArgs<Plugins.Chat.Views.ViewModels.Communication>("SelectedCommunicationChanged")
             {
                 Data = communication
             });

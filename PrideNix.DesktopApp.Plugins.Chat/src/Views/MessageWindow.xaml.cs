@@ -42,9 +42,9 @@ namespace PrideNix.DesktopApp.Views
 
         }
 
-        public void SetComunication(Communication communication)
+        public void SetCommunication(Communication communication)
         {
-            MessagesControl.SetComunication(communication);
+            MessagesControl.SetCommunication(communication);
 
         }
     }

@@ -157,14 +157,14 @@ namespace PrideNix.DesktopApp.Core.Controllers
          //Application dispatch is needed for collection as it updates UI but runs in a background thread elsewhere, interfering with syncing.
          await ApplicationController.Instance.CheckAndInvokeAsync(async () =>
          {
-            Comunications.Clear();
+            Communications.Clear();
             await SaveLocalData();
          });
       }
 
       public async Task SaveLocalData()
       {
-         await Storage.StoreData("chatdata", Comunications);
+         await Storage.StoreData("chatdata", Communications);
       }
 
       public async Task RestoreLocalData()
@@ -178,7 +178,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                foreach (var comm in data)
                {
                   // We pass false to tellthe system that we do not need to re read the messages as we already have them cached
-                  await TryStartComunication(comm.Person.Id, false);
+                  await TryStartCommunication(comm.Person.Id, false);
                }
             }
          }
@@ -190,14 +190,14 @@ namespace PrideNix.DesktopApp.Core.Controllers
 
       private ChatController()
       {
-         this.ActiveComunications = new List<Communication>();
-         this.Comunications = new CommunicationCollection();
-         this.Comunications.CollectionChanged += Comunications_CollectionChanged;
+         this.ActiveCommunications = new List<Communication>();
+         this.Communications = new CommunicationCollection();
+         this.Communications.CollectionChanged += Communications_CollectionChanged;
          ApplicationController.Instance.NotificationEvent += NotificationEvent_MessageReceived;
          ApplicationController.Instance.ApplicationEvent += CommunicationChanged_ApplicationEvent;
       }
 
-      [ApplicationEventFilter("SelectedComunicationChanged")]
+      [ApplicationEventFilter("SelectedCommunicationChanged")]
       void CommunicationChanged_ApplicationEvent(object sender, ApplicationEventArgs args)
       {
          Communication communication = null;
@@ -230,21 +230,21 @@ namespace PrideNix.DesktopApp.Core.Controllers
                // still be loading.
                TryUpdateMessages(communication);
                chatFlyout.FlyoutTitle = $"{communication.Person.LastName}, {communication.Person.FirstName}";
-               chatFlyout.SetComunication(communication, newMessage);
+               chatFlyout.SetCommunication(communication, newMessage);
                mainwindow.ShowFlyout(chatFlyout.ViewId);
             }
          }
 
       }
 
-      private async void Comunications_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+      private async void Communications_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
       {
          await SaveLocalData();
       }
 
-      public CommunicationCollection Comunications { get; private set; }
+      public CommunicationCollection Communications { get; private set; }
 
-      public List<Communication> ActiveComunications { get; set; }
+      public List<Communication> ActiveCommunications { get; set; }
 
       public async Task CheckUnreadMessages(bool updateComms = true, bool checkStartedComms = false)
       {
@@ -272,7 +272,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
 
                if (count > 0)
                {
-                  var existingCommunications = Comunications.Where(communication => communication.Person.Id == c.PersonId);
+                  var existingCommunications = Communications.Where(communication => communication.Person.Id == c.PersonId);
                   var comm = existingCommunications.FirstOrDefault();
                   if (comm != null)
                   {
@@ -291,7 +291,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                   {
                      // We pass false to indicate that we want to delay reading messages and only snapshot the current state
                      // and possibly refresh more recent messages later when the window is visible
-                     comm = await TryStartComunication(c.PersonId, false);
+                     comm = await TryStartCommunication(c.PersonId, false);
                      // Since we passed readMessages false and did not update messages we now need to add the unread count
                      comm.UnreadCount = count;
                   }
@@ -310,7 +310,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                // included, only when the server's list of people with new messages no longer
                // contains it. This only happens when checkStartedComms is set, as the 5-minute
                // timer does.
-               foreach (var comm in Comunications.Where(c => c.UnreadCount > 0).Where(c => !data.Data.Exists(d => c.Person.Id == d.PersonId)))
+               foreach (var comm in Communications.Where(c => c.UnreadCount > 0).Where(c => !data.Data.Exists(d => c.Person.Id == d.PersonId)))
                {
                   comm.UnreadCount = 0;
                   foreach (var group in comm.MessagesGroups)
@@ -345,15 +345,15 @@ namespace PrideNix.DesktopApp.Core.Controllers
                      .Replace("<", "&lt;");
       }
 
-      public bool HasComunication(string personId)
+      public bool HasCommunication(string personId)
       {
-         var existingCommunications = Comunications.Where(communication => communication.Person.Id == personId);
+         var existingCommunications = Communications.Where(communication => communication.Person.Id == personId);
          return (existingCommunications.FirstOrDefault() != null);
       }
 
-      public Communication GetComunicationByPersonId(string personId)
+      public Communication GetCommunicationByPersonId(string personId)
       {
-         var existingCommunications = Comunications.Where(communication => communication.Person.Id == personId);
+         var existingCommunications = Communications.Where(communication => communication.Person.Id == personId);
          return existingCommunications.FirstOrDefault();
       }
 
@@ -409,7 +409,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                   }
 
                   // We do not filter this way since we want ot update the list of communications on parties that are already in our list even for the hidden notifications
-                  var hasComms = HasComunication(message.Data.PersonId);
+                  var hasComms = HasCommunication(message.Data.PersonId);
 
                   var chatMessage = new Message()
                   {
@@ -424,7 +424,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                   // Add the message as long as the notification is not hidden or hidden but there are already communications with this party (we just want to snap latest messages in the list not actually show a notification)
                   if (!notification.Hidden || hasComms)
                   {
-                     comm = await TryStartComunication(message.Data.PersonId);
+                     comm = await TryStartCommunication(message.Data.PersonId);
                      await comm.AddMessage(chatMessage);
                   }
 
@@ -486,12 +486,12 @@ namespace PrideNix.DesktopApp.Core.Controllers
 
                            if (desktopNotification != null)
                            {
-                              // Clicking the toast raises SelectedComunicationChanged with this
+                              // Clicking the toast raises SelectedCommunicationChanged with this
                               // conversation and message, which opens the chat window or flyout
                               // through CommunicationChanged_ApplicationEvent.
                               desktopNotification.MouseUp += (s, e) =>
                               {
-                                 ApplicationController.Instance.FireApplicationEvent(this, new ApplicationEventArgs<SelectedCommunicationChangedEventArgs>("SelectedComunicationChanged")
+                                 ApplicationController.Instance.FireApplicationEvent(this, new ApplicationEventArgs<SelectedCommunicationChangedEventArgs>("SelectedCommunicationChanged")
                                  {
                                     Data = new SelectedCommunicationChangedEventArgs()
                                     {
@@ -591,9 +591,9 @@ namespace PrideNix.DesktopApp.Core.Controllers
       }
 
       // This prevents data inconsistency when 2 notifications come at the same time (for same personId) and the getter for that personId was not notified yet by CollectionChanged 
-      // since the first couroutine awaited before adding to Comunications, the second enter the function and found there were no Communication yet and also started adding to Comunications causing data inconsistencies
+      // since the first couroutine awaited before adding to Communications, the second enter the function and found there were no Communication yet and also started adding to Communications causing data inconsistencies
       private readonly ConcurrentDictionary<string, SemaphoreSlim> _commsInProgress = new ConcurrentDictionary<string, SemaphoreSlim>();
-      public async Task<Communication> TryStartComunication(string personId, bool readMessages = true)
+      public async Task<Communication> TryStartCommunication(string personId, bool readMessages = true)
       {
          // Ensure only one thread is updating the conversation for a given communication (despite avoiding duplicates in the collection)
          SemaphoreSlim semaphore;
@@ -611,7 +611,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
             // notifications for one person cannot both find no conversation and both add one.
             await wait;
 
-            var existingCommunications = Comunications.Where(communication => communication.Person.Id == personId);
+            var existingCommunications = Communications.Where(communication => communication.Person.Id == personId);
             var api = ApplicationController.Instance.GetApi<AmChatApi>();
 
             var existingCommunication = existingCommunications.FirstOrDefault();
@@ -650,7 +650,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
 
                   comm.UpdateMessageDisplayProperties();
 
-                  // A new conversation is only put into Comunications when at least one message
+                  // A new conversation is only put into Communications when at least one message
                   // group was created. It is still returned either way, so callers get an object
                   // that may not be in the collection.
                   if (comm.MessagesGroups.Count > 0)
@@ -660,7 +660,7 @@ namespace PrideNix.DesktopApp.Core.Controllers
                         // Adding raises CollectionChanged, which saves all conversations under
                         // "chatdata". The add is dispatched to the UI thread because the
                         // collection is bound to views.
-                        Comunications.Add(comm); // This will autosave the collection
+                        Communications.Add(comm); // This will autosave the collection
                      });
                   }
                }

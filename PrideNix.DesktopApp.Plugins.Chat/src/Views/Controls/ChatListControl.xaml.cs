@@ -24,7 +24,7 @@ namespace PrideNix.DesktopApp.Views.Controls
         public Vm ViewModel { get; set; }
 
         /// <summary>
-        /// Sets the local selection and also broadcasts "SelectedComunicationChanged" so other
+        /// Sets the local selection and also broadcasts "SelectedCommunicationChanged" so other
         /// views follow the same conversation.
         /// </summary>
         private void Tile_Click(object sender, RoutedEventArgs e)
@@ -36,8 +36,8 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
 
 
-                ViewModel.SelectedComunication = container.Content as Plugins.Chat.Views.ViewModels.Communication;
-                Core.Controllers.ApplicationController.Instance.FireApplicationEvent(this, new Core.Controllers.ApplicationEventArgs<Plugins.Chat.Views.ViewModels.Communication>("SelectedComunicationChanged")
+                ViewModel.SelectedCommunication = container.Content as Plugins.Chat.Views.ViewModels.Communication;
+                Core.Controllers.ApplicationController.Instance.FireApplicationEvent(this, new Core.Controllers.ApplicationEventArgs<Plugins.Chat.Views.ViewModels.Communication>("SelectedCommunicationChanged")
                 {
                     Data = container.Content as Plugins.Chat.Views.ViewModels.Communication
                 });
@@ -58,7 +58,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 Core.Controllers.ApplicationController.Instance.CheckAndInvoke(() =>
                 {
-                    Core.Controllers.ApplicationController.Instance.GetController<Core.Controllers.ChatController>().Comunications.Remove(comm);
+                    Core.Controllers.ApplicationController.Instance.GetController<Core.Controllers.ChatController>().Communications.Remove(comm);
                 });
             }
         }
@@ -71,8 +71,8 @@ namespace PrideNix.DesktopApp.Views.Controls
             /// </summary>
             int _lastCount = 0;
             public event PropertyChangedEventHandler PropertyChanged;
-            private ObservableCollection<Plugins.Chat.Views.ViewModels.Communication> _comunications;
-            private Plugins.Chat.Views.ViewModels.Communication _selectedComunication;
+            private ObservableCollection<Plugins.Chat.Views.ViewModels.Communication> _communications;
+            private Plugins.Chat.Views.ViewModels.Communication _selectedCommunication;
 
             public Vm()
             {
@@ -82,46 +82,46 @@ namespace PrideNix.DesktopApp.Views.Controls
             /// Lazily attaches to the controller's shared collection on first read. If the
             /// controller returns null, later reads try again.
             /// </summary>
-            public ObservableCollection<Plugins.Chat.Views.ViewModels.Communication> Comunications
+            public ObservableCollection<Plugins.Chat.Views.ViewModels.Communication> Communications
             {
                 get
                 {
-                    if (_comunications == null)
+                    if (_communications == null)
                     {
-                        var comms = Core.Controllers.ApplicationController.Instance.GetController<Core.Controllers.ChatController>().Comunications;
+                        var comms = Core.Controllers.ApplicationController.Instance.GetController<Core.Controllers.ChatController>().Communications;
                         if (comms != null)
                         {
                             comms.CollectionChanged += Comms_CollectionChanged;
                             _lastCount = comms.Count;
-                            _comunications = comms;
+                            _communications = comms;
                         }
 
                     }
 
-                    return _comunications;
+                    return _communications;
                 }
 
             }
 
             /// <summary>
-            /// Only fires after the getter has subscribed, so _comunications is set here.
+            /// Only fires after the getter has subscribed, so _communications is set here.
             /// </summary>
             private void Comms_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
             {
-                if (_lastCount != _comunications.Count)
+                if (_lastCount != _communications.Count)
                 {
-                    _lastCount = _comunications.Count;
+                    _lastCount = _communications.Count;
                     OnPropertyChanged(nameof(ShowNoMessagesText));
                 }
             }
 
-            public Plugins.Chat.Views.ViewModels.Communication SelectedComunication
+            public Plugins.Chat.Views.ViewModels.Communication SelectedCommunication
             {
-                get => _selectedComunication;
+                get => _selectedCommunication;
                 set
                 {
-                    _selectedComunication = value;
-                    OnPropertyChanged(nameof(SelectedComunication));
+                    _selectedCommunication = value;
+                    OnPropertyChanged(nameof(SelectedCommunication));
                 }
             }
 
@@ -132,7 +132,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 get
                 {
-                    if (Comunications != null && Comunications.Count > 0)
+                    if (Communications != null && Communications.Count > 0)
                         return Visibility.Collapsed;
                     else
                         return Visibility.Visible;
@@ -157,8 +157,8 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
 
                
-                ViewModel.SelectedComunication = container.Content as Plugins.Chat.Views.ViewModels.Communication;
-                Core.Controllers.ApplicationController.Instance.FireApplicationEvent(this, new Core.Controllers.ApplicationEventArgs<Plugins.Chat.Views.ViewModels.Communication>("SelectedComunicationChanged")
+                ViewModel.SelectedCommunication = container.Content as Plugins.Chat.Views.ViewModels.Communication;
+                Core.Controllers.ApplicationController.Instance.FireApplicationEvent(this, new Core.Controllers.ApplicationEventArgs<Plugins.Chat.Views.ViewModels.Communication>("SelectedCommunicationChanged")
                 {
                     Data = container.Content as Plugins.Chat.Views.ViewModels.Communication
                 });

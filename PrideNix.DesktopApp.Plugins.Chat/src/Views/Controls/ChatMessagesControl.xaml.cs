@@ -28,7 +28,7 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         public class Vm : INotifyPropertyChanged
         {
-            private Communication _comunication;
+            private Communication _communication;
 
             private MessageGroup _selectedMessageGroup;
             
@@ -45,7 +45,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 get
                 {
-                    if (_comunication != null)
+                    if (_communication != null)
                         return Visibility.Visible;
                     return Visibility.Hidden;
                 }
@@ -60,17 +60,17 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 get
                 {
-                    if (_comunication == null)
+                    if (_communication == null)
                         return true;
-                    return _comunication.Detached;
+                    return _communication.Detached;
                 }
                 set
                 {
-                    if (_comunication != null)
+                    if (_communication != null)
                     {
                         // The flag lives on the Communication itself, so every control showing the
                         // same communication sees the change.
-                        _comunication.Detached = value;
+                        _communication.Detached = value;
                         OnPropertyChanged(nameof(Detached));
                         OnPropertyChanged(nameof(ShowDetachArrow));
                     }
@@ -95,43 +95,43 @@ namespace PrideNix.DesktopApp.Views.Controls
             {
                 get
                 {
-                    return _comunication == null ||
-                        _comunication.MessagesGroups == null ||
-                        _comunication.MessagesGroups.Count == 0 ||
+                    return _communication == null ||
+                        _communication.MessagesGroups == null ||
+                        _communication.MessagesGroups.Count == 0 ||
                         SelectedMessageGroup == null;
                 }
             }
 
-            public Communication Comunication
+            public Communication Communication
             {
-                get { return _comunication; }
+                get { return _communication; }
                 set
                 {
                     // Unsubscribe from the previous communication first, so it no longer pushes
                     // Detached changes into this view model.
-                    if(_comunication != null)
+                    if(_communication != null)
                     {
-                        _comunication.PropertyChanged -= _comunication_PropertyChanged;
+                        _communication.PropertyChanged -= _communication_PropertyChanged;
                     }
-                    _comunication = value;
-                    if (_comunication != null)
+                    _communication = value;
+                    if (_communication != null)
                     {
-                        _comunication.PropertyChanged += _comunication_PropertyChanged;
+                        _communication.PropertyChanged += _communication_PropertyChanged;
                     }
-                    // Visible, ShowDetachArrow and Detached all depend on _comunication, so each
+                    // Visible, ShowDetachArrow and Detached all depend on _communication, so each
                     // is raised after the swap.
-                    OnPropertyChanged(nameof(Comunication));
+                    OnPropertyChanged(nameof(Communication));
                     OnPropertyChanged(nameof(Visible));
                     OnPropertyChanged(nameof(ShowDetachArrow));
                     OnPropertyChanged(nameof(Detached));
 
                     // Selects the first group, or null when there is no communication or it has no
                     // groups.
-                    SelectedMessageGroup = _comunication?.MessagesGroups?.FirstOrDefault();
+                    SelectedMessageGroup = _communication?.MessagesGroups?.FirstOrDefault();
                 }
             }
 
-            private void _comunication_PropertyChanged(object sender, PropertyChangedEventArgs e)
+            private void _communication_PropertyChanged(object sender, PropertyChangedEventArgs e)
             {
                 // nameof(Detached) gives "Detached", which matches the property name raised by the
                 // Communication.
@@ -183,7 +183,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             Loaded += ChatMessagesControl_Loaded;
             Unloaded += ChatMessagesControl_Unloaded;
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
-            var messagesGroups = ViewModel?.Comunication?.MessagesGroups;
+            var messagesGroups = ViewModel?.Communication?.MessagesGroups;
             if (messagesGroups != null)
             {
                 messagesGroups.CollectionChanged += MessagesGroups_CollectionChanged;
@@ -251,32 +251,32 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// <summary>
         /// The communication whose events this control is subscribed to.
         /// </summary>
-        private Communication _shownComunication;
+        private Communication _shownCommunication;
 
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only a new communication changes the subscriptions: the previous one is let go and
             // the new one is subscribed once.
-            if (e.PropertyName == nameof(Vm.Comunication))
+            if (e.PropertyName == nameof(Vm.Communication))
             {
-                if (_shownComunication != null)
+                if (_shownCommunication != null)
                 {
-                    _shownComunication.PropertyChanged -= Comunication_PropertyChanged;
-                    if (_shownComunication.MessagesGroups != null)
-                        _shownComunication.MessagesGroups.CollectionChanged -= MessagesGroups_CollectionChanged;
+                    _shownCommunication.PropertyChanged -= Communication_PropertyChanged;
+                    if (_shownCommunication.MessagesGroups != null)
+                        _shownCommunication.MessagesGroups.CollectionChanged -= MessagesGroups_CollectionChanged;
                 }
-                _shownComunication = ViewModel.Comunication;
-                if (_shownComunication != null)
+                _shownCommunication = ViewModel.Communication;
+                if (_shownCommunication != null)
                 {
-                    _shownComunication.PropertyChanged += Comunication_PropertyChanged;
+                    _shownCommunication.PropertyChanged += Communication_PropertyChanged;
                 }
             }
         }
 
-        private void Comunication_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void Communication_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            ViewModel.Comunication.MessagesGroups.CollectionChanged -= MessagesGroups_CollectionChanged;
-            ViewModel.Comunication.MessagesGroups.CollectionChanged += MessagesGroups_CollectionChanged;
+            ViewModel.Communication.MessagesGroups.CollectionChanged -= MessagesGroups_CollectionChanged;
+            ViewModel.Communication.MessagesGroups.CollectionChanged += MessagesGroups_CollectionChanged;
         }
 
         private void MessagesGroups_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -306,9 +306,9 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// Tab choice, in order of priority: the group containing focusMessage (matched by
         /// MessageId), then the first group with unread messages, then index 0.
         /// </summary>
-        public void SetComunication(Communication communication, Message focusMessage = null)
+        public void SetCommunication(Communication communication, Message focusMessage = null)
         {
-            ViewModel.Comunication = communication;
+            ViewModel.Communication = communication;
 
             MessageGroup focusMessageGroup = null;
 
@@ -360,7 +360,7 @@ namespace PrideNix.DesktopApp.Views.Controls
 
                     if (!string.IsNullOrEmpty(text))
                     {
-                        await ViewModel.Comunication.SendMessageAsync(text, msggroup.RecipientAddress, "SMS",null, ApplicationController.Instance.Office?.Id);
+                        await ViewModel.Communication.SendMessageAsync(text, msggroup.RecipientAddress, "SMS",null, ApplicationController.Instance.Office?.Id);
                     }
                 }
             }
@@ -379,9 +379,9 @@ namespace PrideNix.DesktopApp.Views.Controls
             ApplicationController.Instance.MainWindow.HideFlyout();
             var messageWindow = new MessageWindow();
             Detached = true;
-            messageWindow.SetComunication(ViewModel.Comunication);
+            messageWindow.SetCommunication(ViewModel.Communication);
             messageWindow.Detached = true;
-            messageWindow.Title = "Chat with " + ViewModel.Comunication.Person.LastName + ", " + ViewModel.Comunication.Person.FirstName;
+            messageWindow.Title = "Chat with " + ViewModel.Communication.Person.LastName + ", " + ViewModel.Communication.Person.FirstName;
 
             messageWindow.Show();
         }
@@ -392,9 +392,9 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private async void BtnInfo_Click(object sender, RoutedEventArgs e)
         {
-            if (ViewModel.Comunication.Person != null)
+            if (ViewModel.Communication.Person != null)
             {
-                var pers = ViewModel.Comunication.Person;
+                var pers = ViewModel.Communication.Person;
                 var resp = await ApplicationController.Instance.GetApi<PrideNix.DesktopApp.Core.Api.AmProviderServicesApi>().GetPatientAsync(pers.Id, true);
                 if (resp.Ok)
                 {
@@ -445,7 +445,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                 if (anyRead)
                 {
 
-                    ViewModel.Comunication.UnreadCount = 0;
+                    ViewModel.Communication.UnreadCount = 0;
                 }
             }
         }
@@ -470,7 +470,7 @@ namespace PrideNix.DesktopApp.Views.Controls
         private void btnSendTextMessage_Click(object sender, RoutedEventArgs e)
         {
             var composeWindow = new ComposeMessageWindow();
-            var patientTask = ApplicationController.Instance.GetApi<PrideNix.DesktopApp.Core.Api.AmProviderServicesApi>().GetPatientAsync(ViewModel.Comunication.Person.Id, false);
+            var patientTask = ApplicationController.Instance.GetApi<PrideNix.DesktopApp.Core.Api.AmProviderServicesApi>().GetPatientAsync(ViewModel.Communication.Person.Id, false);
             composeWindow.SetPatient(patientTask, null);
             composeWindow.ShowDialog();
         }

@@ -153,8 +153,8 @@ namespace PrideNix.DesktopApp.Views.Controls
         {
             // With an empty patient id this starts a chat for whatever that id maps to; the
             // communication becomes the selected one.
-            var communication = await ApplicationController.Instance.GetController<ChatController>().TryStartComunication(ViewModel.Patient.Id, true);
-            ApplicationController.Instance.FireApplicationEvent(this, new ApplicationEventArgs<Communication>("SelectedComunicationChanged") { Data = communication });
+            var communication = await ApplicationController.Instance.GetController<ChatController>().TryStartCommunication(ViewModel.Patient.Id, true);
+            ApplicationController.Instance.FireApplicationEvent(this, new ApplicationEventArgs<Communication>("SelectedCommunicationChanged") { Data = communication });
         }
 
         private async void btnDefaultMessage_Click(object sender, RoutedEventArgs e)
@@ -231,13 +231,13 @@ namespace PrideNix.DesktopApp.Views.Controls
                 });
             }
 
-            var communication = await ApplicationController.Instance.GetController<ChatController>().TryStartComunication(ViewModel.Patient.Id, true);
+            var communication = await ApplicationController.Instance.GetController<ChatController>().TryStartCommunication(ViewModel.Patient.Id, true);
 
             // This call is not awaited, so the selection event below fires without waiting for the
             // SMS send to finish.
             communication.SendMessageAsync(messageText, null, "SMS", null, ApplicationController.Instance.Office?.Id);
 
-            ApplicationController.Instance.FireApplicationEvent(this, new ApplicationEventArgs<Communication>("SelectedComunicationChanged") { Data = communication });
+            ApplicationController.Instance.FireApplicationEvent(this, new ApplicationEventArgs<Communication>("SelectedCommunicationChanged") { Data = communication });
         }
 
         private async void AddPredefinedMessage_Click(object sender, RoutedEventArgs e)

@@ -32,9 +32,9 @@ namespace PrideNix.DesktopApp.Plugins.Chat.Views.Controls
             set { _flyoutTitle = value; OnPropertyChanged(); }
         }
 
-        public void SetComunication(Communication communication, Message focusMessage = null)
+        public void SetCommunication(Communication communication, Message focusMessage = null)
         {
-            _messagesControl.SetComunication(communication, focusMessage);
+            _messagesControl.SetCommunication(communication, focusMessage);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -1,7 +1,7 @@
 namespace PrideNix.DesktopApp.Plugins.Chat.Views.ViewModels
 {
     /// <summary>
-    /// Data of "SelectedComunicationChanged" when a message is to be shown in its conversation.
+    /// Data of "SelectedCommunicationChanged" when a message is to be shown in its conversation.
     /// </summary>
     public class SelectedCommunicationChangedEventArgs
     {
