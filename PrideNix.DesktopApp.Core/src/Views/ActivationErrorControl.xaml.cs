@@ -35,7 +35,7 @@ namespace PrideNix.DesktopApp.Views
 
         #endregion
 
-        #region Submited Handlers
+        #region Submitted Handlers
 
         private async void btnNewCode_Click(object sender, RoutedEventArgs e)
         {
@@ -78,6 +78,6 @@ namespace PrideNix.DesktopApp.Views
             if (parent != null) parent.ChangeState(LoginStackWindow.LoginState.ManualLogin);
         }
 
-        #endregion Submited Handlers
+        #endregion Submitted Handlers
     }
 }

@@ -235,8 +235,8 @@ namespace PrideNix.DesktopApp.Views
                     if (int.TryParse(number, out n))
                     {
                         n = n - 1;
-                        string name2 = string.Format("txtLetter{0}", n);
-                        var t = GetLetterTextBoxByName(name2);
+                        string letterBoxName = string.Format("txtLetter{0}", n);
+                        var t = GetLetterTextBoxByName(letterBoxName);
                         if (t != null)
                         {
                             t.Focus();
@@ -253,7 +253,7 @@ namespace PrideNix.DesktopApp.Views
         /// Moves focus to the next box; from box 5 the lookup of "txtLetter6" returns null and the
         /// caret moves to the end of the current box instead.
         /// </summary>
-        private void LettersFocusForeward(TextBox txt)
+        private void LettersFocusForward(TextBox txt)
         {
             string name = txt.Name;
             if (!string.IsNullOrEmpty(name))
@@ -265,8 +265,8 @@ namespace PrideNix.DesktopApp.Views
                     if (int.TryParse(number, out n))
                     {
                         n = n + 1;
-                        string name2 = string.Format("txtLetter{0}", n);
-                        var t = GetLetterTextBoxByName(name2);
+                        string letterBoxName = string.Format("txtLetter{0}", n);
+                        var t = GetLetterTextBoxByName(letterBoxName);
                         if (t != null)
                         {
                             t.Focus();
@@ -309,7 +309,7 @@ namespace PrideNix.DesktopApp.Views
                 else if (e.Key == Key.Right)
                 {
                     e.Handled = true;
-                    LettersFocusForeward(txt);
+                    LettersFocusForward(txt);
                 }
                 else if (e.Key == Key.Back || e.Key == Key.Delete)
                 {
@@ -328,11 +328,11 @@ namespace PrideNix.DesktopApp.Views
                 {
                     // Letters and digits replace the box content and advance focus; any other key
                     // is marked handled, so no other text is entered.
-                    char cc1 = KeyboardUtil.GetCharFromKey(e.Key);
-                    if (char.IsLetterOrDigit(cc1))
+                    char character = KeyboardUtil.GetCharFromKey(e.Key);
+                    if (char.IsLetterOrDigit(character))
                     {
-                        txt.Text = cc1.ToString().ToUpper();
-                        LettersFocusForeward(txt);
+                        txt.Text = character.ToString().ToUpper();
+                        LettersFocusForward(txt);
                     }
                     e.Handled = true;
                 }

@@ -46,8 +46,8 @@ namespace PrideNix.DesktopApp.Views
                     if (response.Ok)
                     {
                         ViewModel.Uid = response.Data.Uid;
-                        var searchresponse = await ApplicationController.Instance.LoginByUIdAsync(response.Data.Uid, response.Data.BaseUrl);
-                        if (searchresponse)
+                        var loggedIn = await ApplicationController.Instance.LoginByUIdAsync(response.Data.Uid, response.Data.BaseUrl);
+                        if (loggedIn)
                         {
                             ViewModel.ConnectionData = ApplicationController.Instance.ConnectionData;
                         }
