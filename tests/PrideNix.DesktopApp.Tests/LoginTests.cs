@@ -98,7 +98,7 @@ namespace PrideNix.DesktopApp.Tests
                 var api = App.GetApi<AmProviderServicesApi>();
                 var vm = new LoginStackWindow.Vm { Code = "AB12C" };
 
-                vm.ChallengesResponde = (await api.OtacChallenges(vm.Code)).Data;
+                vm.ChallengesResponse = (await api.OtacChallenges(vm.Code)).Data;
                 vm.Options[0].IsSelected = true;
                 var otac = await api.OtacConnections(vm.SelectedOption, vm.Code);
                 Assert.True(await App.LoginByUIdAsync(otac.Data.Uid, otac.Data.BaseUrl));

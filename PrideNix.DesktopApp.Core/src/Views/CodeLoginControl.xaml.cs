@@ -105,7 +105,7 @@ namespace PrideNix.DesktopApp.Views
                         // The code is stored before ClearCode runs, because Code is rebuilt from
                         // the boxes and would be empty afterwards.
                         window.ViewModel.Code = Code;
-                        window.ViewModel.ChallengesResponde = response.Data;
+                        window.ViewModel.ChallengesResponse = response.Data;
                         ClearCode();
                         window.ChangeState(LoginStackWindow.LoginState.ConfirmEmail);
                     }

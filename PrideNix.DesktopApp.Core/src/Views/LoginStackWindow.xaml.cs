@@ -89,7 +89,7 @@ namespace PrideNix.DesktopApp.Views
 
 		#region Fields
 
-            private ChallengesResponde _ChallengesResponde;
+            private ChallengesResponse _ChallengesResponse;
             private ObservableCollection<SelectableOption> _Options;
             private ConnectionData _ConnectionData;
 
@@ -103,17 +103,17 @@ namespace PrideNix.DesktopApp.Views
 
 		#region Properties
 
-            public ChallengesResponde ChallengesResponde
+            public ChallengesResponse ChallengesResponse
             {
-                get => _ChallengesResponde;
+                get => _ChallengesResponse;
 
                 set
                 {
-                    _ChallengesResponde = value;
+                    _ChallengesResponse = value;
                     // Rebuilds the wrappers for every new response, so any previous selection is
                     // lost. A null response throws here.
                     Options = new ObservableCollection<SelectableOption>();
-                    foreach (var item in _ChallengesResponde.Options)
+                    foreach (var item in _ChallengesResponse.Options)
                     {
                         // Each wrapper gets the same collection reference, so items added later
                         // are seen by earlier ones too.

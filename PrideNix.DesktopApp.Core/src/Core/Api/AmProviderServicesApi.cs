@@ -209,11 +209,11 @@ namespace PrideNix.DesktopApp.Core.Api
         /// <summary>
         /// One-time-code login, first step: posts the code and gets back the challenge choices.
         /// </summary>
-        public async Task<ApiResponse<ChallengesResponde>> OtacChallenges(string code)
+        public async Task<ApiResponse<ChallengesResponse>> OtacChallenges(string code)
         {
             var parameters = new ApiCallParameters();
             parameters.Body = new { code = code };
-            return await this.PostData<ChallengesResponde>("otacChallenges", parameters);
+            return await this.PostData<ChallengesResponse>("otacChallenges", parameters);
         }
 
         /// <summary>

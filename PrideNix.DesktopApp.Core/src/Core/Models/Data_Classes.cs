@@ -93,7 +93,7 @@ namespace PrideNix.DesktopApp.Core.Models
     /// No JsonProperty attributes: these map by property name, and Newtonsoft matches names case
     /// insensitively on reading.
     /// </summary>
-    public class ChallengesResponde
+    public class ChallengesResponse
     {
         public string Title { get; set; }
         public List<ChallengesEMails> Options { get; set; }
