@@ -86,9 +86,9 @@ namespace PrideNix.DesktopApp.Views.Controls
 
         public bool LoadingData { get; set; }
 
-        private AppointmentDateGroupVM g1;
-        private AppointmentDateGroupVM g2;
-        private AppointmentDateGroupVM g3;
+        private AppointmentDateGroupVM firstColumn;
+        private AppointmentDateGroupVM secondColumn;
+        private AppointmentDateGroupVM thirdColumn;
         /// <summary>
         /// One of the three on-screen columns. It holds the one or two days shown in that column.
         /// </summary>
@@ -303,17 +303,17 @@ namespace PrideNix.DesktopApp.Views.Controls
         public AppointmentsControl()
         {
             InitializeComponent();
-            g1 = new AppointmentDateGroupVM
+            firstColumn = new AppointmentDateGroupVM
             {
                 Dates = new ObservableCollection<AppointmentDateVM>()
             };
 
-            g2 = new AppointmentDateGroupVM
+            secondColumn = new AppointmentDateGroupVM
             {
                 Dates = new ObservableCollection<AppointmentDateVM>()
             };
 
-            g3 = new AppointmentDateGroupVM
+            thirdColumn = new AppointmentDateGroupVM
             {
                 Dates = new ObservableCollection<AppointmentDateVM>()
             };
@@ -322,9 +322,9 @@ namespace PrideNix.DesktopApp.Views.Controls
 
             Loaded += AppointmentsControl_Loaded;
 
-            dates.Add(g1);
-            dates.Add(g2);
-            dates.Add(g3);
+            dates.Add(firstColumn);
+            dates.Add(secondColumn);
+            dates.Add(thirdColumn);
             // The three groups stay the same objects for the control's lifetime. Paging only
             // clears and refills their Dates collections.
             MainItemsControl.ItemsSource = dates;
@@ -478,10 +478,10 @@ namespace PrideNix.DesktopApp.Views.Controls
 
             // Going backward starts from the rightmost column, so the latest day appears on the
             // right.
-            int gId = goBackward ? 2 : 0;
+            int columnIndex = goBackward ? 2 : 0;
             if (goBackward)
             {
-                while (gId >= 0)
+                while (columnIndex >= 0)
                 {
                     dayAppointments = GetDay_Backward(ref day, dates);
                     if (dayAppointments != null)
@@ -489,7 +489,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                         ApplicationController.Instance.CheckAndInvoke(() =>
                         {
                             if (load != loadCount) return;
-                            this.dates[gId].Dates.Clear();
+                            this.dates[columnIndex].Dates.Clear();
                         });
                         if (dayAppointments.Count <= smallTileLimit)
                         {
@@ -504,16 +504,16 @@ namespace PrideNix.DesktopApp.Views.Controls
                                 ApplicationController.Instance.CheckAndInvoke(() =>
                                 {
                                     if (load != loadCount) return;
-                                    this.dates[gId].Dates.Add(new AppointmentDateVM { Date = nextDay, Appointments = new ObservableCollection<AppointmentResume>(dayAppointments), DefaultHeadBackground = FindResource("AccentBaseColorBrush") });
-                                    if (gId >= 1)
+                                    this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = nextDay, Appointments = new ObservableCollection<AppointmentResume>(dayAppointments), DefaultHeadBackground = FindResource("AccentBaseColorBrush") });
+                                    if (columnIndex >= 1)
                                     {
-                                        // The lambda changes the same gId variable that the loop
+                                        // The lambda changes the same columnIndex variable that the loop
                                         // uses. A busy earlier day therefore takes the next column
                                         // to the left, and the loop's own decrement then skips
                                         // past it.
-                                        gId--;
-                                        this.dates[gId].Dates.Clear();
-                                        this.dates[gId].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments1) });
+                                        columnIndex--;
+                                        this.dates[columnIndex].Dates.Clear();
+                                        this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments1) });
                                     }
                                 });
                             }
@@ -524,10 +524,10 @@ namespace PrideNix.DesktopApp.Views.Controls
                                     if (load != loadCount) return;
                                     if (dayAppointments1 != null)
                                     {
-                                        this.dates[gId].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments1) });
+                                        this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments1) });
                                     }
 
-                                    this.dates[gId].Dates.Add(new AppointmentDateVM { Date = nextDay, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
+                                    this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = nextDay, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
                                 });
                             }
                         }
@@ -536,18 +536,18 @@ namespace PrideNix.DesktopApp.Views.Controls
                             ApplicationController.Instance.CheckAndInvoke(() =>
                             {
                                 if (load != loadCount) return;
-                                this.dates[gId].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
+                                this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
                             });
                         }
                     }
                     // Steps past the day just placed, so the next search cannot find it again.
                     day = day.AddDays(-1);
-                    gId--;
+                    columnIndex--;
                 }
             }
             else
             {
-                while (gId < 3)
+                while (columnIndex < 3)
                 {
                     dayAppointments = GetDay_Forward(ref day, dates);
                     if (dayAppointments != null)
@@ -555,8 +555,8 @@ namespace PrideNix.DesktopApp.Views.Controls
                         ApplicationController.Instance.CheckAndInvoke(() =>
                         {
                             if (load != loadCount) return;
-                            this.dates[gId].Dates.Clear();
-                            this.dates[gId].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
+                            this.dates[columnIndex].Dates.Clear();
+                            this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
 
                         });
 
@@ -574,18 +574,18 @@ namespace PrideNix.DesktopApp.Views.Controls
                                     {
                                         // A busy second day goes into the next column on its own.
                                         // This increment also shifts where the loop continues.
-                                        gId++;
-                                        if (gId < 3)
+                                        columnIndex++;
+                                        if (columnIndex < 3)
                                         {
-                                            this.dates[gId].Dates.Clear();
+                                            this.dates[columnIndex].Dates.Clear();
                                         }
                                     }
 
                                     // Guards the index when the busy day would fall past the third
                                     // column.
-                                    if (gId < 3)
+                                    if (columnIndex < 3)
                                     {
-                                        this.dates[gId].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
+                                        this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
                                     }
                                 });
 
@@ -593,7 +593,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                         }
                     }
                     day = day.AddDays(1);
-                    gId++;
+                    columnIndex++;
                 }
             }
             // Set after a load, even an empty one, so that later Loaded events (for example on tab
