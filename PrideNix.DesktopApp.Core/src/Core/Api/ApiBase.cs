@@ -400,9 +400,9 @@ namespace PrideNix.DesktopApp.Core.Api
                         // body that fails to deserialize turns into an error.
                         if (!string.IsNullOrWhiteSpace(response.Content))
                         {
-                            var obj = JsonConvert.DeserializeObject<T>(response.Content);
-                            if (obj != null)
-                                apiResponse = ApiResponse<T>.Success("Success", obj);
+                            var data = JsonConvert.DeserializeObject<T>(response.Content);
+                            if (data != null)
+                                apiResponse = ApiResponse<T>.Success("Success", data);
                             else
                                 apiResponse = ApiResponse<T>.Success("Success", default(T));
                         }
