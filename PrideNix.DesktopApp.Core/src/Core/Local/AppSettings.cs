@@ -227,9 +227,9 @@ namespace PrideNix.DesktopApp.Core.Local
 
 				using (FileStream fs = File.OpenRead(defaultFileInfo.FullName))
 				{
-					using (StreamReader f = new StreamReader(fs))
+					using (StreamReader reader = new StreamReader(fs))
 					{
-						var str = f.ReadToEnd();
+						var str = reader.ReadToEnd();
 
 						try
 						{
@@ -255,9 +255,9 @@ namespace PrideNix.DesktopApp.Core.Local
 
 				using (FileStream fs = File.OpenRead(filename))
 				{
-					using (StreamReader f = new StreamReader(fs))
+					using (StreamReader reader = new StreamReader(fs))
 					{
-						var str = f.ReadToEnd();
+						var str = reader.ReadToEnd();
 						try
 						{
 							_logger.Info(()=>"merging configuration from " + filename);

@@ -30,9 +30,9 @@ namespace PrideNix.DesktopApp.Core.Local
 			{
 				using (FileStream fs = File.OpenRead(filename))
 				{
-					using (StreamReader f = new StreamReader(fs))
+					using (StreamReader reader = new StreamReader(fs))
 					{
-						var str = await f.ReadToEndAsync();
+						var str = await reader.ReadToEndAsync();
 						return JsonConvert.DeserializeObject<T>(str);
 					}
 				}
