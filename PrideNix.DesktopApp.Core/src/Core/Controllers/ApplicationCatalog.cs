@@ -59,13 +59,13 @@ namespace PrideNix.DesktopApp.Core.Controllers
             container = new CompositionContainer(catalog);
         }
 
-        public void Compose(object obj)
+        public void Compose(object part)
         {
             try
             {
-                // Composition errors are logged and swallowed, so the target may be left with
+                // Composition errors are logged and swallowed, so the part may be left with
                 // unfilled imports.
-                AttributedModelServices.ComposeParts(container, obj);
+                AttributedModelServices.ComposeParts(container, part);
             }
             catch (Exception ex)
             {
