@@ -466,10 +466,10 @@ namespace PrideNix.DesktopApp.Views.Controls
                 ApplicationController.Instance.CheckAndInvoke(() =>
                 {
                     if (load != loadCount) return;
-                    MetroWindow mw = TreeHelper.TryFindParent<MetroWindow>(this);
-                    if (mw != null)
+                    MetroWindow window = TreeHelper.TryFindParent<MetroWindow>(this);
+                    if (window != null)
                     {
-                        mw.ShowMessageAsync("No appointments", "No appointments were found");
+                        window.ShowMessageAsync("No appointments", "No appointments were found");
                     }
                 });
             }
@@ -498,8 +498,8 @@ namespace PrideNix.DesktopApp.Views.Controls
                             // bottom.
                             DateTime nextDay = day;
                             day = day.AddDays(-1);
-                            List<AppointmentResume> dayAppointments1 = GetDay_Backward(ref day, dates);
-                            if (dayAppointments1 != null && dayAppointments1.Count > smallTileLimit)
+                            List<AppointmentResume> earlierDayAppointments = GetDay_Backward(ref day, dates);
+                            if (earlierDayAppointments != null && earlierDayAppointments.Count > smallTileLimit)
                             {
                                 ApplicationController.Instance.CheckAndInvoke(() =>
                                 {
@@ -513,7 +513,7 @@ namespace PrideNix.DesktopApp.Views.Controls
                                         // past it.
                                         columnIndex--;
                                         this.dates[columnIndex].Dates.Clear();
-                                        this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments1) });
+                                        this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(earlierDayAppointments) });
                                     }
                                 });
                             }
@@ -522,9 +522,9 @@ namespace PrideNix.DesktopApp.Views.Controls
                                 ApplicationController.Instance.CheckAndInvoke(() =>
                                 {
                                     if (load != loadCount) return;
-                                    if (dayAppointments1 != null)
+                                    if (earlierDayAppointments != null)
                                     {
-                                        this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments1) });
+                                        this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = day, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(earlierDayAppointments) });
                                     }
 
                                     this.dates[columnIndex].Dates.Add(new AppointmentDateVM { Date = nextDay, DefaultHeadBackground = FindResource("AccentBaseColorBrush"), Appointments = new ObservableCollection<AppointmentResume>(dayAppointments) });
