@@ -587,27 +587,27 @@ namespace PrideNix.DesktopApp
                 if (ApplicationController.Instance.ConnectionData != null)
                     return true;
 
-                Views.LoginStackWindow.LoginResultEnum loginOk = Views.LoginStackWindow.LoginResultEnum.NotOk;
+                Views.LoginStackWindow.LoginResultEnum loginResult = Views.LoginStackWindow.LoginResultEnum.NotOk;
                 // Keeps showing a fresh login window for as long as it reports NotOk. Only Ok or
                 // Canceled leaves the loop.
-                while (loginOk == Views.LoginStackWindow.LoginResultEnum.NotOk)
+                while (loginResult == Views.LoginStackWindow.LoginResultEnum.NotOk)
                 {
                     ApplicationController.Instance.CheckAndInvoke(() =>
                     {
                         var login = new Views.LoginStackWindow();
-                        loginOk = login.ShowLoginDialog();
+                        loginResult = login.ShowLoginDialog();
                     });
                 }
                 // Cancelling the login shuts down the whole application rather than leaving the
                 // window open without a session.
-                if (loginOk == Views.LoginStackWindow.LoginResultEnum.Canceled)
+                if (loginResult == Views.LoginStackWindow.LoginResultEnum.Canceled)
                 {
                     ApplicationController.Instance.CheckAndInvoke(() =>
                     {
                         Application.Current.Shutdown();
                     });
                 }
-                return loginOk == Views.LoginStackWindow.LoginResultEnum.Ok;
+                return loginResult == Views.LoginStackWindow.LoginResultEnum.Ok;
             }
             finally
             {
