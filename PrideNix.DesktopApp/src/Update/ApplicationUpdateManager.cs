@@ -211,19 +211,19 @@ namespace PrideNix.DesktopApp.Update
                 return;
             }
 
-            var latestVersion = await mgr.CheckForUpdate();
+            var updateInfo = await mgr.CheckForUpdate();
             Version newVersion;
             // With no installed version, any release on the feed counts as newer.
-            if (latestVersion.CurrentlyInstalledVersion == null || latestVersion.CurrentlyInstalledVersion.Version < latestVersion.FutureReleaseEntry.Version)
+            if (updateInfo.CurrentlyInstalledVersion == null || updateInfo.CurrentlyInstalledVersion.Version < updateInfo.FutureReleaseEntry.Version)
             {
-                newVersion = latestVersion.FutureReleaseEntry.Version.Version;
-                if (latestVersion.CurrentlyInstalledVersion == null)
+                newVersion = updateInfo.FutureReleaseEntry.Version.Version;
+                if (updateInfo.CurrentlyInstalledVersion == null)
                 {
                     logger.Debug(() => $"No Current version found but and updated version exists. Updating to {newVersion}");
                 }
                 else
                 {
-                    logger.Debug(() => $"Found Update from version {latestVersion.CurrentlyInstalledVersion.Version} to {newVersion}.");
+                    logger.Debug(() => $"Found Update from version {updateInfo.CurrentlyInstalledVersion.Version} to {newVersion}.");
                 }
 
                 try
@@ -231,7 +231,7 @@ namespace PrideNix.DesktopApp.Update
                     logger.Info(()=>$"Downloading version {newVersion}");
                     // A failed download is only logged; applying is still attempted and may fall
                     // back to UpdateApp.
-                    await mgr.DownloadReleases(latestVersion.ReleasesToApply);
+                    await mgr.DownloadReleases(updateInfo.ReleasesToApply);
                 }
                 catch (Exception ex)
                 {
@@ -245,7 +245,7 @@ namespace PrideNix.DesktopApp.Update
                     // flag below still follow; SafeRestart then skips the restart.
                     if (!Debugger.IsAttached)
                     {
-                        await mgr.ApplyReleases(latestVersion);
+                        await mgr.ApplyReleases(updateInfo);
                     }
                     else
                     {
