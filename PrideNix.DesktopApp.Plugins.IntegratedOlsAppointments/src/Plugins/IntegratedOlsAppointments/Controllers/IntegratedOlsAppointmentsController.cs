@@ -102,14 +102,14 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Controllers {
 
       var toastBackground = SystemParameters.WindowGlassColor;
       var toastForeground = IdealTextColor.FindBestContrast(toastBackground);
-      var  message = notification.GetDataAs<INewOlsAppointment>();
+      var appointment = notification.GetDataAs<INewOlsAppointment>();
 
       // ShowNotification creates UI, so it runs through CheckAndInvoke, and the click handler is
       // attached only when a toast was actually shown.
       ApplicationController.Instance.CheckAndInvoke(async () => {
         IDesktopAppNotification desktopNotif = await ApplicationController.Instance.ShowNotification(
           notification.NotificationId,
-          GetMessageForToastNotification(message),
+          GetMessageForToastNotification(appointment),
           ToastNotificationType.Custom,
           toastForeground,
           toastBackground,
@@ -119,7 +119,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Controllers {
 
         if (desktopNotif != null) {
           desktopNotif.MouseUp += (s, evt) => {
-            ToastClickAction(message.AppointmentRequestId);
+            ToastClickAction(appointment.AppointmentRequestId);
           };
         }
       });
