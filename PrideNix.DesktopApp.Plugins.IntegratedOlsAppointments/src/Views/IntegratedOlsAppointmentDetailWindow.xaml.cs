@@ -102,15 +102,15 @@ namespace PrideNix.DesktopApp.Views
             // The XAML bindings for WindowHeader, ClientButtonVisible and IsVirtualVisitVisible
             // resolve against this Vm.
             this.DataContext = ViewModel;
-            this.PreviewKeyDown += AppointmentDetailWindow_PreviewKeyDown;
+            this.PreviewKeyDown += IntegratedOlsAppointmentDetailWindow_PreviewKeyDown;
         }
 
         /// <summary>
-        /// Handles the PreviewKeyDown event of the AppointmentDetailWindow control.
+        /// Handles the PreviewKeyDown event of the IntegratedOlsAppointmentDetailWindow control.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="KeyEventArgs"/> instance containing the event data.</param>
-        private void AppointmentDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void IntegratedOlsAppointmentDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // PreviewKeyDown tunnels from the window down, so Escape closes the window even when
             // the focused child would handle the key.
