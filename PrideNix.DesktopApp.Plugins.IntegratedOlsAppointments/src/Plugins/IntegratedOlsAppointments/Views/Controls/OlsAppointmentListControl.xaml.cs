@@ -145,8 +145,7 @@ namespace PrideNix.DesktopApp.Plugins.IntegratedOlsAppointments.Views.Controls
             // On a failed result the list stays empty rather than showing stale rows.
             if(appointmentsResults.Ok)
             {
-                var appointments = new ObservableCollection<OlsAppointment>(appointmentsResults.Data);
-                ViewModel.OlsAppointments = appointments;
+                ViewModel.OlsAppointments = new ObservableCollection<OlsAppointment>(appointmentsResults.Data);
             }
             
             // Set even when the request failed; they mark that a load attempt finished, not that
