@@ -160,8 +160,7 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
             if (load != loadCount) return;
             if (appointmentsResults.Ok)
             {
-                var data = new ObservableCollection<OlsAppointment>(appointmentsResults.Data) ;
-                ViewModel.OlsAppointments = data;
+                ViewModel.OlsAppointments = new ObservableCollection<OlsAppointment>(appointmentsResults.Data);
             }
 
             LoadingData = true;
