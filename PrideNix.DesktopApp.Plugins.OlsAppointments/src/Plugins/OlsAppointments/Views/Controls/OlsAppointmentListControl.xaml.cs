@@ -526,8 +526,8 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
             {
                 // For example, 0 is Today, 1 Tomorrow and -1 Yesterday, -2 or 3 gives a day count,
                 // and 5 or -5 gives the weekday name.
-                var to = date.Date.Subtract(DateTime.Today);
-                var diff = (int)to.TotalDays;
+                var span = date.Date.Subtract(DateTime.Today);
+                var diff = (int)span.TotalDays;
                 switch (diff)
                 {
                     case 0:
@@ -547,8 +547,8 @@ namespace PrideNix.DesktopApp.Plugins.OlsAppointments.Views.Controls
 
             public string GetLabelB(DateTime date)
             {
-                var to = date.Date.Subtract(DateTime.Today);
-                var diff = (int)to.TotalDays;
+                var span = date.Date.Subtract(DateTime.Today);
+                var diff = (int)span.TotalDays;
                 // Integer division truncates toward zero. For example, 45 gives 1 month, -45 gives
                 // -1 ("last month"), and -75 gives "2 … ago". Past 29 days a month label is used,
                 // 4 to 29 days gives a day count, and 3 days or fewer gives the weekday.
