@@ -71,10 +71,10 @@ namespace PrideNix.DesktopApp.Views
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             ViewModel = new Vm();
             DataContext = ViewModel;
-            PreviewKeyDown += AppointmentDetailWindow_PreviewKeyDown;
+            PreviewKeyDown += OlsAppointmentDetailWindow_PreviewKeyDown;
         }
 
-        private void AppointmentDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void OlsAppointmentDetailWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
                 Close();
