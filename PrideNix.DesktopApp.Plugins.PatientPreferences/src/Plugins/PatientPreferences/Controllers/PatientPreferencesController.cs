@@ -91,39 +91,39 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Controllers
             var toastBackground = SystemParameters.WindowGlassColor;
             var toastForeground = ColorUtils.FindBestContrast(toastBackground);
             // Parsed once here so the pop-up text and the click handler see the same data.
-            var message = new PatientPreferenceChange(notification.Data);
+            var preferenceChange = new PatientPreferenceChange(notification.Data);
             // Only checked in debug builds; in release an empty name still produces text such as
             // ", Anna".
-            Debug.Assert(!string.IsNullOrEmpty(message.FirstName), "FirstName is empty");
-            Debug.Assert(!string.IsNullOrEmpty(message.LastName), "LastName is empty");
+            Debug.Assert(!string.IsNullOrEmpty(preferenceChange.FirstName), "FirstName is empty");
+            Debug.Assert(!string.IsNullOrEmpty(preferenceChange.LastName), "LastName is empty");
 
             // The pop-up is built on the UI thread, since the notification event may arrive on
             // another thread.
             ApplicationController.Instance.CheckAndInvoke((async () =>
             {
-                var output = await ApplicationController.Instance.ShowNotification(
+                var toast = await ApplicationController.Instance.ShowNotification(
                     notification.NotificationId,
-                    GetMessageForToastNotification(message),
+                    GetMessageForToastNotification(preferenceChange),
                     ToastNotificationType.Custom, toastForeground, toastBackground,
                     PackIconMaterialKind.CardTextOutline,
                     ApplicationController.Instance.GetPlugin<PatientPreferencesPlugin>().PatientPreferencesNotificationSettings());
                 // ShowNotification can return null, in which case there is nothing to attach the
                 // click handler to.
-                if (output != null)
+                if (toast != null)
                 {
-                    output.MouseUp += (s, evt) =>
+                    toast.MouseUp += (s, evt) =>
                     {
-                        ToastClickAction(message);
+                        ToastClickAction(preferenceChange);
                     };
                 }
             }));
         }
 
-        private static string GetMessageForToastNotification(IPatientPreferenceChange notification)
+        private static string GetMessageForToastNotification(IPatientPreferenceChange preferenceChange)
         {
             // Produces "Last, First changed his preferences", e.g. "Doe, Jane changed his
             // preferences".
-            return notification.LastName + ", " + notification.FirstName + " changed his preferences";
+            return preferenceChange.LastName + ", " + preferenceChange.FirstName + " changed his preferences";
         }
 
         /// <summary>
@@ -147,10 +147,10 @@ namespace PrideNix.DesktopApp.Plugins.PatientPreferences.Controllers
         /// <summary>
         /// Each click opens a new window; earlier ones are not reused.
         /// </summary>
-        private void ToastClickAction(IPatientPreferenceChange notification)
+        private void ToastClickAction(IPatientPreferenceChange preferenceChange)
         {
             var window = new PatientPreferencesWindow();
-            window.SetPatientPreference(notification);
+            window.SetPatientPreference(preferenceChange);
             window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             window.Show();
         }
