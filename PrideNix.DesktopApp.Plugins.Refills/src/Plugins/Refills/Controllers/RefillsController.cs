@@ -100,13 +100,13 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Controllers
             var toastForeground = ColorUtils.FindBestContrast(toastBackground);
 
             // The payload is read outside the UI callback and captured by the click handler below.
-            var message = notification.GetDataAs<IRefill>();
+            var refill = notification.GetDataAs<IRefill>();
 
             ApplicationController.Instance.CheckAndInvoke(async () =>
             {
                 var notif = await ApplicationController.Instance.ShowNotification(
                     notification.NotificationId,
-                    GetMessageForToastNotification(message),
+                    GetMessageForToastNotification(refill),
                     ToastNotificationType.Custom,
                     toastForeground,
                     toastBackground,
@@ -118,14 +118,14 @@ namespace PrideNix.DesktopApp.Plugins.Refills.Controllers
                 // handler is then skipped.
                 if (notif != null)
                 {
-                    notif.MouseUp += (s, evt) => { ToastClickAction(message.RefillId); };
+                    notif.MouseUp += (s, evt) => { ToastClickAction(refill.RefillId); };
                 }
             });
         }
 
-        private string GetMessageForToastNotification(IRefill message)
+        private string GetMessageForToastNotification(IRefill refill)
         {
-            return $"New client refill request from {message.ClientName} pet: {message.PetName}";
+            return $"New client refill request from {refill.ClientName} pet: {refill.PetName}";
         }
 
 
