@@ -120,13 +120,13 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Controllers
         
             // The payload is read once, outside the invoked callback; the toast text and the click
             // handler both use it.
-            IReviewRtData message = notification.GetDataAs<IReviewRtData>();
+            IReviewRtData review = notification.GetDataAs<IReviewRtData>();
 
             ApplicationController.Instance.CheckAndInvoke(async () =>
             {
                 var desktopAppNotification = await ApplicationController.Instance.ShowNotification(
                     notification.NotificationId,
-                    GetMessageForToastNotification(message),
+                    GetMessageForToastNotification(review),
                     ToastNotificationType.Custom,
                     toastForeground,
                     toastBackground,
@@ -139,16 +139,16 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Controllers
                     {
                         // Clicking the toast loads the review using the id from the notification
                         // payload.
-                        this.ToastClickAction(message.ReviewId);
+                        this.ToastClickAction(review.ReviewId);
                     };
                 }
             });
         }
 
-        private static string GetMessageForToastNotification(IReviewRtData notification)
+        private static string GetMessageForToastNotification(IReviewRtData review)
         {
             // For example, "New client review from Smith, John".
-            return $"New client review from {notification.LastName}, {notification.FirstName}";
+            return $"New client review from {review.LastName}, {review.FirstName}";
         }
 
         private async void ToastClickAction(string reviewId)
