@@ -11,7 +11,7 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Models
 
         public static List<Review> GetReviews()
         {
-            List<Review> reviews = new List<Review>
+            return new List<Review>
             {
                 new Review()
                 {
@@ -29,8 +29,6 @@ namespace PrideNix.DesktopApp.Plugins.Reviews.Models
                     Questions = new List<SurveyQuestion>() {new SurveyQuestion { Question = "Did you like it?", Rating = 90.0}, new SurveyQuestion {Question = "Did your dog like it?", Rating = 10.5 } }
                 }
             };
-
-            return reviews;
         }
     }
 }
