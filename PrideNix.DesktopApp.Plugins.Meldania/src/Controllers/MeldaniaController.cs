@@ -75,14 +75,14 @@ namespace PrideNix.DesktopApp.Plugins.Meldania.Controllers
             // for contrast against the glass color.
             var toastBackground = global::System.Windows.SystemParameters.WindowGlassColor;
             var toastForeground = ColorUtils.FindBestContrast(toastBackground);
-            var message = notification.GetDataAs<IMeldaniaData>();
+            var meldaniaData = notification.GetDataAs<IMeldaniaData>();
 
             // The toast is built on the UI thread through CheckAndInvoke.
             ApplicationController.Instance.CheckAndInvoke(async () =>
             {
                 IDesktopAppNotification toast = await ApplicationController.Instance.ShowNotification(
                     notification.NotificationId,
-                    GetMessageForToastNotification(message),
+                    GetMessageForToastNotification(meldaniaData),
                     ToastNotificationType.Custom,
                     toastForeground, toastBackground,
                     PackIconMaterialKind.Translate,
@@ -90,15 +90,15 @@ namespace PrideNix.DesktopApp.Plugins.Meldania.Controllers
 
                 // ShowNotification may return null, in which case no click handler is attached.
                 if (toast != null)
-                    toast.MouseUp += (s, evt) => ToastClickAction(message);
+                    toast.MouseUp += (s, evt) => ToastClickAction(meldaniaData);
             });
         }       
 
-        private static string GetMessageForToastNotification(IMeldaniaData notification)
+        private static string GetMessageForToastNotification(IMeldaniaData meldaniaData)
         {
             // Example: PetName "Rex", FirstName "Ann", LastName "Lee" gives "Rex (Ann Lee) is
             // eligible for a Meldania Exam Day Offer".
-            return $"{notification.PetName} ({notification.FirstName} {notification.LastName}) is eligible for a Meldania Exam Day Offer";
+            return $"{meldaniaData.PetName} ({meldaniaData.FirstName} {meldaniaData.LastName}) is eligible for a Meldania Exam Day Offer";
         }
 
         /// <summary>
