@@ -29,7 +29,6 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private void Tile_Click(object sender, RoutedEventArgs e)
         {
-            var app = System.Windows.Application.Current.MainWindow;
             var container = MahApps.Metro.Controls.TreeHelper.TryFindParent<ListBoxItem>((MahApps.Metro.Controls.Tile)sender);
 
             if (container != null)
@@ -151,7 +150,6 @@ namespace PrideNix.DesktopApp.Views.Controls
         /// </summary>
         private void Tile_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            var app = System.Windows.Application.Current.MainWindow;
             var container = MahApps.Metro.Controls.TreeHelper.TryFindParent<ListBoxItem>((MahApps.Metro.Controls.Tile)sender);
             if (container != null)
             {
