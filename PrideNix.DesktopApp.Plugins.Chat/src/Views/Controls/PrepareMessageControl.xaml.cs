@@ -98,8 +98,7 @@ namespace PrideNix.DesktopApp.Views.Controls
             }
             protected void OnPropertyChanged(string name)
             {
-                PropertyChangedEventHandler handler = PropertyChanged;
-                handler?.Invoke(this, new PropertyChangedEventArgs(name));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             }
         }
 
